@@ -1,0 +1,17 @@
+using System;
+using DormeLix.Presenter.Interface;
+using Autodesk.AutoCAD.ApplicationServices;
+
+namespace DormeLix.Operation
+{
+	/// <summary>
+	/// Sends presenter console output to the debug message channel.
+	/// </summary>
+	class MessageDisplayer : IMessageDisplayer
+	{
+		public void Console(string message, params Object[] args)
+		{
+			ACadHelper.WriteDebugMessage(message, args);
+		}
+	}
+}

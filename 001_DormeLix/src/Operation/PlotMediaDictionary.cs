@@ -1,0 +1,9 @@
+namespace DormeLix.Operation
+{
+	/// <summary>
+	/// This class has no members.
+	/// </summary>
+	class PlotMediaDictionary
+	{
+	}
+}

@@ -1,0 +1,25 @@
+namespace RALRITIA.UI
+{
+    /// <summary>
+    /// Identifies command buttons; the values follow declaration order, so inserting a member
+    /// renumbers the ones after it.
+    /// </summary>
+    public enum NBCommandButtonId
+    {
+        MenuButton_Login,
+        MenuButton_UserInfo,
+        MenuButton_InsertFrame,
+        MenuButton_SetFrameName,
+        MenuButton_BatchPrint,
+        MenuButton_InsertComment,
+        MenuButton_DownloadLastComment,
+        MenuButton_ShowAllComments,
+        MenuButton_ShowPendingComments,
+        
+        MenuButton_GenReviewForm,
+
+        // 菜单按钮: 关于我们 / 意见反馈
+        MenuButton_About,
+        MenuButton_Feedback
+    };
+}

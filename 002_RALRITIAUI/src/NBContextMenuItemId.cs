@@ -1,0 +1,10 @@
+namespace RALRITIA.UI
+{
+    /// <summary>
+    /// Identifies context menu entries.
+    /// </summary>
+    public enum NBContextMenuItemId
+    {
+        ContextMenuItem_SetFrameName
+    }
+}

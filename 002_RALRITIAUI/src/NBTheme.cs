@@ -1,0 +1,11 @@
+namespace RALRITIA.UI
+{
+	/// <summary>
+	/// Available colour themes for theme items.
+	/// </summary>
+	public enum NBTheme
+	{
+		Dark,
+		Light
+	};
+}
