@@ -730,6 +730,7 @@ namespace DormeLixManager
         {
             var fileName = Path.Combine(Path.Combine(PathHelper.AppDataPath, "logs"), "DormeLixManager.log");
             try {
+                Directory.CreateDirectory(Path.GetDirectoryName(fileName));
                 //日志数据量太大，影响性能
                 FileInfo fileInfo = new FileInfo(fileName);
                 if (fileInfo.Exists) {
