@@ -20,6 +20,12 @@ namespace RALRITIA.UI
 
         // 菜单按钮: 关于我们 / 意见反馈
         MenuButton_About,
-        MenuButton_Feedback
+        MenuButton_Feedback,
+
+        // 菜单按钮: 智能识图 / 选择打印 / 加入QQ群 / 分享 (001)
+        MenuButton_SmartInsertFrame,
+        MenuButton_SelectPrint,
+        MenuButton_JoinQQGroup,
+        MenuButton_Share
     };
 }

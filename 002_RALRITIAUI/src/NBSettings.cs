@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 using RALRITIA.UI.Entity;
 using RALRITIA.Common;
 
-namespace RALRITIA.UI
+namespace RALRITIA.UI.Entity
 {
     /// <summary>
     /// 图框属性设置单例类, 保存在 $USER_DATA_FOLDER\settings.json
@@ -63,6 +63,13 @@ namespace RALRITIA.UI
         /// 图框旋转角度
         /// </summary>
         public Rotation LastFrameRotation { get; set; }
+
+        /// <summary>
+        /// 智能识图: 按误差匹配图框 / 按图块形状调整旋转 / 找不到外框时使用图块范围
+        /// </summary>
+        public bool SmartFrameEnableWucha { get; set; }
+        public bool SmartFrameEnableAdjustRotation { get; set; }
+        public bool SmartFrameEnableBoundsAndRect { get; set; }
         
         /// <summary>
         /// Clears the cached settings, so the next Instance access reads the file again, for
@@ -77,12 +84,14 @@ namespace RALRITIA.UI
         }
 
         /// <summary>
-        /// Overwrites the user's settings file with every public property of this object; it does
-        /// not create a missing folder.
+        /// Overwrites the user's settings file with every public property of this object, creating
+        /// a missing folder first.
         /// </summary>
         public void Save()
         {
-            using (var sw = new StreamWriter(PathHelper.GetSettingsPath(AppHelper.AppInfo.UserInfo.User.userId), append: false))
+            string settingsPath = PathHelper.GetSettingsPath(AppHelper.AppInfo.UserInfo.User?.userId);
+            Directory.CreateDirectory(Path.GetDirectoryName(settingsPath));
+            using (var sw = new StreamWriter(settingsPath, append: false))
             {
                 var serializeStr = JsonConvert.SerializeObject(this);
                 sw.WriteLine(serializeStr);
@@ -94,7 +103,7 @@ namespace RALRITIA.UI
         static object locker = new object();
         private static NBSettings Read()
         {
-            string settingsPath = PathHelper.GetSettingsPath(AppHelper.AppInfo.UserInfo.User.userId);
+            string settingsPath = PathHelper.GetSettingsPath(AppHelper.AppInfo.UserInfo.User?.userId);
             if (File.Exists(settingsPath))
             {
                 using (var sr = new StreamReader(settingsPath))

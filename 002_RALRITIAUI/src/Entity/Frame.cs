@@ -31,6 +31,21 @@ namespace RALRITIA.UI.Entity
         public Rectangle RelTitleRect { get { return this._relativeTitleRect; } private set { this._relativeTitleRect = value; } }
         [JsonIgnore]
         public Rectangle RelNumberRect { get { return this._relativeNumberRect; } private set { this._relativeNumberRect = value; } }
+        // 项目区域: 没有界面标记它, 为空表示未标记
+        [JsonIgnore]
+        public Rectangle RelItemRect { get; private set; }
+
+        // 显示名称, 如 "A1+3/4"
+        [JsonIgnore]
+        public string DisplayName => Name;
+        // 打印纸张: 本地化纸张名如 "A1+0.75" (加长按八分之一计), 标准纸张名含有图幅名, 如 "A1"
+        [JsonIgnore]
+        public string MediaName => Extent == FrameExtent.Zero ? Size.ToString() : $"{Size}+{((int)Extent / 8.0).ToString(System.Globalization.CultureInfo.InvariantCulture)}";
+        [JsonIgnore]
+        public string StandardMediaName => Size.ToString();
+        // 图框的宽总是长边, 都是横向
+        [JsonIgnore]
+        public DirectionMode DirectionMode => DirectionMode.Hengxiang;
 
         /// <summary>
         /// Converts an area marked on a rotated frame back into unrotated fractions. At 90 degrees,
@@ -63,6 +78,14 @@ namespace RALRITIA.UI.Entity
 
 
             return this.RelativeToWCS(this._relativeNumberRect, frameRect, rotation);
+        }
+
+        public Rectangle GetItemRect(Rectangle frameRect, Rotation rotation)
+        {
+            if (this.RelItemRect == null || frameRect == null)
+                return null;
+
+            return this.RelativeToWCS(this.RelItemRect, frameRect, rotation);
         }
 
         public Rectangle GetLocalTitleRect(Rectangle frameRect, Rotation rotation)

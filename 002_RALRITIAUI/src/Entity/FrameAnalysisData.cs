@@ -61,6 +61,11 @@ namespace RALRITIA.UI.Entity
         public string Text { get; set; }
         [JsonProperty("P")]
         public Point3D Position { get; set; }
+        // 文字范围的宽和高, 不上传
+        [JsonIgnore]
+        public double Width { get; set; }
+        [JsonIgnore]
+        public double Height { get; set; }
     }
 
     public class AttributeData

@@ -81,6 +81,18 @@ namespace RALRITIA.UI.Entity
         [Browsable(false)]
         public long ObjectID { get; private set; }
 
+        // 图框比例
+        [Browsable(false)]
+        public double Scale { get; set; } = 1;
+
+        // 图框在世界坐标中的范围
+        [Browsable(false)]
+        public Rectangle Bounds { get; set; }
+
+        // 图框项目区域中的文字
+        [Browsable(false)]
+        public string Item { get; set; }
+
         /// <summary>
         /// Returns the lower-left corner of the rotated frame, using counter-clockwise rotation
         /// about Position: at 90 degrees the width runs up Y and the height runs back along -X.

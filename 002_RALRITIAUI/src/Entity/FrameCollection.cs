@@ -125,7 +125,7 @@ namespace RALRITIA.UI.Entity
         {
             lock(locker)
             {
-                string settingsPath = PathHelper.GetFramePath(AppHelper.AppInfo.UserInfo.User.userId);
+                string settingsPath = PathHelper.GetFramePath(AppHelper.AppInfo.UserInfo.User?.userId);
                 if(!File.Exists(settingsPath))
                 {
                     // Creates the folder only when the file is missing, so the first save works on
@@ -194,6 +194,28 @@ namespace RALRITIA.UI.Entity
             }
         }
 
+        /// <summary>
+        /// 长宽比范围: 所有图框短边/长边的最小值和最大值, 以及最短的短边, 如 A4 为 210
+        /// </summary>
+        public void GetChangkuanbi(out double minRatio, out double maxRatio, out double minShortSide)
+        {
+            lock(locker)
+            {
+                minRatio = double.MaxValue;
+                maxRatio = 0;
+                minShortSide = double.MaxValue;
+                foreach(var frame in _frames)
+                {
+                    var size = frame.Measurement;
+                    double shortSide = System.Math.Min(size.Width, size.Height);
+                    double ratio = shortSide / System.Math.Max(size.Width, size.Height);
+                    minRatio = System.Math.Min(minRatio, ratio);
+                    maxRatio = System.Math.Max(maxRatio, ratio);
+                    minShortSide = System.Math.Min(minShortSide, shortSide);
+                }
+            }
+        }
+
         static FrameCollection _instance = null;
         static object locker = new object();
 
@@ -249,7 +271,7 @@ namespace RALRITIA.UI.Entity
         private LinkedList<Frame> ReadFrames()
         {
 
-            string settingsPath = PathHelper.GetFramePath(AppHelper.AppInfo.UserInfo.User.userId);
+            string settingsPath = PathHelper.GetFramePath(AppHelper.AppInfo.UserInfo.User?.userId);
 
             if(File.Exists(settingsPath))
             {

@@ -1,5 +1,3 @@
-using RALRITIA.Common.Config;
-
 namespace RALRITIA.UI.Window
 {
     partial class AccountInfoUserControl

@@ -1,4 +1,3 @@
-using RALRITIA.Common.Config;
 using System;
 using System.Windows.Forms;
 

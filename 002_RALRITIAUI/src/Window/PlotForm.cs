@@ -69,6 +69,11 @@ namespace RALRITIA.UI.Window
 
         public bool IsPreviewing { get; set; }
 
+        /// <summary>
+        /// 对话框打开期间打印成功的图框数, 每批中每个图框只计一次
+        /// </summary>
+        public int PrintedCount { get; private set; }
+
         public event DisplayPreviewEventHandler DisplayPreview;
 
         private void Init()
@@ -483,7 +488,7 @@ namespace RALRITIA.UI.Window
 
         void Printer_OnPrindEnd(object sender, PrintResultArg arg)
         {
-            if (arg.Result == PrintResult.Success)
+            if (arg.Result == PrintResultArg.Status.Success)
             {
                 Logger.Default.DebugFormat("Print Success.");
                 if(arg.Block != null)
@@ -499,8 +504,9 @@ namespace RALRITIA.UI.Window
 
             // _analyzedBlocks makes a block that reports success more than once in a batch be
             // analyzed and uploaded only once.
-            if (arg.Result == PrintResult.Success && arg.Block != null && !_analyzedBlocks.Contains(arg.Block))
+            if (arg.Result == PrintResultArg.Status.Success && arg.Block != null && !_analyzedBlocks.Contains(arg.Block))
             {
+                PrintedCount++;
                 AnalyzeFrameAndUpload(arg.Block);
                 _analyzedBlocks.Add(arg.Block);
             }

@@ -87,7 +87,7 @@ namespace RALRITIA.UI.Window
         }
 
         /// <summary>
-        /// Returns true when the drag was cancelled or a dialog ended it. Returns false after a
+        /// Returns true when the drag was cancelled or failed. Returns false after a
         /// frame is placed, which makes LoopLocateFrame start another placement.
         /// </summary>
         private bool LocateFrame(Frame selected, IUserInteraction userIter)
@@ -108,10 +108,9 @@ namespace RALRITIA.UI.Window
 
             switch (status)
             {
-                case JiggerStatus.Cancelled:
+                case JiggerStatus.Cancel:
                     break;
-                case JiggerStatus.DialogCancelled:
-                case JiggerStatus.DialogFinished:
+                case JiggerStatus.Error:
                     break;
                 default:
                     Logger.Default.DebugFormat("Frame position. LB:{0}; RT:{1}.", resultRect.LeftBottom, resultRect.RightTop);
@@ -201,7 +200,7 @@ namespace RALRITIA.UI.Window
         }
 
         /// <summary>
-        /// Keeps placing the selected frame until LocateFrame reports a cancel or a dialog end.
+        /// Keeps placing the selected frame until LocateFrame reports a cancel or an error.
         /// </summary>
         private void LoopLocateFrame(Frame selected)
         {

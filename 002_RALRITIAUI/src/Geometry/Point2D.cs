@@ -1,0 +1,9 @@
+namespace DormeLix.Presenter.Geometry
+{
+    /// <summary>
+    /// 二维点
+    /// </summary>
+    public class Point2D
+    {
+    }
+}
