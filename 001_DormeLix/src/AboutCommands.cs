@@ -20,12 +20,11 @@ namespace DormeLix
         {
             try
             {
-                // Only AutoCAD runtime exceptions are caught below. Failures of Process.Start,
-                // such as Win32Exception, propagate out of the command, though the finally block
-                // still records the click.
+                // A failure of Process.Start, such as a Win32Exception when no handler opens the
+                // link, ends in the manual join message.
                 Process.Start("https://shang.qq.com/wpa/qunwpa?idkey=YOUR_GROUP_IDKEY");
             }
-            catch (AcadException ex)
+            catch (System.Exception ex)
             {
                 ACadHelper.WriteInfoMessage("自动唤起QQ失败，请手工加群：{0}", "100000000");
                 new ExceptionAnalyticsItem(ex).UploadAsync();

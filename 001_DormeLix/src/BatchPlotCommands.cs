@@ -7,9 +7,9 @@ using NB.Common;
 using RALRITIA.UI.Analytics;
 using RALRITIA.UI.Window;
 using DormeLix.Operation;
-using DormeLix.Presenter.Entity;
+using RALRITIA.UI.Entity;
 using DormeLix.Presenter.Geometry;
-using DormeLix.Presenter.Interface;
+using RALRITIA.UI.Interface;
 using System;
 using System.Collections.Generic;
 using AcadException = Autodesk.AutoCAD.Runtime.Exception;
@@ -33,7 +33,7 @@ namespace DormeLix
         /// Filled by the DisplayPreview handler and consumed by NB_PLYL. Every access is taken
         /// under _locker.
         /// </summary>
-        List<DormeLix.Presenter.Interface.PlotRequest> _previewRequest = new List<Presenter.Interface.PlotRequest>();
+        List<RALRITIA.UI.Interface.PlotRequest> _previewRequest = new List<RALRITIA.UI.Interface.PlotRequest>();
         string _previewDevice = string.Empty;
         string _styleSheet = string.Empty;
         object _locker = new object();
@@ -335,7 +335,7 @@ namespace DormeLix
 
                     Frame selectedFrame = null;
                     Rectangle frameRect = null;
-                    Rotation frameRotation = Rotation.North;
+                    Rotation frameRotation = Rotation.Rotation0;
 
                     if (ExtractFrame(blkObj, tx, out selectedFrame, out frameRect, out frameRotation))
                     {
@@ -359,7 +359,7 @@ namespace DormeLix
         {
             selectedFrame = null;
             frameRect = null;
-            frameRotation = Rotation.North;
+            frameRotation = Rotation.Rotation0;
 
             if (!(ent is BlockReference))
             {

@@ -4,7 +4,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Colors;
 using DormeLix.Operation;
-using DormeLix.Presenter.Entity;
+using RALRITIA.UI.Entity;
 using RALRITIA.UI.Window;
 using DormeLix.Presenter.Geometry;
 using System.Windows.Forms;

@@ -76,11 +76,11 @@ namespace DormeLix
             return database.Cannoscale.Name;
         }
 
-        public static DormeLix.Presenter.Entity.Rotation GetNBRotation(this BlockReference blockRef)
+        public static RALRITIA.UI.Entity.Rotation GetNBRotation(this BlockReference blockRef)
         {
             // Snaps the radian rotation to the nearest quarter turn, 0 to 3; for example 1.5π
             // gives 3 and 2π gives 4, which wraps to 0.
-            return (DormeLix.Presenter.Entity.Rotation)((int)Math.Round(blockRef.Rotation / Math.PI * 2) % 4);
+            return (RALRITIA.UI.Entity.Rotation)((int)Math.Round(blockRef.Rotation / Math.PI * 2) % 4);
         }
     }
 }

@@ -21,23 +21,23 @@ namespace DormeLix
             var mainMenuTab = CreateNewRibbonTab(RALRITIA.UI.Properties.Resources.main_menu_name);
             var draftingPanel = CreateNewRibbonPanel(RALRITIA.UI.Properties.Resources.batch_plot);
 
-            var commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.NB_CRTF, RALRITIA.UI.Properties.Resources.insert_frame, CommandNames.GetCommandExecScript("NB_CRTF"));
+            var commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.MenuButton_InsertFrame, RALRITIA.UI.Properties.Resources.insert_frame, CommandNames.GetCommandExecScript("NB_CRTF"));
             draftingPanel.Source.Items.Add(commandButton);
             AddItem(commandButton.Id, commandButton);
 
-            commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.NB_ZNST, RALRITIA.UI.Properties.Resources.smart_insert_frame, CommandNames.GetCommandExecScript("NB_ZNST"), RALRITIA.UI.Properties.Resources.smart_insert_frame_description);
+            commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.MenuButton_SmartInsertFrame, RALRITIA.UI.Properties.Resources.smart_insert_frame, CommandNames.GetCommandExecScript("NB_ZNST"), RALRITIA.UI.Properties.Resources.smart_insert_frame_description);
             draftingPanel.Source.Items.Add(commandButton);
             AddItem(commandButton.Id, commandButton);
 
-            commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.NB_SZTMTH, RALRITIA.UI.Properties.Resources.set_frame_name, CommandNames.GetCommandExecScript("NB_SZTMTH"), RALRITIA.UI.Properties.Resources.set_frame_name_description);
+            commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.MenuButton_SetFrameName, RALRITIA.UI.Properties.Resources.set_frame_name, CommandNames.GetCommandExecScript("NB_SZTMTH"), RALRITIA.UI.Properties.Resources.set_frame_name_description);
             draftingPanel.Source.Items.Add(commandButton);
             AddItem(commandButton.Id, commandButton);
 
-            commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.NB_PLDY, RALRITIA.UI.Properties.Resources.batch_print, CommandNames.GetCommandExecScript("NB_PLDY"));
+            commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.MenuButton_BatchPrint, RALRITIA.UI.Properties.Resources.batch_print, CommandNames.GetCommandExecScript("NB_PLDY"));
             draftingPanel.Source.Items.Add(commandButton);
             AddItem(commandButton.Id, commandButton);
 
-            commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.NB_XZDY, RALRITIA.UI.Properties.Resources.select_print, CommandNames.GetCommandExecScript("NB_XZDY"));
+            commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.MenuButton_SelectPrint, RALRITIA.UI.Properties.Resources.select_print, CommandNames.GetCommandExecScript("NB_XZDY"));
             draftingPanel.Source.Items.Add(commandButton);
             AddItem(commandButton.Id, commandButton);
 
@@ -48,15 +48,15 @@ namespace DormeLix
 
             draftingPanel = CreateNewRibbonPanel(RALRITIA.UI.Properties.Resources.about);
 
-            commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.NB_SYJC, RALRITIA.UI.Properties.Resources.shiyongjiaochneg, CommandNames.GetCommandExecScript("NB_SYJC"));
+            commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.MenuButton_Feedback, RALRITIA.UI.Properties.Resources.shiyongjiaochneg, CommandNames.GetCommandExecScript("NB_SYJC"));
             draftingPanel.Source.Items.Add(commandButton);
             AddItem(commandButton.Id, commandButton);
 
-            commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.NB_JRQQQ, RALRITIA.UI.Properties.Resources.jiaruqqqun, CommandNames.GetCommandExecScript("NB_JRQQQ"));
+            commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.MenuButton_JoinQQGroup, RALRITIA.UI.Properties.Resources.jiaruqqqun, CommandNames.GetCommandExecScript("NB_JRQQQ"));
             draftingPanel.Source.Items.Add(commandButton);
             AddItem(commandButton.Id, commandButton);
 
-            commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.NB_FXCJ, RALRITIA.UI.Properties.Resources.share, CommandNames.GetCommandExecScript("NB_FXCJ"), RALRITIA.UI.Properties.Resources.share_description);
+            commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.MenuButton_Share, RALRITIA.UI.Properties.Resources.share, CommandNames.GetCommandExecScript("NB_FXCJ"), RALRITIA.UI.Properties.Resources.share_description);
             draftingPanel.Source.Items.Add(commandButton);
             AddItem(commandButton.Id, commandButton);
 

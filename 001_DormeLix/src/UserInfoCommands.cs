@@ -1,7 +1,6 @@
 using Autodesk.AutoCAD.Runtime;
 using NB.Common;
 using RALRITIA.UI.Analytics;
-using RALRITIA.UI.Model;
 using RALRITIA.UI.Window;
 using System;
 using AcadException = Autodesk.AutoCAD.Runtime.Exception;

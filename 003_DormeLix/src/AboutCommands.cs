@@ -5,7 +5,7 @@ namespace DormeLix
 {
     public class AboutCommands : CommandsBase
     {
-        [CommandMethod(CommandNames.About)]
+        [CommandMethod(CommandNames.CMD_About)]
         public virtual void About()
         {
             // Modal dialog; the using block disposes the form once it closes.

@@ -26,7 +26,7 @@ namespace DormeLix
         public BatchPlotCommands()
         {
         }
-        [CommandMethod(CommandNames.CrtF)]
+        [CommandMethod(CommandNames.CMD_InsertFrame)]
         /// <summary>
         /// 插入图框
         /// </summary>
@@ -58,7 +58,7 @@ namespace DormeLix
             }
         }
 
-        [CommandMethod(CommandNames.KXTMTH)]
+        [CommandMethod(CommandNames.CMD_SetFrameName)]
         public void SetFrameName()
         {
             if (!SessionManager.Instance.IsLogin)
@@ -74,14 +74,14 @@ namespace DormeLix
         /// The zoom runs first so every frame is on screen. The string is queued, so PLDYDHK runs
         /// after ZOOM All completes, not inside this call.
         /// </summary>
-        [CommandMethod(CommandNames.PLDY)]
+        [CommandMethod(CommandNames.CMD_BatchPrint)]
         public void BatchPrint()
         {
             // 先缩放到图框
-            Application.DocumentManager.MdiActiveDocument.SendStringToExecute($"{CommandNames.Zoom}\nA\n{CommandNames.PLDYDHK}\n", false, false, false);
+            Application.DocumentManager.MdiActiveDocument.SendStringToExecute($"{CommandNames.CMD_ZoomAll}{CommandNames.CMD_RunPrintDialog}\n", false, false, false);
         }
 
-        [CommandMethod(CommandNames.PLDYDHK)]
+        [CommandMethod(CommandNames.CMD_RunPrintDialog)]
         public void RunBatchPrintDialog()
         {
             if (!SessionManager.Instance.IsLogin)
@@ -128,7 +128,7 @@ namespace DormeLix
         string _styleSheet = string.Empty;
         object _locker = new object();
 
-        [CommandMethod(CommandNames.PLYL)]
+        [CommandMethod(CommandNames.CMD_BatchPreview)]
         public void BatchPreview()
         {
             if (!SessionManager.Instance.IsLogin)
@@ -176,7 +176,7 @@ namespace DormeLix
                 _styleSheet = e.StyleSheet;
             }
             // 发送预览命令
-            Application.DocumentManager.MdiActiveDocument.SendStringToExecute($"{CommandNames.PLYL}\n", false, false, false);
+            Application.DocumentManager.MdiActiveDocument.SendStringToExecute($"{CommandNames.CMD_BatchPreview}\n", false, false, false);
         }
 
         private void DisposePrintForm()
@@ -235,14 +235,14 @@ namespace DormeLix
             }
         }
         /// <summary>
-        /// For a non-block it returns false with a null frame and rectangle and ANGLE0. The insert
+        /// For a non-block it returns false with a null frame and rectangle and Rotation0. The insert
         /// point from IsFrameBlock is discarded.
         /// </summary>
         bool ExtractFrame(DBObject ent, Transaction tx, out Frame selectedFrame, out Rectangle frameRect, out Rotation frameRotation)
         {
             selectedFrame = null;
             frameRect = null;
-            frameRotation = Rotation.ANGLE0;
+            frameRotation = Rotation.Rotation0;
             if (!(ent is BlockReference))
             {
                 return false;

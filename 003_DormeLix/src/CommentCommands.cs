@@ -4,14 +4,11 @@ using Autodesk.AutoCAD.Runtime;
 using FrameworkPatch.Delegates;
 using NB.Common;
 using RALRITIA.UI;
-using RALRITIA.UI.Connection;
 using RALRITIA.UI.Entity;
 using RALRITIA.UI.Properties;
 using RALRITIA.UI.Window;
-using DormeLix.Comment.Dic;
 using DormeLix.Operation;
 using DormeLix.Presenter.Geometry;
-using DormeLix.Presenter.Operation;
 
 namespace DormeLix
 {
@@ -20,26 +17,26 @@ namespace DormeLix
     /// </summary>
     public class CommentCommands : CommandsBase
     {
-        [CommandMethod(CommandNames.Comment)]
+        [CommandMethod(CommandNames.CMD_InsertComment)]
         public void InsertComment()
         {
         }
 
-        [CommandMethod(CommandNames.Download)]
+        [CommandMethod(CommandNames.CMD_DownloadLastComment)]
         public void DownloadLastComment()
         {
         }
 
-        [CommandMethod(CommandNames.View)]
+        [CommandMethod(CommandNames.CMD_ShowPendingComments)]
         public void ShowPendingComments()
         {
         }
 
-        [CommandMethod(CommandNames.CheckView)]
+        [CommandMethod(CommandNames.CMD_ShowAllComments)]
         public void ShowAllComments()
         {
         }
-        [CommandMethod(CommandNames.Review)]
+        [CommandMethod(CommandNames.CMD_GenReviewForm)]
         public void GenReviewForm()
         {
         }

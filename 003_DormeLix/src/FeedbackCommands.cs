@@ -7,7 +7,7 @@ namespace DormeLix
     public class FeedbackCommands : CommandsBase
     {
         const string FEED_BACK_URL = "https://www.wjx.top/jq/SURVEY_ID.aspx";
-        [Autodesk.AutoCAD.Runtime.CommandMethod(CommandNames.Feedback)]
+        [Autodesk.AutoCAD.Runtime.CommandMethod(CommandNames.CMD_Feedback)]
         public virtual void Feedback()
         {
             // No login check, so the survey opens even when logged out.

@@ -2,10 +2,8 @@ using Autodesk.AutoCAD.Interop;
 using Autodesk.AutoCAD.Ribbon;
 using NB.Common;
 using RALRITIA.UI;
-using RALRITIA.UI.Connection;
 using RALRITIA.UI.Properties;
 using RALRITIA.UI.Window;
-using DormeLix.Presenter.Operation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -71,7 +69,7 @@ namespace DormeLix
             MainMenuTab = menuGroups.Item(0).Menus.Add(RALRITIA.UI.Properties.Resources.main_menu_name);
 
             // 登录项
-            AcadPopupMenuItem loginButton = MainMenuTab.AddMenuItem(MainMenuTab.Count + 1, RALRITIA.UI.Properties.Resources.login, CommandNames.GetCommandExecScript(CommandNames.Login));
+            AcadPopupMenuItem loginButton = MainMenuTab.AddMenuItem(MainMenuTab.Count + 1, RALRITIA.UI.Properties.Resources.login, CommandNames.GetCommandExecScript(CommandNames.CMD_Login));
             // Items are keyed by their label. The login/user-info swap and the enable toggles
             // depend on these ids.
             AddItem(CreateId(RALRITIA.UI.Properties.Resources.login, true), loginButton);
@@ -80,18 +78,18 @@ namespace DormeLix
                         AcadPopupMenuItem menuItemSeparator = MainMenuTab.AddSeparator(MainMenuTab.Count + 1);
             
                         // 插入图框
-                        AcadPopupMenuItem insertFrame = MainMenuTab.AddMenuItem(MainMenuTab.Count + 1, RALRITIA.UI.Properties.Resources.insert_frame, CommandNames.GetCommandExecScript(CommandNames.CrtF));
+                        AcadPopupMenuItem insertFrame = MainMenuTab.AddMenuItem(MainMenuTab.Count + 1, RALRITIA.UI.Properties.Resources.insert_frame, CommandNames.GetCommandExecScript(CommandNames.CMD_InsertFrame));
                         // Frame and plot items start disabled; OnLogin switches them on.
                         insertFrame.Enable = false;
                         AddItem(CreateId(RALRITIA.UI.Properties.Resources.insert_frame, true), insertFrame);
             
                         // 设置图框名称
-                        AcadPopupMenuItem setFrameName = MainMenuTab.AddMenuItem(MainMenuTab.Count + 1, RALRITIA.UI.Properties.Resources.set_frame_name, CommandNames.GetCommandExecScript(CommandNames.KXTMTH));
+                        AcadPopupMenuItem setFrameName = MainMenuTab.AddMenuItem(MainMenuTab.Count + 1, RALRITIA.UI.Properties.Resources.set_frame_name, CommandNames.GetCommandExecScript(CommandNames.CMD_SetFrameName));
                         setFrameName.Enable = false;
                         AddItem(CreateId(RALRITIA.UI.Properties.Resources.set_frame_name, true), setFrameName);
             
                         // 批量打印
-                        AcadPopupMenuItem batchPrint1 = MainMenuTab.AddMenuItem(MainMenuTab.Count + 1, RALRITIA.UI.Properties.Resources.batch_print, CommandNames.GetCommandExecScript(CommandNames.PLDY));
+                        AcadPopupMenuItem batchPrint1 = MainMenuTab.AddMenuItem(MainMenuTab.Count + 1, RALRITIA.UI.Properties.Resources.batch_print, CommandNames.GetCommandExecScript(CommandNames.CMD_BatchPrint));
                         batchPrint1.Enable = false;
                         AddItem(CreateId(RALRITIA.UI.Properties.Resources.batch_print, true), batchPrint1);
             
@@ -99,11 +97,11 @@ namespace DormeLix
                         AcadPopupMenuItem menuItemSeparator2 = MainMenuTab.AddSeparator(MainMenuTab.Count + 1);
             
                         // 关于
-                        AcadPopupMenuItem about = MainMenuTab.AddMenuItem(MainMenuTab.Count + 1, RALRITIA.UI.Properties.Resources.about, CommandNames.GetCommandExecScript(CommandNames.About));
+                        AcadPopupMenuItem about = MainMenuTab.AddMenuItem(MainMenuTab.Count + 1, RALRITIA.UI.Properties.Resources.about, CommandNames.GetCommandExecScript(CommandNames.CMD_About));
                         AddItem(CreateId(RALRITIA.UI.Properties.Resources.about, true), about);
             
                         // 反馈
-                        AcadPopupMenuItem feedback = MainMenuTab.AddMenuItem(MainMenuTab.Count + 1, RALRITIA.UI.Properties.Resources.feedback, CommandNames.GetCommandExecScript(CommandNames.Feedback));
+                        AcadPopupMenuItem feedback = MainMenuTab.AddMenuItem(MainMenuTab.Count + 1, RALRITIA.UI.Properties.Resources.feedback, CommandNames.GetCommandExecScript(CommandNames.CMD_Feedback));
                         AddItem(CreateId(RALRITIA.UI.Properties.Resources.feedback, true), feedback);
             
                         // 添加到菜单上
@@ -146,7 +144,7 @@ namespace DormeLix
             }
             // The new item goes in at the login item's index, pushing login down one. Deleting
             // login then leaves user info in its place, and the dictionary is updated to match.
-            AcadPopupMenuItem userInfoForm = MainMenuTab.AddMenuItem(loginButton.Index, RALRITIA.UI.Properties.Resources.user_info, CommandNames.GetCommandExecScript(CommandNames.YHXX));
+            AcadPopupMenuItem userInfoForm = MainMenuTab.AddMenuItem(loginButton.Index, RALRITIA.UI.Properties.Resources.user_info, CommandNames.GetCommandExecScript(CommandNames.CMD_UserInfo));
             loginButton.Delete();
             RemoveItem(CreateId(RALRITIA.UI.Properties.Resources.login, true));
             AddItem(CreateId(RALRITIA.UI.Properties.Resources.user_info, true), userInfoForm);
@@ -176,7 +174,7 @@ namespace DormeLix
             }
             // Mirror of OnLogin: login returns at the user-info position, and the ids are swapped
             // back.
-            AcadPopupMenuItem loginButton = MainMenuTab.AddMenuItem(userInfoForm.Index, RALRITIA.UI.Properties.Resources.login, CommandNames.GetCommandExecScript(CommandNames.Login));
+            AcadPopupMenuItem loginButton = MainMenuTab.AddMenuItem(userInfoForm.Index, RALRITIA.UI.Properties.Resources.login, CommandNames.GetCommandExecScript(CommandNames.CMD_Login));
             userInfoForm.Delete();
             RemoveItem(CreateId(RALRITIA.UI.Properties.Resources.user_info, true));
             AddItem(CreateId(RALRITIA.UI.Properties.Resources.login, true), loginButton);

@@ -10,7 +10,7 @@ namespace DormeLix
         /// Calls Login only when not yet logged in. Reports one of three results: already logged
         /// in, success, or failure.
         /// </summary>
-        [Autodesk.AutoCAD.Runtime.CommandMethodAttribute(CommandNames.Login)]
+        [Autodesk.AutoCAD.Runtime.CommandMethodAttribute(CommandNames.CMD_Login)]
         public void Login()
         {
             if (!SessionManager.Instance.IsLogin)
@@ -31,7 +31,7 @@ namespace DormeLix
         /// Logs out only an active session; otherwise it just reports that the user is already
         /// logged out.
         /// </summary>
-        [Autodesk.AutoCAD.Runtime.CommandMethodAttribute(CommandNames.Logout)]
+        [Autodesk.AutoCAD.Runtime.CommandMethodAttribute(CommandNames.CMD_Logout)]
         public void Logout()
         {
             if (SessionManager.Instance.IsLogin)
@@ -42,6 +42,24 @@ namespace DormeLix
             }
             ACadHelper.WriteInfoMessage(RALRITIA.UI.Properties.Resources.logged_out);
             return;
+        }
+
+        /// <summary>
+        /// 用户信息：未登录时提示登录；窗体的注销按钮经CommandExcute执行注销命令
+        /// </summary>
+        [Autodesk.AutoCAD.Runtime.CommandMethodAttribute(CommandNames.CMD_UserInfo)]
+        public void UserInfo()
+        {
+            if (!SessionManager.Instance.IsLogin)
+            {
+                ACadHelper.WriteInfoMessage(RALRITIA.UI.Properties.Resources.please_login_first);
+                return;
+            }
+            using (UserInfoForm form = new UserInfoForm())
+            {
+                form.CommandExcute += UserInfoForm_CommandExcute;
+                form.ShowDialog();
+            }
         }
 
         private void UserInfoForm_CommandExcute(object sender, CommandEventArgs e)

@@ -11,7 +11,6 @@ using System.Windows.Forms;
 
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 using Common = RALRITIA.Common;
-using Geti = DormeLix.Geometry;
 using Presenter = DormeLix.Presenter;
 using Operation = DormeLix.Operation;
 
@@ -23,11 +22,11 @@ namespace DormeLix.MainMenu
     {
         private static NBContextMenu _instance = null;
 
-        private Presenter.Entity.FrameCollection _frames;
-        private Presenter.Entity.Frame _selectedFrame;
+        private RALRITIA.UI.Entity.FrameCollection _frames;
+        private RALRITIA.UI.Entity.Frame _selectedFrame;
         private Presenter.Geometry.Point3D _framePosition;
         private Presenter.Geometry.Rectangle _frameRect;
-        private Presenter.Entity.Rotation _frameRotation;
+        private RALRITIA.UI.Entity.Rotation _frameRotation;
 
         ObjectId _selectedID;
 
@@ -53,7 +52,7 @@ namespace DormeLix.MainMenu
 
         public void Initialize()
         {
-            _frames = Presenter.Entity.FrameCollection.Instance;
+            _frames = RALRITIA.UI.Entity.FrameCollection.Instance;
             var contextMenu = new Autodesk.AutoCAD.Windows.ContextMenuExtension { Title = RALRITIA.UI.Properties.Resources.main_menu_name };
             {
                 var screenflod = new Autodesk.AutoCAD.Windows.MenuItem(RALRITIA.UI.Properties.Resources.selectNameAndSize);

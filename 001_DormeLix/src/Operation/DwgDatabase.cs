@@ -7,7 +7,7 @@ namespace DormeLix.Operation
     using System.Linq;
     using AC = Autodesk.AutoCAD.DatabaseServices;
     using Geo = Presenter.Geometry;
-    using NBEntity = Presenter.Entity;
+    using NBEntity = RALRITIA.UI.Entity;
     using US=RALRITIA.UI.Analytics;
 
     /// <summary>
@@ -15,7 +15,7 @@ namespace DormeLix.Operation
     /// no-argument constructor scans the whole drawing for frames, and the array constructor scans
     /// only the given object ids.
     /// </summary>
-    internal class DwgDatabase:Presenter.Interface.IDatabase
+    internal class DwgDatabase:RALRITIA.UI.Interface.IDatabase
     {
         /// <summary>
         /// Null when the instance is built with the no-argument constructor. Frame extraction then
@@ -158,7 +158,7 @@ namespace DormeLix.Operation
                                 var entity = ent as AC.Entity;
                                 if (entity.Visible)
                                 {
-                                    if (entity.TryGetText(out string tt, out Autodesk.AutoCAD.Geometry.Point3d tp1, out Autodesk.AutoCAD.Geometry.Point3d tp2))
+                                    if (TCHHelper.TryGetText(entity, out string tt, out Autodesk.AutoCAD.Geometry.Point3d tp1, out Autodesk.AutoCAD.Geometry.Point3d tp2))
                                     {
                                         extents = entity.TryGetExtent(tr);
                                         position = tp1;
@@ -218,6 +218,8 @@ namespace DormeLix.Operation
 
             return ret;
         }
+
+        public IEnumerable<NBEntity.TextData> SelectTexts(Geo.Point3D leftBottom, Geo.Point3D rightTop) => SelectTextsInView(leftBottom, rightTop);
 
         /// <summary>
         /// Returns the plot style sheets that match the drawing's style mode: .ctb files when
@@ -295,9 +297,9 @@ namespace DormeLix.Operation
         public IEnumerable<NBEntity.FrameBlock> ExtractFrameBlocks(NBEntity.FrameCollection frameCollection, NBEntity.FrameReadProgress frameReadProgress)
         {
             IEnumerable<NBEntity.FrameBlock> res = null;
-            if (Operation.ACadHelper.NeedInvoke)
+            if (ACadHelper.NeedInvoke)
             {
-                Operation.ACadHelper.Invoke(() =>
+                ACadHelper.Invoke(() =>
                 {
                     res = this.InternalExtractFrameBlocks(frameCollection, frameReadProgress);
                 });
@@ -309,6 +311,8 @@ namespace DormeLix.Operation
 
             return res;
         }
+
+        public IEnumerable<NBEntity.FrameBlock> ExtractFrameBlocks(NBEntity.FrameCollection frameCollection) => ExtractFrameBlocks(frameCollection, null);
 
         /// <summary>
         /// A block counts as a frame only if its extension dictionary has an NB_FRAME entry and its
@@ -906,7 +910,7 @@ namespace DormeLix.Operation
         /// Wraps the editor's user-interaction scope for the given control, so the control can hand
         /// focus to the drawing during a pick.
         /// </summary>
-        public Presenter.Interface.IUserInteraction CreateUserInteraction(System.Windows.Forms.Control control)
+        public RALRITIA.UI.Interface.IUserInteraction CreateUserInteraction(System.Windows.Forms.Control control)
         {
             return new UserInteraction(Application.DocumentManager.MdiActiveDocument.Editor.StartUserInteraction(control));
         }
@@ -1087,9 +1091,11 @@ namespace DormeLix.Operation
                 }
             }
             
-            return new NBEntity.FrameBlock(position, Math.Max(a, a2), Math.Min(a2, a), rotation, scale, blockRef.ObjectId.Handle.Value)
+            return new NBEntity.FrameBlock(position, Math.Max(a, a2), Math.Min(a2, a), rotation, blockRef.ObjectId.Handle.Value)
             {
-                Frame = frame
+                Frame = frame,
+                Scale = scale,
+                Bounds = frameRect
             };
         }
 
@@ -1111,10 +1117,9 @@ namespace DormeLix.Operation
         }
 
         /// <summary>
-        /// Finds the frame whose ID equals the first text value that parses as a decimal. A
-        /// non-numeric value throws from decimal.Parse inside the lookup.
+        /// Finds the frame whose ID equals the first text value of the marker.
         /// </summary>
-        private static NBEntity.Frame FindFrame(AC.ObjectId frameMarker, Presenter.Entity.FrameCollection frameCollection, AC.Transaction tr)
+        private static NBEntity.Frame FindFrame(AC.ObjectId frameMarker, RALRITIA.UI.Entity.FrameCollection frameCollection, AC.Transaction tr)
         {
             using (AC.Xrecord xRecord = tr.GetObject(frameMarker, AC.OpenMode.ForRead) as AC.Xrecord)
             {
@@ -1126,7 +1131,7 @@ namespace DormeLix.Operation
                         AC.TypedValue value = iter.Current;
                         if (value.TypeCode == (int)AC.DxfCode.Text)
                         {
-                            var frame = frameCollection.FirstOrDefault((f) => { return f.ID == decimal.Parse((string)value.Value); });
+                            var frame = frameCollection.FirstOrDefault((f) => { return f.ID == (string)value.Value; });
                             if (frame != null)
                                 return frame;
                         }
@@ -1196,7 +1201,7 @@ namespace DormeLix.Operation
                             var entity = ent as AC.Entity;
                             if(entity.Visible)
                             {
-                                if (entity.TryGetText(out string tt, out Autodesk.AutoCAD.Geometry.Point3d tp1, out Autodesk.AutoCAD.Geometry.Point3d tp2))
+                                if (TCHHelper.TryGetText(entity, out string tt, out Autodesk.AutoCAD.Geometry.Point3d tp1, out Autodesk.AutoCAD.Geometry.Point3d tp2))
                                 {
                                     extents = entity.TryGetExtent(trans);
                                     txPosition = tp1;

@@ -14,7 +14,7 @@ namespace DormeLix.Operation
     using NB.Common;
     using RALRITIA.UI.Analytics;
 
-    using DormeLix.Presenter.Entity;
+    using RALRITIA.UI.Entity;
     using DormeLix.Presenter.Geometry;
 
     /// <summary>
@@ -394,18 +394,18 @@ namespace DormeLix.Operation
             PresenterGeo.Point3D scalePt = new PresenterGeo.Point3D(localPt.X * scaleFactor.X, localPt.Y * scaleFactor.Y, localPt.Z * scaleFactor.Z);
             Point3D ret = scalePt + blockPos;
 
-            if (rotation == Rotation.Rotate90)
+            if (rotation == Rotation.Rotation90)
             {
                 // A 90-degree turn maps (x, y) to (-y, x). With the block at (100,0) and the
                 // scaled point (10,0), the result is (100,10). Z takes the scaled local Z without
                 // adding the block's Z.
                 ret = new Point3D(blockPos.X - scalePt.Y, blockPos.Y + scalePt.X, scalePt.Z);
             }
-            else if (rotation == Rotation.Rotate270)
+            else if (rotation == Rotation.Rotation270)
             {
                 ret = new Point3D(blockPos.X + scalePt.Y, blockPos.Y - scalePt.X, scalePt.Z);
             }
-            else if (rotation == Rotation.Rotate180)
+            else if (rotation == Rotation.Rotation180)
             {
                 ret = new Point3D(blockPos.X - scalePt.X, blockPos.Y - scalePt.Y, scalePt.Z);
             }

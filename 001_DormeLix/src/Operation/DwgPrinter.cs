@@ -8,9 +8,9 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Threading;
-using DormeLix.Presenter.Entity;
+using RALRITIA.UI.Entity;
 using DormeLix.Presenter.Geometry;
-using DormeLix.Presenter.Interface;
+using RALRITIA.UI.Interface;
 using RALRITIA.UI.Analytics;
 using RALRITIA.UI.Properties;
 using NB.Common;
@@ -54,11 +54,11 @@ namespace DormeLix.Operation {
                 // The engine's "eNoFileName" message is replaced with a readable file-name error;
                 // every other message is passed through unchanged.
                 if(ex.Message== "eNoFileName") {
-                    OnPrindEnd?.Invoke(this, new PrintResultArg(frameBlock, PrintResultArg.Status.Faile) {
+                    OnPrindEnd?.Invoke(this, new PrintResultArg(frameBlock, PrintResultArg.Status.Fail) {
                         ErrorMsg = "非法的文件名"
                     });
                 }else {
-                    OnPrindEnd?.Invoke(this, new PrintResultArg(frameBlock, PrintResultArg.Status.Faile) {
+                    OnPrindEnd?.Invoke(this, new PrintResultArg(frameBlock, PrintResultArg.Status.Fail) {
                         ErrorMsg = ex.Message
                     });
                 }
@@ -86,14 +86,14 @@ namespace DormeLix.Operation {
                 ACadHelper.WriteInfoMessage(ex.Message);
                 Logger.Default.ErrorFormat("Fail to plot,{0}", ex);
                 new ExceptionAnalyticsItem(ex).UploadAsync();
-                OnPrindEnd?.Invoke(this, new PrintResultArg(ex.Block, PrintResultArg.Status.Faile) {
+                OnPrindEnd?.Invoke(this, new PrintResultArg(ex.Block, PrintResultArg.Status.Fail) {
                     ErrorMsg = ex.Message,
                 });
             }catch(Exception e) {
                 ACadHelper.WriteInfoMessage(e.Message);
                 Logger.Default.ErrorFormat("Fail to plot,{0}", e);
                 new ExceptionAnalyticsItem(e).UploadAsync();
-                OnPrindEnd?.Invoke(this, new PrintResultArg(null, PrintResultArg.Status.Faile) { ErrorMsg=e.Message} );
+                OnPrindEnd?.Invoke(this, new PrintResultArg(null, PrintResultArg.Status.Fail) { ErrorMsg=e.Message} );
             }finally {
                 if(backupPlot != null) {
                     SetBackgroundPlot(backupPlot.Value);
@@ -114,14 +114,14 @@ namespace DormeLix.Operation {
                 ACadHelper.WriteInfoMessage(ex.Message);
                 Logger.Default.ErrorFormat("Fail to plot,{0}", ex);
                 new ExceptionAnalyticsItem(ex).UploadAsync();
-                OnPrindEnd?.Invoke(this, new PrintResultArg(ex.Block, PrintResultArg.Status.Faile) { 
+                OnPrindEnd?.Invoke(this, new PrintResultArg(ex.Block, PrintResultArg.Status.Fail) { 
                     ErrorMsg=ex.Message
                 });
             }catch(Exception e) {
                 ACadHelper.WriteInfoMessage(e.Message);
                 Logger.Default.ErrorFormat("Fail to plot,{0}",e);
                 new ExceptionAnalyticsItem(e).UploadAsync();
-                OnPrindEnd?.Invoke(this, new PrintResultArg(null, PrintResultArg.Status.Faile) { 
+                OnPrindEnd?.Invoke(this, new PrintResultArg(null, PrintResultArg.Status.Fail) { 
                     ErrorMsg=e.Message
                 });
             }
@@ -285,13 +285,13 @@ namespace DormeLix.Operation {
         /// </summary>
         private PlotRotation GetPlotRotation(Rotation rotation) {
             switch(rotation) {
-                case Rotation.Rotate0:
+                case Rotation.Rotation0:
                     return PlotRotation.Degrees090;
-                case Rotation.Rotate90:
+                case Rotation.Rotation90:
                     return PlotRotation.Degrees180;
-                case Rotation.Rotate180:
+                case Rotation.Rotation180:
                     return PlotRotation.Degrees270;
-                case Rotation.Rotate270:
+                case Rotation.Rotation270:
                     return PlotRotation.Degrees000;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -428,7 +428,7 @@ namespace DormeLix.Operation {
         /// </summary>
         private Rectangle ComputePlotRegion(FrameBlock frameBlock) {
             switch(frameBlock.Rot) {
-                case Rotation.Rotate0:
+                case Rotation.Rotation0:
                     return new Rectangle() {
                         LeftBottom = frameBlock.Position,
                         RightTop = new Point3D() {
@@ -437,7 +437,7 @@ namespace DormeLix.Operation {
                             Z = frameBlock.Position.Z,
                         }
                     };
-                case Rotation.Rotate90:
+                case Rotation.Rotation90:
                     return new Rectangle() {
                         LeftBottom = new Point3D() {
                             X = frameBlock.Position.X - frameBlock.Height,
@@ -450,7 +450,7 @@ namespace DormeLix.Operation {
                             Z = frameBlock.Position.Z
                         }
                     };
-                case Rotation.Rotate180:
+                case Rotation.Rotation180:
                     return new Rectangle() {
                         LeftBottom = new Point3D() {
                             X = frameBlock.Position.X - frameBlock.Width,
@@ -459,7 +459,7 @@ namespace DormeLix.Operation {
                         },
                         RightTop = frameBlock.Position
                     };
-                case Rotation.Rotate270:
+                case Rotation.Rotation270:
                     return new Rectangle() {
                         LeftBottom = new Point3D() {
                             X = frameBlock.Position.X,
@@ -651,18 +651,18 @@ namespace DormeLix.Operation {
                             }catch(Autodesk.AutoCAD.Runtime.Exception ex) {
                                 var err = ex.ErrorStatus;
                                 if(err == ErrorStatus.FileNameIsInvalid) {
-                                    OnPrindEnd?.Invoke(this, new PrintResultArg(item.FrameBlock, PrintResultArg.Status.Faile) {
+                                    OnPrindEnd?.Invoke(this, new PrintResultArg(item.FrameBlock, PrintResultArg.Status.Fail) {
                                         ErrorMsg = "非法的文件名"
                                     });
                                 }else if(err == ErrorStatus.OperationCanceled || err == ErrorStatus.OperationStopped) {
                                     // Cancel and stop are reported as failures, and plotCancel
                                     // then also skips every remaining request.
-                                    OnPrindEnd?.Invoke(this, new PrintResultArg(item.FrameBlock, PrintResultArg.Status.Faile) {
+                                    OnPrindEnd?.Invoke(this, new PrintResultArg(item.FrameBlock, PrintResultArg.Status.Fail) {
                                         ErrorMsg = "被取消"
                                     });
                                     plotCancel = true;
                                 }else {
-                                    OnPrindEnd?.Invoke(this, new PrintResultArg(item.FrameBlock, PrintResultArg.Status.Faile) {
+                                    OnPrindEnd?.Invoke(this, new PrintResultArg(item.FrameBlock, PrintResultArg.Status.Fail) {
                                         ErrorMsg = ex.Message
                                     });
                                 }
@@ -670,7 +670,7 @@ namespace DormeLix.Operation {
                                 ACadHelper.WriteInfoMessage(e.Message);
                                 Logger.Default.ErrorFormat($"Fail to plot: {outPath}", e);
                                 new ExceptionAnalyticsItem(e).UploadAsync();
-                                OnPrindEnd?.Invoke(this, new PrintResultArg(item.FrameBlock, PrintResultArg.Status.Faile) {
+                                OnPrindEnd?.Invoke(this, new PrintResultArg(item.FrameBlock, PrintResultArg.Status.Fail) {
                                     ErrorMsg = e.Message
                                 });
                             }finally {

@@ -1,14 +1,9 @@
 using DormeLix.Operation;
-using DormeLix.Presenter.Entity;
+using RALRITIA.UI.Entity;
 using DormeLix.Presenter.Geometry;
-using DormeLix.Presenter.Interface;
-using DormeLix.Service;
+using RALRITIA.UI.Interface;
 using RALRITIA;
 using RALRITIA.Common;
-using RALRITIA.Common.Analytics;
-using RALRITIA.Common.Config;
-using RALRITIA.Common.Extract;
-using RALRITIA.Common.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +15,6 @@ using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 using Point2d = Autodesk.AutoCAD.Geometry.Point2d;
 using Point3d = Autodesk.AutoCAD.Geometry.Point3d;
 using RALRITIA.UI.Analytics;
-using DormeLix.Entity;
 
 namespace DormeLix.Operation
 {
@@ -53,7 +47,7 @@ namespace DormeLix.Operation
             {
                 Logger.Default.ErrorFormat("Fail to analyze frame: {0}", ex);
                 new ExceptionAnalyticsItem(ex, "", false).UploadAsync();
-                return new FrameAnalysisData() { Result = FrameAnalysisData.AnalysisResult.Error, ErrorMsg = ex.Message };
+                return new FrameAnalysisData() { Result = FrameAnalysisData.AnalysisResult.Fail, ErrorMsg = ex.Message };
             }            
         }
 

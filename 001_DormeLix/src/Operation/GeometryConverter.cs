@@ -1,7 +1,7 @@
 using System;
 using PresenterGeo = DormeLix.Presenter.Geometry;
 using AcGeo = Autodesk.AutoCAD.Geometry;
-using DormeLix.Presenter.Entity;
+using RALRITIA.UI.Entity;
 
 namespace DormeLix.Operation
 {
@@ -40,22 +40,22 @@ namespace DormeLix.Operation
             // the origin here. Any rotation other than the four listed throws.
             switch (rotation)
             {
-                case Rotation.None:
+                case Rotation.Rotation0:
                     return new PresenterGeo.Point3D(
                         origin.X + local.X,
                         origin.Y + local.Y,
                         origin.Z + local.Z);
-                case Rotation.Rotate90:
+                case Rotation.Rotation90:
                     return new PresenterGeo.Point3D(
                         origin.X - local.Y,
                         origin.Y + local.X,
                         origin.Z + local.Z);
-                case Rotation.Rotate180:
+                case Rotation.Rotation180:
                     return new PresenterGeo.Point3D(
                         origin.X - local.X,
                         origin.Y - local.Y,
                         origin.Z + local.Z);
-                case Rotation.Rotate270:
+                case Rotation.Rotation270:
                     return new PresenterGeo.Point3D(
                         origin.X + local.Y,
                         origin.Y - local.X,
@@ -74,7 +74,7 @@ namespace DormeLix.Operation
         public static PresenterGeo.Point3D WCSToLocal(this PresenterGeo.Point3D pt, PresenterGeo.Point3D origin)
         {
             // Only the translation is undone. Rotation is not reversed, so this inverts LocalToWCS
-            // only for Rotation.None.
+            // only for Rotation.Rotation0.
             return new PresenterGeo.Point3D(
                 pt.X - origin.X,
                 pt.Y - origin.Y,

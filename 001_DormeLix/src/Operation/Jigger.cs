@@ -11,7 +11,7 @@ using Autodesk.AutoCAD.Colors;
 
 using RALRITIA.Common;
 using DormeLix.Presenter.Geometry;
-using DormeLix.Presenter.Entity;
+using RALRITIA.UI.Entity;
 
 namespace DormeLix.Operation
 {
@@ -19,7 +19,7 @@ namespace DormeLix.Operation
 	/// Places sheet frames: drags a fixed-size rectangle or a free window, then turns a dragged
 	/// frame into a block reference on its own layer.
 	/// </summary>
-	public class Jigger : DormeLix.Presenter.Interface.IJigger
+	public class Jigger : RALRITIA.UI.Interface.IJigger
 	{
 		private const string LAYER_NAME = "nb-plugin";
 		private const string FRAME_MARKER = "NB_FRAME";
@@ -46,7 +46,7 @@ namespace DormeLix.Operation
 		/// <param name="scale">图幅比例</param>
 		/// <param name="frame">图幅信息</param>
 		/// <param name="rect">实际区域</param>
-		public Presenter.Interface.JiggerStatus DragRectangle(Point3D startPt, double width, double height, Presenter.Entity.Rotation rotation, double scale, Frame frame, out Presenter.Geometry.Rectangle rect)
+		public RALRITIA.UI.Interface.JiggerStatus DragRectangle(Point3D startPt, double width, double height, RALRITIA.UI.Entity.Rotation rotation, double scale, Frame frame, out Presenter.Geometry.Rectangle rect)
 		{
 			rect = null;
 
@@ -59,7 +59,7 @@ namespace DormeLix.Operation
 			double h = height;
 
 			//旋转
-			if (rotation == Presenter.Entity.Rotation.R90 || rotation == Presenter.Entity.Rotation.R270)
+			if (rotation == RALRITIA.UI.Entity.Rotation.Rotation90 || rotation == RALRITIA.UI.Entity.Rotation.Rotation270)
 			{
 				w = height;
 				h = width;
@@ -91,7 +91,7 @@ namespace DormeLix.Operation
 
                                     // The extents are only a fallback for when the jig entity is
                                     // not a polyline.
-                                    Extents3d extent = (Extents3d)((DBObject)rectJiger.Rect).TryGetExtent(tr);
+                                    Extents3d extent = (Extents3d)rectJiger.Rect.TryGetExtent(tr);
 
 									//绘外框和三键
 									AppendMyFrame(bt, ms, layerID,
@@ -120,16 +120,16 @@ namespace DormeLix.Operation
 						}
 					}
 
-					return Presenter.Interface.JiggerStatus.Success;
+					return RALRITIA.UI.Interface.JiggerStatus.Finish;
 				}
 				else if (ret.Status == PromptStatus.Cancel)
 				{
-					return Presenter.Interface.JiggerStatus.Cancel;
+					return RALRITIA.UI.Interface.JiggerStatus.Cancel;
 				}
 
 				// Any status other than OK or Cancel is logged and reported as an error.
 				Logger.Default.ErrorFormat("Jigger status: {0}", ret.Status);
-				return Presenter.Interface.JiggerStatus.Error;
+				return RALRITIA.UI.Interface.JiggerStatus.Error;
 			}
 			finally
 			{
@@ -169,7 +169,7 @@ namespace DormeLix.Operation
                 {
                     // Read inside a transaction only because TryGetExtent needs one; nothing is
                     // written and no commit is made.
-                    Extents3d extent = (Extents3d)((DBObject)rectJiger.Rect).TryGetExtent(tr);
+                    Extents3d extent = (Extents3d)rectJiger.Rect.TryGetExtent(tr);
 
                     rect = ToNBRect(tr, rectJiger.Rect, new Presenter.Geometry.Rectangle()
                     {
@@ -193,7 +193,7 @@ namespace DormeLix.Operation
         /// <summary>
         /// 绘图幅
         /// </summary>
-        public static void AppendMyFrame(BlockTable blockTable, BlockTableRecord btr, ObjectId layerID, Entity rectEntity, Presenter.Geometry.Rectangle bounds, Frame frame, double width, double height, Presenter.Entity.Rotation rotation, double scale, Transaction tr, out Presenter.Geometry.Rectangle rect)
+        public static void AppendMyFrame(BlockTable blockTable, BlockTableRecord btr, ObjectId layerID, Entity rectEntity, Presenter.Geometry.Rectangle bounds, Frame frame, double width, double height, RALRITIA.UI.Entity.Rotation rotation, double scale, Transaction tr, out Presenter.Geometry.Rectangle rect)
 		{
 			//创建块定义对象
 			BlockTableRecord newBlock = new BlockTableRecord();
@@ -246,7 +246,7 @@ namespace DormeLix.Operation
             rect = ToNBRect(tr, rectEntity, bounds);
         }
 
-        private static Point3d ComputeBlockPosition(Transaction tr, Entity rectEntity, Presenter.Geometry.Rectangle bounds, DormeLix.Presenter.Entity.Rotation rotation)
+        private static Point3d ComputeBlockPosition(Transaction tr, Entity rectEntity, Presenter.Geometry.Rectangle bounds, RALRITIA.UI.Entity.Rotation rotation)
         {
             //优先使用Polyline，否则从设置中猜
             Polyline polyline = rectEntity as Polyline;
@@ -261,16 +261,16 @@ namespace DormeLix.Operation
             // Without a polyline, the corner is taken from the axis-aligned bounds instead.
             switch (rotation)
             {
-                case DormeLix.Presenter.Entity.Rotation.R0:
+                case RALRITIA.UI.Entity.Rotation.Rotation0:
                     //左下角
                     return bounds.LeftBottom.ToACPoint();
-                case DormeLix.Presenter.Entity.Rotation.R90:
+                case RALRITIA.UI.Entity.Rotation.Rotation90:
                     //右下角
                     return new Point3d(bounds.RightTop.X, bounds.LeftBottom.Y, 0);
-                case DormeLix.Presenter.Entity.Rotation.R180:
+                case RALRITIA.UI.Entity.Rotation.Rotation180:
                     //右上角
                     return bounds.RightTop.ToACPoint();
-                case DormeLix.Presenter.Entity.Rotation.R270:
+                case RALRITIA.UI.Entity.Rotation.Rotation270:
                     //左上角
                     return new Point3d(bounds.LeftBottom.X, bounds.RightTop.Y, 0);
                 default:
@@ -414,7 +414,7 @@ namespace DormeLix.Operation
 		/// <summary>
 		/// 添加图幅参数: 只写入ID和比例尺
 		/// </summary>
-		private static void AddFrameMarker(decimal frameID, double scale, Entity entity, Transaction tr)
+		private static void AddFrameMarker(string frameID, double scale, Entity entity, Transaction tr)
 		{
 			// Both values are stored as text, so readers must parse them back; the scale text
 			// follows the current culture's number format.

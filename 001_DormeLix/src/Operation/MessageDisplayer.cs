@@ -1,5 +1,5 @@
 using System;
-using DormeLix.Presenter.Interface;
+using RALRITIA.UI.Interface;
 using Autodesk.AutoCAD.ApplicationServices;
 
 namespace DormeLix.Operation

@@ -4,7 +4,7 @@ using System.Linq;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
-using DormeLix.Presenter.Entity;
+using RALRITIA.UI.Entity;
 using DormeLix.Presenter.Geometry;
 using System.Windows.Forms;
 using DormeLix.Presenter;
@@ -203,7 +203,7 @@ namespace DormeLix.Operation
             Frame frame;
             double length;
             Point3D point;
-            DormeLix.Presenter.Entity.Rotation rotation;
+            RALRITIA.UI.Entity.Rotation rotation;
             Rectangle defaultRect;
             // Only blocks recognised as frames get rectangles; the title and number areas come
             // from the frame definition, the default rectangle and the rotation.
@@ -270,7 +270,7 @@ namespace DormeLix.Operation
             Frame frame;
             double length;
             Point3D point;
-            DormeLix.Presenter.Entity.Rotation rotation;
+            RALRITIA.UI.Entity.Rotation rotation;
             Rectangle defaultRect;
             bool isFrame = DwgDatabase.IsFrameBlock(blockRef, FrameCollection.Instance, trans, out frame, out length, out point, out rotation, out defaultRect);
             if (isFrame)

@@ -5,9 +5,9 @@ using Autodesk.AutoCAD.Geometry;
 using FrameworkPatch.Linq;
 using RALRITIA.Common;
 using RALRITIA.UI.Analytics;
-using DormeLix.Presenter.Entity;
+using RALRITIA.UI.Entity;
 using DormeLix.Presenter.Geometry;
-using DormeLix.Presenter.Interface;
+using RALRITIA.UI.Interface;
 using System;
 using System.Collections.Generic;
 using wf = System.Windows.Forms;
@@ -16,9 +16,9 @@ namespace DormeLix.Operation
 {
     public class SmartFrame : ISmartFrame
     {
-        public SortedList<decimal, int> SmartInsertFrame(FrameReadProgress onFrameReadProgress)
+        public SortedList<string, int> SmartInsertFrame(FrameReadProgress onFrameReadProgress)
         {
-            SortedList<decimal, int> res = null;
+            SortedList<string, int> res = null;
             // Drawing access must run on the AutoCAD thread. When called from another thread, the
             // work is marshalled there and the result is captured through the closure.
             if (ACadHelper.NeedInvoke)
@@ -35,14 +35,14 @@ namespace DormeLix.Operation
             return res;
         }
 
-        private SortedList<decimal, int> SmartInsertFrameInternal(FrameReadProgress frameReadProgress)
+        private SortedList<string, int> SmartInsertFrameInternal(FrameReadProgress frameReadProgress)
         {
             Logger.Default.Debug("Begin to smart insert frame.");
             double minChangkuanbi;
             double maxChangkuanbi;
             double minChangkuan;
             FrameCollection.Instance.GetChangkuanbi(out minChangkuanbi, out maxChangkuanbi, out minChangkuan);
-            var r = new SortedList<decimal, int>();
+            var r = new SortedList<string, int>();
             var db = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database;
             var frameBlocks = GetFrameBlocks(frameReadProgress, minChangkuanbi, maxChangkuanbi, (int)minChangkuan, out int readCount);
             // Seed the per-format counts with frames that were already marked. New insertions in
@@ -157,7 +157,7 @@ namespace DormeLix.Operation
             double maxChangkuanbi,
             double minChangkuan,
             List<FrameBlock> frameBlocks,
-            SortedList<decimal, int> res,
+            SortedList<string, int> res,
             ref int readCount,
             ref int smartReadCount)
         {
@@ -197,9 +197,6 @@ namespace DormeLix.Operation
                 wf.Application.DoEvents();
                 var position = GetPosition(bounds, rotation);
                 var frameBlock = InsertFrame(blockRef, position, bounds, frame, scale, rotation, tr, db);
-                // Records whether the chosen rotation differs from the block's own rotation, which
-                // happens when rotation adjustment turned it.
-                frameBlock.IsAdjustRotation = rotation != blockRef.GetNBRotation();
                 frameBlocks.Add(frameBlock);
                 if (!res.ContainsKey(frame.ID))
                 {
@@ -512,9 +509,9 @@ namespace DormeLix.Operation
         }
 
         /// <summary>
-        /// Returns the insertion corner of the bounds for the given rotation. A 90 turn uses the
-        /// top-left corner, a 270 turn uses the bottom-right, and 0, 180 and any other value use
-        /// the bottom-left.
+        /// Returns the insertion corner of the bounds for the given rotation, as Jigger places the
+        /// marker: a 90 turn uses the bottom-right corner, 180 the top-right, 270 the top-left,
+        /// and 0 and any other value the bottom-left.
         /// </summary>
         private Point3D GetPosition(Rectangle bounds, Rotation rotation)
         {
@@ -523,11 +520,11 @@ namespace DormeLix.Operation
                 case Rotation.Rotation0:
                     return bounds.LeftBottom;
                 case Rotation.Rotation90:
-                    return new Point3D(bounds.LeftBottom.X, bounds.RightTop.Y, 0);
-                case Rotation.Rotation180:
-                    return bounds.LeftBottom;
-                case Rotation.Rotation270:
                     return new Point3D(bounds.RightTop.X, bounds.LeftBottom.Y, 0);
+                case Rotation.Rotation180:
+                    return bounds.RightTop;
+                case Rotation.Rotation270:
+                    return new Point3D(bounds.LeftBottom.X, bounds.RightTop.Y, 0);
                 default:
                     return bounds.LeftBottom;
             }

@@ -11,7 +11,7 @@ using Autodesk.AutoCAD.Internal;
 
 namespace DormeLix.Operation
 {
-    class UserInteraction : Presenter.Interface.IUserInteraction, IDisposable
+    class UserInteraction : RALRITIA.UI.Interface.IUserInteraction, IDisposable
     {
         [DllImport("User32.dll", EntryPoint = "SetActiveWindow", SetLastError = true)]
         static extern IntPtr SetActiveWindow(IntPtr hWnd);

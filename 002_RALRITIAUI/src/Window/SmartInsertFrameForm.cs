@@ -23,7 +23,7 @@ namespace RALRITIA.UI.Window
         private CheckBox checkBox_bounds;
         private ProgressBar progressBar;
         private Label label_found;
-        private ListView listView_result;
+        private ListBox listBox_result;
         private Button button_start;
         private Button button_close;
         #endregion
@@ -62,7 +62,7 @@ namespace RALRITIA.UI.Window
 
             button_start.Enabled = false;
             button_close.Enabled = false;
-            listView_result.Items.Clear();
+            listBox_result.Items.Clear();
             try
             {
                 // SmartFrame runs on the CAD thread and pumps messages itself, so the progress
@@ -71,7 +71,7 @@ namespace RALRITIA.UI.Window
                 foreach (var item in result)
                 {
                     var frame = FrameCollection.Instance.FirstOrDefault(f => f.ID == item.Key);
-                    listView_result.Items.Add(new ListViewItem(new[] { frame == null ? item.Key : frame.Name, item.Value.ToString() }));
+                    listBox_result.Items.Add($"{(frame == null ? item.Key : frame.Name)} × {item.Value}");
                 }
                 Count = result.Values.Sum();
                 label_found.Text = $"共识别到 {Count} 个图框";
@@ -104,7 +104,7 @@ namespace RALRITIA.UI.Window
             this.checkBox_bounds = new System.Windows.Forms.CheckBox();
             this.progressBar = new System.Windows.Forms.ProgressBar();
             this.label_found = new System.Windows.Forms.Label();
-            this.listView_result = new System.Windows.Forms.ListView();
+            this.listBox_result = new System.Windows.Forms.ListBox();
             this.button_start = new System.Windows.Forms.Button();
             this.button_close = new System.Windows.Forms.Button();
             this.SuspendLayout();
@@ -148,16 +148,12 @@ namespace RALRITIA.UI.Window
             this.label_found.TabIndex = 4;
             this.label_found.Text = "已找到 0 个图框";
             // 
-            // listView_result
+            // listBox_result
             // 
-            this.listView_result.Columns.Add("图框", 200);
-            this.listView_result.Columns.Add("数量", 100);
-            this.listView_result.FullRowSelect = true;
-            this.listView_result.Location = new System.Drawing.Point(12, 132);
-            this.listView_result.Name = "listView_result";
-            this.listView_result.Size = new System.Drawing.Size(340, 150);
-            this.listView_result.TabIndex = 5;
-            this.listView_result.View = System.Windows.Forms.View.Details;
+            this.listBox_result.Location = new System.Drawing.Point(12, 132);
+            this.listBox_result.Name = "listBox_result";
+            this.listBox_result.Size = new System.Drawing.Size(340, 150);
+            this.listBox_result.TabIndex = 5;
             // 
             // button_start
             // 
@@ -187,7 +183,7 @@ namespace RALRITIA.UI.Window
             this.Controls.Add(this.checkBox_bounds);
             this.Controls.Add(this.progressBar);
             this.Controls.Add(this.label_found);
-            this.Controls.Add(this.listView_result);
+            this.Controls.Add(this.listBox_result);
             this.Controls.Add(this.button_start);
             this.Controls.Add(this.button_close);
             this.Name = "SmartInsertFrameForm";

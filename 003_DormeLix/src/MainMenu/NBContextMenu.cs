@@ -175,7 +175,7 @@ namespace DormeLix.MainMenu
                 return;
 
             DwgDatabase dwgDB = new DwgDatabase();
-            if (dwgDB.IsFrameBlock(ent as BlockReference, _frames, tx, out _selectedFrame, out _framePosition, out _frameRotation, out _frameRect))
+            if (dwgDB.IsFrameBlock(ent as BlockReference, FrameCollection.Instance, tx, out _selectedFrame, out _framePosition, out _frameRotation, out _frameRect))
                 bEnable = true;
         }
 
@@ -189,7 +189,7 @@ namespace DormeLix.MainMenu
             // while regions are picked.
             SelectionOperation.Instance.HideRectInFrame(_selectedID);
 
-            var form = new SelectRegionForm(new DwgDatabase(), new Jigger(), _selectedFrame, _frames, _frameRect, _frameRotation);
+            var form = new SelectRegionForm(new DwgDatabase(), new Jigger(), _selectedFrame, FrameCollection.Instance, _frameRect, _frameRotation);
             form.ShowInTaskbar = false;
             form.ShowDialog();
         }

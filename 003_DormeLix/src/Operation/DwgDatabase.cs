@@ -13,6 +13,7 @@ using RALRITIA.UI.Interface;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 using FrameworkPatch.Delegates;
 using FrameworkPatch.Linq;
+using Exception = System.Exception;
 
 namespace DormeLix.Operation
 {
@@ -724,20 +725,20 @@ namespace DormeLix.Operation
             // For Rotate0, and for any value outside the three branches below, the scaled point is
             // simply translated by the insertion point.
             var wcsPt = scaled + blockPos;
-            if (rotation == Rotation.Rotate90)
+            if (rotation == Rotation.Rotation90)
             {
                 // This is a 90 degree counter-clockwise turn about the insertion point, so local
                 // (x, y) maps to (-y, x). For example, local (10, 2) at base (100, 50) gives (98,
                 // 60).
                 wcsPt = new Point3D(blockPos.X - scaled.Y, blockPos.Y + scaled.X, scaled.Z);
             }
-            else if (rotation == Rotation.Rotate270)
+            else if (rotation == Rotation.Rotation270)
             {
                 // This is a 270 degree turn, so local (x, y) maps to (y, -x). For example, local
                 // (10, 2) at base (100, 50) gives (102, 40).
                 wcsPt = new Point3D(blockPos.X + scaled.Y, blockPos.Y - scaled.X, scaled.Z);
             }
-            else if (rotation == Rotation.Rotate180)
+            else if (rotation == Rotation.Rotation180)
             {
                 // This is a 180 degree turn, so local (x, y) maps to (-x, -y). For example, local
                 // (10, 2) at base (100, 50) gives (90, 48).

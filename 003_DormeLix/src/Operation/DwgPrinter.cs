@@ -310,13 +310,13 @@ namespace DormeLix.Operation
         {
             switch (rotation)
             {
-                case Rotation.None:
+                case Rotation.Rotation0:
                     return PlotRotation.Degrees090;
-                case Rotation.Rotate90:
+                case Rotation.Rotation90:
                     return PlotRotation.Degrees180;
-                case Rotation.Rotate180:
+                case Rotation.Rotation180:
                     return PlotRotation.Degrees270;
-                case Rotation.Rotate270:
+                case Rotation.Rotation270:
                     return PlotRotation.Degrees000;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -478,7 +478,7 @@ namespace DormeLix.Operation
         {
             switch (frameBlock.Rot)
             {
-                case Rotation.None:
+                case Rotation.Rotation0:
                     return new Rectangle()
                     {
                         LeftBottom = frameBlock.Position,
@@ -492,7 +492,7 @@ namespace DormeLix.Operation
                                 Z = frameBlock.Position.Z
                             },
                     };
-                case Rotation.Rotate90:
+                case Rotation.Rotation90:
                     return new Rectangle()
                     {
                         LeftBottom =
@@ -514,7 +514,7 @@ namespace DormeLix.Operation
                                Z = frameBlock.Position.Z
                            },
                     };
-                case Rotation.Rotate180:
+                case Rotation.Rotation180:
                     return new Rectangle()
                     {
                         LeftBottom =
@@ -528,7 +528,7 @@ namespace DormeLix.Operation
                             },
                         RightTop = frameBlock.Position,
                     };
-                case Rotation.Rotate270:
+                case Rotation.Rotation270:
                     return new Rectangle()
                     {
                         LeftBottom =
@@ -798,7 +798,7 @@ namespace DormeLix.Operation
                                 // path loop ends.
                                 case ErrorStatus.UserBreak:
                                 case ErrorStatus.BadDxf:
-                                    OnPrindEnd?.Invoke(this, new PrintResultArg(request.FrameBlock, PrintResultArg.Status.Cancel) { ErrorMsg = "被取消" });
+                                    OnPrindEnd?.Invoke(this, new PrintResultArg(request.FrameBlock, PrintResultArg.Status.Cancelled) { ErrorMsg = "被取消" });
                                     cancel = true;
                                     break;
                                 default:

@@ -27,7 +27,7 @@ namespace DormeLix.Operation
             {
                 Logger.Default.ErrorFormat("Fail to analyze frame: {0}", ex);
                 FrameAnalysisData data = new FrameAnalysisData();
-                data.Result = FrameAnalysisData.AnalysisResult.Failed;
+                data.Result = FrameAnalysisData.AnalysisResult.Fail;
                 data.ErrorMsg = ex.Message;
                 return data;
             }

@@ -27,7 +27,7 @@ namespace DormeLix.Operation
             Autodesk.AutoCAD.Geometry.Point3d location = new Autodesk.AutoCAD.Geometry.Point3d(startPt.X, startPt.Y, startPt.Z);
             double rectWidth = width;
             double rectHeight = height;
-            if (rotation == Rotation.East || rotation == Rotation.South)
+            if (rotation == Rotation.Rotation90 || rotation == Rotation.Rotation270)
             {
                 rectWidth = height;
                 rectHeight = width;
@@ -55,15 +55,15 @@ namespace DormeLix.Operation
                                 tran.Commit();
                             }
                         }
-                        return JiggerStatus.Success;
+                        return JiggerStatus.Finish;
                     }
                 }
                 else if(res.Status==PromptStatus.Cancel)
                 {
-                    return JiggerStatus.UserCancel;
+                    return JiggerStatus.Cancel;
                 }
                 Logger.Default.ErrorFormat("Jigger status: {0}", res.Status);
-                return JiggerStatus.Failed;
+                return JiggerStatus.Error;
                
             }
             finally

@@ -1,4 +1,3 @@
-using RALRITIA.UI.ServerClient;
 
 
 namespace DormeLix.Operation

@@ -13,10 +13,8 @@ using Autodesk.AutoCAD.Runtime;
 using RALRITIA.Common;
 using RALRITIA.UI.Window;
 using RALRITIA.UI.Entity;
-using RALRITIA.Common.Drawing;
 using System.Collections.Generic;
 
-using RALRITIA.UI.ServerClient;
 using RALRITIA.UI.Interface;
 
 namespace DormeLix.Operation
