@@ -286,9 +286,8 @@ namespace DormeLix.Operation
             using (var dbDict = tx.GetObject(blockRef.ExtensionDictionary, OpenMode.ForRead) as DBDictionary)
             {
                 // A block counts as a frame only if its extension dictionary holds an NB_FRAME
-                // entry. When it does, true is returned even if FindFrame yields null for an
-                // unknown ID.
-                var frameMarker = dbDict.GetAt("NB_FRAME");
+                // entry whose ID names a frame of the collection.
+                var frameMarker = dbDict.Contains("NB_FRAME") ? dbDict.GetAt("NB_FRAME") : ObjectId.Null;
                 if (frameMarker != ObjectId.Null)
                 {
                     frame = FindFrame(frameMarker, frameCollection, tx);
@@ -296,7 +295,7 @@ namespace DormeLix.Operation
                     position = blockRef.Position.ToNBPoint();
                     rotation = ComputeRotation(blockRef);
                     frameRect = ComputeExtent(blockRef, tx, rotation);
-                    return true;
+                    return frame != null;
                 }
             }
 

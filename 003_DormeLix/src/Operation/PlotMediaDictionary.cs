@@ -1,5 +1,3 @@
-
-
 namespace DormeLix.Operation
 {
     /// <summary>
