@@ -58,8 +58,10 @@ namespace DormeLix21x86.Tests
                 Assert.Equal(229700, marker.Position.X, 3);
                 Assert.Equal(Math.PI / 2, marker.Rotation, 6);
                 Assert.Equal("nb-plugin", ((LayerTableRecord)marker.LayerId.GetObject(OpenMode.ForRead)).Name);
-                var ext = marker.GeometricExtents;
-                Assert.Equal(new[] { 200000.0, 0, 229700, 42000 }, new[] { ext.MinPoint.X, ext.MinPoint.Y, ext.MaxPoint.X, ext.MaxPoint.Y });
+                var marks = (DBDictionary)marker.ExtensionDictionary.GetObject(OpenMode.ForRead);
+                var id = ((Xrecord)marks.GetAt("NB_FRAME").GetObject(OpenMode.ForRead)).Data.GetEnumerator();
+                Assert.True(id.MoveNext());
+                Assert.Equal("3000", id.Current.Value);
             }
         }
 

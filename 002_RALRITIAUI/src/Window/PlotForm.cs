@@ -315,8 +315,7 @@ namespace RALRITIA.UI.Window
         private void button_print_Click(object sender, EventArgs e)
         {
             // The lock only reads the flag that ExtractFrames sets on a worker thread. Clicks
-            // before loading ends are ignored, and a click made while extraction holds the lock
-            // waits for it.
+            // before loading ends are ignored.
             lock (_framesLoadedLocker)
             {
                 if (!_framesLoaded)
@@ -650,15 +649,15 @@ namespace RALRITIA.UI.Window
         {
             try
             {
-                // Extraction runs inside the lock, so a reader of _framesLoaded sees either no
-                // list or a finished one.
+                // Extraction runs outside the lock (it may pump the UI thread, where a click waits
+                // for the lock); only the finished list is stored inside it.
+                var stopWatch = Stopwatch.StartNew();
+                var frameBlocks = _database.ExtractFrameBlocks(FrameCollection.Instance).ToList();
+                stopWatch.Stop();
+                Logger.Default.DebugFormat("Time for Extract frames: {0} ", stopWatch.Elapsed.TotalSeconds);
                 lock (_framesLoadedLocker)
                 {
-                    var stopWatch = Stopwatch.StartNew();
-                    _frameBlocks = _database.ExtractFrameBlocks(FrameCollection.Instance).ToList();
-                    stopWatch.Stop();
-                    Logger.Default.DebugFormat("Time for Extract frames: {0} ", stopWatch.Elapsed.TotalSeconds);
-
+                    _frameBlocks = frameBlocks;
                     _framesLoaded = true;
                 }
 
