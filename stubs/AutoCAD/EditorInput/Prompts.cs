@@ -192,13 +192,14 @@ namespace Autodesk.AutoCAD.EditorInput
         protected abstract SamplerStatus Sampler(JigPrompts prompts);
         protected abstract bool Update();
 
-        /// <summary>One sample from the typed point; Update when the sampler accepts it.</summary>
+        /// <summary>One sample from the typed point, then Update. A cursor moves on its way to a point, so the
+        /// entity shows the point even when the sampler finds it equal to its start value (NoChange).</summary>
         internal override PromptStatus Run(TypedJigPrompts prompts)
         {
             var status = Sampler(prompts);
             if (prompts.LastStatus != PromptStatus.OK) return prompts.LastStatus;
             if (status == SamplerStatus.Cancel) return PromptStatus.Cancel;
-            if (status == SamplerStatus.OK) Update();
+            Update();
             return PromptStatus.OK;
         }
     }
