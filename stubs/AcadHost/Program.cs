@@ -12,6 +12,9 @@ namespace AcadHost
         [STAThread]
         static int Main(string[] args)
         {
+            // Synchronous X calls before the first window: without them, dialogs answered back to
+            // back can leave Mono's X11 driver waiting while one closes.
+            Environment.SetEnvironmentVariable("MONO_XSYNC", "1");
             var output = new StreamWriter(Console.OpenStandardOutput(), new UTF8Encoding(false)) { AutoFlush = true };
             Console.SetOut(output);
             HostServices.Output = output;
