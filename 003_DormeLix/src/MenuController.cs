@@ -230,8 +230,8 @@ namespace DormeLix
         {
             try
             {
-                // A COM menu failure is logged and the ribbon is still built. Failures from the
-                // ribbon or later steps propagate out of Instance.
+                // A COM menu failure is logged and the ribbon is still built. The ribbon logs its
+                // own failures; failures from later steps propagate out of Instance.
                 ComMenu.Init();
             }
             catch (Exception ex)

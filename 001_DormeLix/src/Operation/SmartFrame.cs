@@ -197,6 +197,9 @@ namespace DormeLix.Operation
                 wf.Application.DoEvents();
                 var position = GetPosition(bounds, rotation);
                 var frameBlock = InsertFrame(blockRef, position, bounds, frame, scale, rotation, tr, db);
+                // Records whether the chosen rotation differs from the block's own rotation, which
+                // happens when rotation adjustment turned it.
+                frameBlock.IsAdjustRotation = rotation != blockRef.GetNBRotation();
                 frameBlocks.Add(frameBlock);
                 if (!res.ContainsKey(frame.ID))
                 {

@@ -93,6 +93,10 @@ namespace RALRITIA.UI.Entity
         [Browsable(false)]
         public string Item { get; set; }
 
+        // 图框旋转角度是否经过调整
+        [Browsable(false)]
+        public bool IsAdjustRotation { get; set; }
+
         /// <summary>
         /// Returns the lower-left corner of the rotated frame, using counter-clockwise rotation
         /// about Position: at 90 degrees the width runs up Y and the height runs back along -X.
