@@ -54,6 +54,10 @@ namespace DormeLixManager
             }
 
             var fileName = Path.GetFileName(pluginFileName);
+            if (fileName.Length < CNS_PluginName.Length + 4) {
+                WriteLoag("不支持的插件类型：{0}", pluginFileName);
+                return false;
+            }
             var version = fileName.Substring(CNS_PluginName.Length, fileName.Length - CNS_PluginName.Length - 4);
 
             AcadBit bit = AcadBit.x64;
@@ -112,6 +116,10 @@ namespace DormeLixManager
         public static bool Uninstall(string pluginFileName, string rVersion)
         {
             var fileName = Path.GetFileName(pluginFileName);
+            if (fileName.Length < CNS_PluginName.Length + 4) {
+                WriteLoag("不支持的插件类型：{0}", pluginFileName);
+                return false;
+            }
             var version = fileName.Substring(CNS_PluginName.Length, fileName.Length - CNS_PluginName.Length - 4);
 
             AcadBit bit = AcadBit.x64;
@@ -137,6 +145,7 @@ namespace DormeLixManager
                 foreach (var rKey in appKey) {
                     var pluginKey = rKey.OpenSubKey(CNS_PluginName); //DormeLix子节点存放插件配置信息
                     if (pluginKey != null) {
+                        pluginKey.Close();
                         // Removes the whole DormeLix subkey, including values such as DESCRIPTION
                         // that Install does not write.
                         rKey.DeleteSubKeyTree(CNS_PluginName);
@@ -245,6 +254,7 @@ namespace DormeLixManager
                     }
                 }
             }
+            rMachineKey.Close();
             return rKeyCollection.ToArray();
         }
 
@@ -479,7 +489,9 @@ namespace DormeLixManager
                         v.Close();
                     }
                 }
+                acadKey.Close();
             }
+            rUserKey.Close();
             return rKeyCollection.ToArray();
         }
 
@@ -631,16 +643,19 @@ namespace DormeLixManager
                         pluginInstallInfo.LOADER = pluginKey.GetValue("LOADER")?.ToString();
                         pluginInstallInfo.MANAGED = pluginKey.GetValue("MANAGED")?.ToString();
                         pluginInstallInfo.Version = GetPluginVersion(pluginInstallInfo.LOADER);
+                        pluginKey.Close();
                         if (
                             pluginInstallInfo.LOADCTRLS != null &&
                             pluginInstallInfo.LOADER != null && 
                             pluginInstallInfo.Version != null
                             ) {
+                            regKey.Close();
                             return pluginInstallInfo;
                         }
                     }
                 }
             }
+            regKey.Close();
             return null;
         }
         /// <summary>
@@ -659,12 +674,15 @@ namespace DormeLixManager
                     var txactKey = uninstallKey.OpenSubKey(subkey);
                     var publisher = txactKey.GetValue("Publisher")?.ToString();
                     if (string.IsNullOrEmpty(publisher) || !publisher.Equals("Autodesk", StringComparison.OrdinalIgnoreCase)) {
+                        txactKey.Close();
                         continue;
                     }
                     var dn = txactKey.GetValue("DisplayName")?.ToString();
                     if (dn == null || !dn.StartsWith("AutoCAD ", StringComparison.OrdinalIgnoreCase)) {
+                        txactKey.Close();
                         continue;
                     }
+                    txactKey.Close();
                 }
                 var tag2Key = uninstallKey.OpenSubKey(subkey);
                 var info = new AcadInstallInfo();
@@ -675,6 +693,7 @@ namespace DormeLixManager
                 info.InstallDate = tag2Key.GetValue("InstallDate")?.ToString();
                 info.InstallLocation = tag2Key.GetValue("InstallLocation")?.ToString();
                 info.Publisher = tag2Key.GetValue("Publisher")?.ToString();
+                tag2Key.Close();
                 // InstallDate is optional. The other fields are required for an entry to be
                 // listed.
                 if (
