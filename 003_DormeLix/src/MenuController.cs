@@ -55,18 +55,18 @@ namespace DormeLix
             // 寻找目标菜单
             for (int i = 0; i < menuGroups.Item(0).Menus.Count; i++)
             {
-                // An existing menu with this name is reused and the method returns before
-                // registering items. _itemsDic then stays empty and every item lookup returns
-                // null.
+                // An existing menu with this name is reused: its old items are deleted, so the
+                // items below are added and registered afresh, signed out as at any start.
                 if (menuGroups.Item(0).Menus.Item(i).Name == RALRITIA.UI.Properties.Resources.main_menu_name)
                 {
                     MainMenuTab = menuGroups.Item(0).Menus.Item(i);
-                    return;
+                    while (MainMenuTab.Count > 0) MainMenuTab.Item(0).Delete();
+                    break;
                 }
             }
 
             // 准备工程菜单
-            MainMenuTab = menuGroups.Item(0).Menus.Add(RALRITIA.UI.Properties.Resources.main_menu_name);
+            if (MainMenuTab == null) MainMenuTab = menuGroups.Item(0).Menus.Add(RALRITIA.UI.Properties.Resources.main_menu_name);
 
             // 登录项
             AcadPopupMenuItem loginButton = MainMenuTab.AddMenuItem(MainMenuTab.Count + 1, RALRITIA.UI.Properties.Resources.login, CommandNames.GetCommandExecScript(CommandNames.CMD_Login));

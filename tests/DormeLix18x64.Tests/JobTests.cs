@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Interop;
@@ -70,6 +71,26 @@ namespace DormeLix18x64.Tests
             Assert.Equal(string.Join("|", Resources.user_info + ":True", Resources.insert_frame + ":True", Resources.set_frame_name + ":True",
                 Resources.batch_print + ":True", Resources.about + ":True", Resources.feedback + ":True"), s_menuAfterAutoLogin);
             Assert.Contains(HostServices.ContextMenus, m => m.Key.Name == "AcDbBlockReference" || m.Key.Name.Contains("BlockReference"));
+        }
+
+        /// <summary>A reload: the menu is there already, with no items known; they are registered again, so sign-in switches them.</summary>
+        [Fact]
+        public void Start_WithTheMenuThereAlreadyRegistersItsItems()
+        {
+            OnUi(() =>
+            {
+                Start();
+                if (SessionManager.Instance.IsLogin)
+                {
+                    SessionManager.Instance.Logout();
+                }
+                var menu = MainMenuController.Instance.ComMenu;
+                var items = typeof(MenuControllerBase).GetField("_itemsDic", BindingFlags.NonPublic | BindingFlags.Instance);
+                items.SetValue(menu, Activator.CreateInstance(items.FieldType));
+                menu.Init();
+                SignIn();
+                Assert.StartsWith(Resources.user_info + ":True|" + Resources.insert_frame + ":True", MenuState());
+            });
         }
 
         [Fact]
