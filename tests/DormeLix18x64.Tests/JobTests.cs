@@ -208,19 +208,37 @@ namespace DormeLix18x64.Tests
                 Start();
                 SignIn();
                 var block = InsertFrame(MarkedA3(), 0, 0, Rotation.Rotation0, 1, out _);
-                Func<int> marked = () =>
+                Func<BlockReference, int> marked = b =>
                 {
                     using (var tr = Doc.Database.TransactionManager.StartTransaction())
                     {
-                        var btr = (BlockTableRecord)tr.GetObject(block.BlockTableRecord, OpenMode.ForRead);
+                        var btr = (BlockTableRecord)tr.GetObject(b.BlockTableRecord, OpenMode.ForRead);
                         return btr.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<Polyline>()
                             .Count(p => !p.ExtensionDictionary.IsNull && ((DBDictionary)tr.GetObject(p.ExtensionDictionary, OpenMode.ForRead)).Contains("NB_NUMBER_RECT"));
                     }
                 };
                 HostServices.SetImpliedSelection(new[] { block.ObjectId });
-                Assert.Equal(2, marked());
+                Assert.Equal(2, marked(block));
                 HostServices.SetImpliedSelection(new ObjectId[0]);
-                Assert.Equal(0, marked());
+                Assert.Equal(0, marked(block));
+
+                // A copy shares the definition: its areas are drawn once and stay while one of the two is selected.
+                var copy = AddBlock(block.BlockTableRecord, 1000, 0, 0, FrameNamed("A3").ID);
+                HostServices.SetImpliedSelection(new[] { block.ObjectId, copy.ObjectId });
+                Assert.Equal(2, marked(block));
+                HostServices.SetImpliedSelection(new[] { block.ObjectId });
+                Assert.Equal(2, marked(block));
+
+                // A selected frame is erased: the other one's areas still go when the selection is cleared.
+                var other = InsertFrame(FrameNamed("A3"), 2000, 0, Rotation.Rotation0, 1, out _);
+                HostServices.SetImpliedSelection(new[] { block.ObjectId, other.ObjectId });
+                using (var tr = Doc.Database.TransactionManager.StartTransaction())
+                {
+                    tr.GetObject(block.ObjectId, OpenMode.ForWrite).Erase();
+                    tr.Commit();
+                }
+                HostServices.SetImpliedSelection(new ObjectId[0]);
+                Assert.Equal(0, marked(other));
             });
         }
 

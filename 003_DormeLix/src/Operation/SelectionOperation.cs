@@ -213,9 +213,18 @@ namespace DormeLix.Operation
         {
             foreach (var id in unSelected)
             {
+                // A frame erased while selected cannot be opened; it is passed over so the other
+                // frames still lose their outlines.
+                if (id.IsErased)
+                    continue;
+
                 using (var blockRef = trans.GetObject(id, OpenMode.ForWrite) as BlockReference)
                 {
                     if (blockRef == null)
+                        continue;
+
+                    // A definition that a still selected reference shares keeps its outlines.
+                    if (_selectedIDs.Any(selID => (trans.GetObject(selID, OpenMode.ForRead) as BlockReference)?.BlockTableRecord == blockRef.BlockTableRecord))
                         continue;
 
                     TryHideNameAndNumberRect(blockRef, trans);
@@ -225,10 +234,12 @@ namespace DormeLix.Operation
 
         /// <summary>
         /// The rectangles go into the block table record, so every reference to the same definition
-        /// shows them, not only the selected one.
+        /// shows them, not only the selected one. Those already drawn there for another reference
+        /// are erased first, so they are never doubled.
         /// </summary>
         void TryDisplayNameAndNumberRect(BlockReference blockRef, Transaction trans)
         {
+            TryHideNameAndNumberRect(blockRef, trans);
             DwgDatabase dwgDB = new DwgDatabase();
             System.Drawing.Color color = DwgHelper.FrameColor;
 
