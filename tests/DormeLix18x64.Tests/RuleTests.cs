@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.StandIn;
 using DormeLix.Operation;
 using RALRITIA.UI.Entity;
 using RALRITIA.UI.Interface;
@@ -49,6 +50,27 @@ namespace DormeLix18x64.Tests
                     tr.Commit();
                 }
                 Assert.False(Recognise(own, out frame, out rect, out rotation));
+
+                // A frame whose definition holds a marked area outline before its own rectangle.
+                var area = Box(370, 0, 420, 20);
+                var outlined = AddBlock(ObjectId.Null, 3000, 0, 0, FrameNamed("A3").ID, area, Box(0, 0, 420, 297));
+                Mark(area, "NB_NUMBER_RECT", "NB_NUMBER_RECT");
+                Assert.True(Recognise(outlined, out frame, out rect, out rotation));
+                AssertRect(3000, 0, 3420, 297, rect);
+            });
+        }
+
+        /// <summary>The analysis after a plot reads the block beside the frame in world coordinates, also when it is turned.</summary>
+        [Fact]
+        public void FrameAnalysis_TurnedBlockGivesWorldPositions()
+        {
+            OnUi(() =>
+            {
+                AddBlock(ObjectId.Null, 400, 10, Math.PI / 2, null, new DBText { Position = new Point3d(10, 0, 0), TextString = "图签", Height = 2.5 });
+                HostServices.SaveDocument(Doc);
+                var data = new FrameAnalyzer().Analyze(new FrameBlock(new NBPoint3D(0, 0, 0), 420, 297, Rotation.Rotation0, 1) { Frame = FrameNamed("A3") });
+                var position = data.Texts.Single(t => t.Text == "图签").Position;
+                Assert.Equal(new[] { 400.0, 20.0 }, new[] { position.X, position.Y });
             });
         }
 

@@ -34,11 +34,11 @@ namespace DormeLix.Operation
 
             try
             {
-                // Without a transaction the dictionary is opened directly; it is disposed in
-                // finally.
+                // Without a transaction the dictionary is opened directly, as GetObject needs one;
+                // it is closed by the dispose in finally.
                 if (tran == null)
                 {
-                    dictionary = blockRef.ExtensionDictionary.GetObject(OpenMode.ForRead) as DBDictionary;
+                    dictionary = blockRef.ExtensionDictionary.Open(OpenMode.ForRead) as DBDictionary;
                 }
                 else
                 {

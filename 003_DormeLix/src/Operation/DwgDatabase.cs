@@ -373,6 +373,8 @@ namespace DormeLix.Operation
                         }
                     }
                 }
+                // Committed, so the references stay open in the caller's transaction until it ends.
+                tx.Commit();
             }
             return res;
         }
@@ -679,7 +681,9 @@ namespace DormeLix.Operation
                 {
                     using (var pl = tran.GetObject(objId, OpenMode.ForRead) as Polyline)
                     {
-                        if (pl != null)
+                        // The outlines marked NB_NUMBER_RECT are passed over, so the frame's own
+                        // polyline gives the rectangle.
+                        if (pl != null && IsOutlineRect(pl, tran))
                         {
                             //获得方框局部坐标，包括块参照的坐标位置，旋转，缩放的影响
                             var p1 = pl.GetPoint3dAt(0);
@@ -703,7 +707,7 @@ namespace DormeLix.Operation
                     }
                 }
             }
-            // This is reached when the block definition contains no Polyline at all.
+            // This is reached when the block definition contains no unmarked Polyline.
             // InternalExtractFrameBlocks catches the exception and skips that block.
             throw new Exception("无法计算图幅的区域");
         }

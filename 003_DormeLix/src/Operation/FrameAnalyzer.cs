@@ -51,15 +51,17 @@ namespace DormeLix.Operation
             // in the open drawing are not reflected in it.
             result.MD5 = UtilityHelper.GetFileMD5(doc.Name);
             DwgDatabase dwgDatabase = new DwgDatabase();
-            // The block reference is matched by distance to the frame's stored position rather
-            // than by id.
-            BlockReference blockRef = FindNearestBlockRef(frameBlock, dwgDatabase);
-            if(blockRef==null)
-            {
-                throw new Exception("Cannot find block reference.");
-            }
+            // The transaction is started first, so the block reference found below stays open
+            // in it while it is read.
             using (Transaction tran = doc.Database.TransactionManager.StartTransaction())
             {
+                // The block reference is matched by distance to the frame's stored position rather
+                // than by id.
+                BlockReference blockRef = FindNearestBlockRef(frameBlock, dwgDatabase);
+                if(blockRef==null)
+                {
+                    throw new Exception("Cannot find block reference.");
+                }
                 result.Attributes = ExtractAttributes(blockRef, tran);
                 List<TextData> texts;
                 List<Line3D> lines;
@@ -273,14 +275,14 @@ namespace DormeLix.Operation
                     }
                 
             }
-            // Definition coordinates are relative to the block origin and are shifted by the
-            // insertion point only, so block rotation and scale are not applied.
-            Point3D blockPosition = blockRef.Position.ToNBPoint();
-            texts.ForEach(t => t.Position = t.Position.LocalToWCS(blockPosition));
+            // Definition coordinates are taken to the world by the reference's block transform: its
+            // insertion point, rotation and scale.
+            Matrix3d blockTransform = blockRef.BlockTransform;
+            texts.ForEach(t => t.Position = t.Position.ToACPoint().TransformBy(blockTransform).ToNBPoint());
             lines.ForEach(l =>
             {
-                l.Start = l.Start.LocalToWCS(blockPosition);
-                l.End = l.End.LocalToWCS(blockPosition);
+                l.Start = l.Start.ToACPoint().TransformBy(blockTransform).ToNBPoint();
+                l.End = l.End.ToACPoint().TransformBy(blockTransform).ToNBPoint();
             });
         }
 

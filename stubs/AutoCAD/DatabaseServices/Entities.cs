@@ -272,7 +272,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal override string DxfName => "INSERT";
 
         /// <summary>Block coordinates → world: scale about the block's base point, rotate, move to Position.</summary>
-        internal Matrix3d BlockTransform
+        public Matrix3d BlockTransform
         {
             get
             {

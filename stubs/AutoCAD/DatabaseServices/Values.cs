@@ -52,6 +52,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return o;
         }
 
+        /// <summary>Opens the object outside any transaction; disposing it closes it (nothing to do here).</summary>
+        public DBObject Open(OpenMode mode) => GetObject(mode);
+
         public static bool operator ==(ObjectId a, ObjectId b) => a.Equals(b);
         public static bool operator !=(ObjectId a, ObjectId b) => !a.Equals(b);
         public bool Equals(ObjectId other) => db == other.db && handle == other.handle;
