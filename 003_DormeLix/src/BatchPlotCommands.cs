@@ -42,12 +42,14 @@ namespace DormeLix
 
             try
             {
-                Form form = new RALRITIA.UI.Window.SelectFrameForm(new DwgDatabase(), new Jigger())
+                using (Form form = new RALRITIA.UI.Window.SelectFrameForm(new DwgDatabase(), new Jigger())
                 {
                     ShowInTaskbar = false,
                     Displayer = new MessageDisplayer()
-                };
-                form.ShowDialog();
+                })
+                {
+                    form.ShowDialog();
+                }
             }
             catch (System.Exception ex)
             {
@@ -225,9 +227,11 @@ namespace DormeLix
                 // pick does nothing, and the transaction commits either way.
                 if (ExtractFrame(ent, tr, out Frame selectedFrame, out Rectangle frameRect, out Rotation frameRotation))
                 {
-                    Form form = new RALRITIA.UI.Window.SelectRegionForm(new DwgDatabase(), new Jigger(), selectedFrame, FrameCollection.Instance, frameRect, frameRotation);
-                    form.ShowInTaskbar = false;
-                    form.ShowDialog();
+                    using (Form form = new RALRITIA.UI.Window.SelectRegionForm(new DwgDatabase(), new Jigger(), selectedFrame, FrameCollection.Instance, frameRect, frameRotation))
+                    {
+                        form.ShowInTaskbar = false;
+                        form.ShowDialog();
+                    }
                 }
 
                 tr.Commit();

@@ -148,11 +148,10 @@ namespace DormeLix.Operation
                             }
                             else if (dbobj is BlockReference)
                             {
-                                // Block references add their inner texts here. Because their own
-                                // ext stays null, execution then falls through to the position
-                                // test below and may add an extra entry with empty text at the
-                                // insertion point.
+                                // Block references add their inner texts here and nothing of
+                                // their own.
                                 res.AddRange(SelectTexts(leftBottom, rightTop, dbobj as BlockReference, tx));
+                                continue;
                             }
 
                             // With extents, any overlap with the window counts as a hit. Without
@@ -311,9 +310,13 @@ namespace DormeLix.Operation
             var doc = Application.DocumentManager.MdiActiveDocument;
             var db = doc.Database;
             var handle = new Handle(id);
-            // The handle is resolved without creating it, so an unknown handle can give a null
-            // ObjectId.
+            // The handle is resolved without creating it, so an unknown handle gives a null
+            // ObjectId and the view stays as it is.
             var objId = db.GetObjectId(false, handle, 0);
+            if (objId.IsNull)
+            {
+                return;
+            }
 
             using (var tran = doc.TransactionManager.StartTransaction())
             using (var entity = tran.GetObject(objId, OpenMode.ForRead) as Entity)
@@ -426,7 +429,7 @@ namespace DormeLix.Operation
             }
 
             using (var tran = doc.TransactionManager.StartTransaction())
-            using (var blkRef = tran.GetObject(id, OpenMode.ForRead) as BlockReference)
+            using (var blkRef = tran.GetObject(id, OpenMode.ForWrite) as BlockReference)
             {
                 if (blkRef == null)
                 {

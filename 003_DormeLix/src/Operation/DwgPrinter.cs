@@ -410,7 +410,7 @@ namespace DormeLix.Operation
         {
             // The extent is counted in eighths. An extent of 4 gives ext 0.5 and the name
             // "<size>+0.5", while an extent of 0 gives the bare size name. ext is formatted with
-            // the current culture, so a comma-decimal culture writes "0,5".
+            // the invariant culture, so it is "0.5" in every culture, as the paper names are.
             float ext = ((float)frameExtent / 8);
             string cname = string.Empty;
             if (ext == 0)
@@ -419,7 +419,7 @@ namespace DormeLix.Operation
             }
             else
             {
-                cname = string.Format("{0}+{1}", Enum.GetName(typeof(FrameSize), (int)frameSize), ext);
+                cname = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}+{1}", Enum.GetName(typeof(FrameSize), (int)frameSize), ext);
             }
             return cname;
         }
