@@ -429,16 +429,18 @@ namespace DormeLix.Operation
             }
 
             using (var tran = doc.TransactionManager.StartTransaction())
-            using (var blkRef = tran.GetObject(id, OpenMode.ForWrite) as BlockReference)
+            using (var blkRef = tran.GetObject(id, OpenMode.ForRead) as BlockReference)
             {
                 if (blkRef == null)
                 {
                     throw new ArgumentException("The object is not BlockReference.");
                 }
 
-                // An extension dictionary is created on demand so the key can be stored.
+                // An extension dictionary is created on demand so the key can be stored; the block
+                // is opened for write for that.
                 if (blkRef.ExtensionDictionary.IsNull)
                 {
+                    blkRef.UpgradeOpen();
                     blkRef.CreateExtensionDictionary();
                 }
 
