@@ -12,7 +12,7 @@ namespace DormeLix
     public class CommonParameters
     {
         public const string FRAME_MARKER = "NB_FRAME";
-        public const string TITLE_RECT_MARKER = "NB_NUMBER_RECT";
+        public const string TITLE_RECT_MARKER = "NB_TITLE_RECT";
         public const string NUMBER_RECT_MARKER = "NB_NUMBER_RECT";
 
         public static string FileName

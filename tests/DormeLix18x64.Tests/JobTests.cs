@@ -208,26 +208,28 @@ namespace DormeLix18x64.Tests
                 Start();
                 SignIn();
                 var block = InsertFrame(MarkedA3(), 0, 0, Rotation.Rotation0, 1, out _);
-                Func<BlockReference, int> marked = b =>
+                // The markers of the area outlines in the definition: the title's and the number's are told apart.
+                Func<BlockReference, string> marked = b =>
                 {
                     using (var tr = Doc.Database.TransactionManager.StartTransaction())
                     {
                         var btr = (BlockTableRecord)tr.GetObject(b.BlockTableRecord, OpenMode.ForRead);
-                        return btr.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<Polyline>()
-                            .Count(p => !p.ExtensionDictionary.IsNull && ((DBDictionary)tr.GetObject(p.ExtensionDictionary, OpenMode.ForRead)).Contains("NB_NUMBER_RECT"));
+                        return string.Join(" ", btr.Cast<ObjectId>().Select(id => tr.GetObject(id, OpenMode.ForRead)).OfType<Polyline>()
+                            .Where(p => !p.ExtensionDictionary.IsNull)
+                            .SelectMany(p => ((DBDictionary)tr.GetObject(p.ExtensionDictionary, OpenMode.ForRead)).Cast<DBDictionaryEntry>().Select(e => e.Key)).OrderBy(k => k));
                     }
                 };
                 HostServices.SetImpliedSelection(new[] { block.ObjectId });
-                Assert.Equal(2, marked(block));
+                Assert.Equal("NB_NUMBER_RECT NB_TITLE_RECT", marked(block));
                 HostServices.SetImpliedSelection(new ObjectId[0]);
-                Assert.Equal(0, marked(block));
+                Assert.Equal("", marked(block));
 
                 // A copy shares the definition: its areas are drawn once and stay while one of the two is selected.
                 var copy = AddBlock(block.BlockTableRecord, 1000, 0, 0, FrameNamed("A3").ID);
                 HostServices.SetImpliedSelection(new[] { block.ObjectId, copy.ObjectId });
-                Assert.Equal(2, marked(block));
+                Assert.Equal("NB_NUMBER_RECT NB_TITLE_RECT", marked(block));
                 HostServices.SetImpliedSelection(new[] { block.ObjectId });
-                Assert.Equal(2, marked(block));
+                Assert.Equal("NB_NUMBER_RECT NB_TITLE_RECT", marked(block));
 
                 // A selected frame is erased: the other one's areas still go when the selection is cleared.
                 var other = InsertFrame(FrameNamed("A3"), 2000, 0, Rotation.Rotation0, 1, out _);
@@ -238,7 +240,7 @@ namespace DormeLix18x64.Tests
                     tr.Commit();
                 }
                 HostServices.SetImpliedSelection(new ObjectId[0]);
-                Assert.Equal(0, marked(other));
+                Assert.Equal("", marked(other));
             });
         }
 

@@ -686,7 +686,7 @@ namespace DormeLix.Operation
                 {
                     using (var pl = tran.GetObject(objId, OpenMode.ForRead) as Polyline)
                     {
-                        // The outlines marked NB_NUMBER_RECT are passed over, so the frame's own
+                        // The marked title and number outlines are passed over, so the frame's own
                         // polyline gives the rectangle.
                         if (pl != null && IsOutlineRect(pl, tran))
                         {
@@ -792,7 +792,7 @@ namespace DormeLix.Operation
                     {
                         if (pl != null)
                         {
-                            // Polylines marked NB_NUMBER_RECT are skipped. Every other polyline
+                            // Marked title and number outlines are skipped. Every other polyline
                             // overwrites width and height, so the last unmarked one in definition
                             // order decides the size.
                             if (!IsOutlineRect(pl, trans))
@@ -846,7 +846,7 @@ namespace DormeLix.Operation
 
             using (var dbDict = trans.GetObject(polyline.ExtensionDictionary, OpenMode.ForRead) as DBDictionary)
             {
-                if (dbDict.Contains("NB_NUMBER_RECT"))
+                if (dbDict.Contains(CommonParameters.TITLE_RECT_MARKER) || dbDict.Contains(CommonParameters.NUMBER_RECT_MARKER))
                 {
                     return false;
                 }

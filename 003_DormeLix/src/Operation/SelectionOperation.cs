@@ -257,11 +257,11 @@ namespace DormeLix.Operation
                     // for it.
                     var frameTitleRect = frame.GetLocalTitleRect(frameRect, frameRotation);
                     if (frameTitleRect != null)
-                        AppendRectToBlockRef(frameTitleRect, color, "NB_NUMBER_RECT", blockTableRecord, trans);
+                        AppendRectToBlockRef(frameTitleRect, color, CommonParameters.TITLE_RECT_MARKER, blockTableRecord, trans);
 
                     var frameNumberRect = frame.GetLocalNumberRect(frameRect, frameRotation);
                     if (frameNumberRect != null)
-                        AppendRectToBlockRef(frameNumberRect, color, "NB_NUMBER_RECT", blockTableRecord, trans);
+                        AppendRectToBlockRef(frameNumberRect, color, CommonParameters.NUMBER_RECT_MARKER, blockTableRecord, trans);
 
                     // Needed for the reference to redraw after its definition was changed.
                     blockRef.RecordGraphicsModified(true);
@@ -299,7 +299,7 @@ namespace DormeLix.Operation
 
         /// <summary>
         /// Erases every polyline in the frame's block definition whose extension dictionary holds
-        /// the marker key; other entities are left alone.
+        /// the title or number marker key; other entities are left alone.
         /// </summary>
         void TryHideNameAndNumberRect(BlockReference blockRef, Transaction trans)
         {
@@ -328,7 +328,7 @@ namespace DormeLix.Operation
 
                             using (var dict = trans.GetObject(ent.ExtensionDictionary, OpenMode.ForRead) as DBDictionary)
                             {
-                                if (dict.Contains("NB_NUMBER_RECT") || dict.Contains("NB_NUMBER_RECT"))
+                                if (dict.Contains(CommonParameters.TITLE_RECT_MARKER) || dict.Contains(CommonParameters.NUMBER_RECT_MARKER))
                                     ent.Erase();
 
                                 blockRef.RecordGraphicsModified(true);
