@@ -41,12 +41,12 @@ namespace RALRITIA.UI
             get
             {
                 var dic = new Dictionary<string, string>();
-                var uri = new Uri(this.Url);
-                var cookies = new CookieContainer();
                 if (this.WebBrowser == null || this.WebBrowser.Document == null)
                 {
                     return dic;
                 }
+                var uri = new Uri(this.Url);
+                var cookies = new CookieContainer();
                 var cookieString = this.WebBrowser.Document.Cookie;
                 if (cookieString == null)
                 {
@@ -54,7 +54,7 @@ namespace RALRITIA.UI
                 }
                 foreach (var pair in cookieString.Split(';'))
                 {
-                    var kv = pair.Split('=');
+                    var kv = pair.Split(new[] { '=' }, 2);
                     if (kv.Length >= 2)
                     {
                         dic[kv[0].Trim().ToLower()] = kv[1].Trim();
@@ -146,14 +146,18 @@ namespace RALRITIA.UI
             el.Id = "newebbrowserjs";
             el.SetAttribute("type", "text/javascript");
             StringBuilder sb = new StringBuilder();
-            sb.AppendLine(string.Format("var __access_token = '{0}';", NBSessionContext.CurrentToken));
-            sb.AppendLine(string.Format("var __refresh_token = '{0}';", NBSessionContext.RefreshToken));
-            Cookie cookie = new Cookie("access_token", NBSessionContext.CurrentToken);
-            cookie.Expires = DateTime.Now.AddMonths(1);
-            sb.AppendLine(string.Format("document.cookie = '{0}';", cookie.ToString()));
-            cookie = new Cookie("refresh_token", NBSessionContext.RefreshToken);
-            cookie.Expires = DateTime.Now.AddMonths(1);
-            sb.AppendLine(string.Format("document.cookie = '{0}';", cookie.ToString()));
+            // 令牌只注入服务自己的页面（与登录页同源）
+            if (Uri.Compare(e.Url, new Uri(NBSessionContext.GetWebURL(NBSessionContext.URLType.yunnetqf_login)), UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0)
+            {
+                sb.AppendLine(string.Format("var __access_token = '{0}';", NBSessionContext.CurrentToken));
+                sb.AppendLine(string.Format("var __refresh_token = '{0}';", NBSessionContext.RefreshToken));
+                Cookie cookie = new Cookie("access_token", NBSessionContext.CurrentToken);
+                cookie.Expires = DateTime.Now.AddMonths(1);
+                sb.AppendLine(string.Format("document.cookie = '{0}';", cookie.ToString()));
+                cookie = new Cookie("refresh_token", NBSessionContext.RefreshToken);
+                cookie.Expires = DateTime.Now.AddMonths(1);
+                sb.AppendLine(string.Format("document.cookie = '{0}';", cookie.ToString()));
+            }
             sb.AppendLine("document.onselectstart = function (event) { if (event.target.tagName != \"INPUT\" && event.target.tagName != \"TEXTAREA\") { return false; }};");
             el.SetAttribute("text", sb.ToString());
             this.WebBrowser.Document.Body.AppendChild(el);
@@ -218,7 +222,7 @@ namespace RALRITIA.UI
             {
                 Logger.Default.DebugFormat("ExecuteJavaScript：{0}", jscode);
             }
-            this.WebBrowser.Document.InvokeScript(jscode);
+            this.WebBrowser.Document.InvokeScript("eval", new object[] { jscode });
         }
 
         public void SetContent(string html)
@@ -277,7 +281,8 @@ namespace RALRITIA.UI
         {
             try
             {
-                if (UtilityHelper.Is64BitOperatingSystem)
+                // 64位进程与HKCU都不经Wow6432Node：只有32位进程的HKLM视图在其下
+                if (UtilityHelper.Is64BitOperatingSystem && IntPtr.Size == 4 && root == "HKEY_LOCAL_MACHINE")
                     Registry.SetValue(root + @"\Software\Wow6432Node\Microsoft\Internet Explorer\Main\FeatureControl\FEATURE_BROWSER_EMULATION",
                         appName, ieVer, RegistryValueKind.DWord);
                 else

@@ -46,6 +46,12 @@ namespace RALRITIA.UI.Tests
         }
 
         [Fact]
+        public void WebBrowserHost_CookieBeforeAnyPageIsEmpty()
+        {
+            Assert.Empty(new IEWebBrowserHost().Cookie);
+        }
+
+        [Fact]
         public void Feedback_SubmittedReachesServiceWhenSignedIn()
         {
             SignIn("t1");
