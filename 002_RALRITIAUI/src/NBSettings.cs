@@ -109,8 +109,10 @@ namespace RALRITIA.UI.Entity
                 using (var sr = new StreamReader(settingsPath))
                 {
                     // Properties missing from an older file keep their default values, such as
-                    // PaperScale being 0.
-                    var result = JsonConvert.DeserializeObject<NBSettings>(sr.ReadToEnd());
+                    // PaperScale being 0. An empty file or a JSON null, as an interrupted save leaves
+                    // it, reads as null and takes the first-run defaults (PaperScale from below).
+                    var result = JsonConvert.DeserializeObject<NBSettings>(sr.ReadToEnd())
+                        ?? new NBSettings { PopupSelectRegionForm = true, FileNameFormat = "{0}_{1}" };
 
                     // 处理向后兼容
                     if (result.PaperScale == 0)

@@ -37,6 +37,12 @@ namespace RALRITIA.UI.Tests
             read.KillInstance();
             Assert.Equal(100, NBSettings.Instance.PaperScale);
             Assert.False(NBSettings.Instance.PopupSelectRegionForm);
+
+            // An empty file, as an interrupted save leaves it, reads as the first-run defaults.
+            File.WriteAllText(PathHelper.GetSettingsPath("u1"), "");
+            NBSettings.Instance.KillInstance();
+            Assert.Equal(100, NBSettings.Instance.PaperScale);
+            Assert.True(NBSettings.Instance.PopupSelectRegionForm);
         }
 
         [Fact]
