@@ -32,9 +32,9 @@ namespace RALRITIA.UI
                     throw new Exception("未登录");
                 }
 
-                // Cached with the user id at first use and never reset, as is UserPhotoFileName; a
-                // later login as another user keeps the first path.
-                if (_userDataPath == null)
+                // Cached with the user id, as is UserPhotoFileName; a later login as another user
+                // makes it again.
+                if (_userDataPath == null || Path.GetFileName(_userDataPath) != AppHelper.AppInfo.UserInfo.User.userId)
                 {
                     _userDataPath = Path.Combine(PathHelper.AllUsersDataPath, AppHelper.AppInfo.UserInfo.User.userId);
                 }
@@ -50,7 +50,7 @@ namespace RALRITIA.UI
         {
             get
             {
-                if (_userPhotoFileName == null)
+                if (_userPhotoFileName == null || Path.GetDirectoryName(_userPhotoFileName) != UserDataPath)
                 {
                     _userPhotoFileName = Path.Combine(UserDataPath, CNS_UserPhotoFileName);
                 }
@@ -87,8 +87,10 @@ namespace RALRITIA.UI
                         wc.DownloadFile(AppHelper.AppInfo.UserInfo.User.userPhoto, tempUserPhotoFileName);
                     }
 
-                    // Overwrites any existing photo.
+                    // Overwrites any existing photo; the first build for a user makes the folder.
+                    Directory.CreateDirectory(UserDataPath);
                     File.Copy(tempUserPhotoFileName, UserPhotoFileName, true);
+                    File.Delete(tempUserPhotoFileName);
                 }
                 catch (Exception ex)
                 {

@@ -1,6 +1,9 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using RALRITIA.Async;
+using RALRITIA.Common;
 using RALRITIA.Connection;
 using RALRITIA.Connection.SoftwareCenter;
 using RALRITIA.UI.Properties;
@@ -43,6 +46,36 @@ namespace RALRITIA.UI.Tests
             Assert.False(SessionManager.Instance.IsLogin);
             Assert.Equal(string.Empty, AppHelper.AppInfo.UserInfo.CurrentToken);
             Assert.Contains("\"CurrentToken\":\"\"", File.ReadAllText(AppHelper.AppDataFileName));
+        }
+
+        /// <summary>
+        /// Each user's own photo lands in that user's folder, also when the folder is not made yet.
+        /// </summary>
+        [Fact]
+        public void UserPhoto_DownloadedIntoEachSignedInUsersFolder()
+        {
+            string photo = Path.Combine(ServiceDir, "photo.png");
+            using (var image = new System.Drawing.Bitmap(4, 4))
+            {
+                image.Save(photo);
+            }
+            string url = new Uri(photo).ToString();
+            WriteService("accounts.json", "{\"t1\":{\"userId\":\"u1\",\"userPhoto\":\"" + url + "\"},\"t2\":{\"userId\":\"u2\",\"userPhoto\":\"" + url + "\"}}");
+            var build = (Action<AsyncContext>)Delegate.CreateDelegate(typeof(Action<AsyncContext>),
+                typeof(UserHelper).GetMethod("BuildUserPhotoInternal", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic));
+            foreach (string n in new[] { "1", "2" })
+            {
+                AppHelper.AppInfo.UserInfo = new UserInfo { CurrentToken = "t" + n, RefreshToken = "r1" };
+                SessionManager.Instance.AutoLogin();
+                Assert.True(PumpUntil(() => !AsyncManager.Instance.IsRunning(build)));
+                // The first photo build for a user whose folder is not made yet.
+                string dir = Path.Combine(PathHelper.AllUsersDataPath, "u" + n);
+                Directory.Delete(dir, true);
+                UserHelper.BuildUserPhoto();
+                Assert.True(PumpUntil(() => !AsyncManager.Instance.IsRunning(build)));
+                Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(Path.Combine(dir, UserHelper.CNS_UserPhotoFileName)));
+                SessionManager.Instance.Logout();
+            }
         }
 
         [Fact]
