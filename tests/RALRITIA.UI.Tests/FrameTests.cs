@@ -2,9 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using DormeLix.Presenter.Geometry;
 using RALRITIA.Common;
 using RALRITIA.UI.Entity;
+using RALRITIA.UI.Interface;
+using RALRITIA.UI.Window;
 using Xunit;
 
 namespace RALRITIA.UI.Tests
@@ -81,6 +86,84 @@ namespace RALRITIA.UI.Tests
             Assert.True(r.IntersectsWith(Rect(9, 9, 20, 20)));
             Assert.False(r.IntersectsWith(Rect(10, 0, 20, 10)));
             Assert.False(r.IntersectsWith(Rect(0, 11, 10, 20)));
+        }
+
+        /// <summary>
+        /// The placeholder row shown while the frames are read, and frames read but not yet named
+        /// and listed, take no double-click, edit or preview.
+        /// </summary>
+        [Fact]
+        public void PlotList_ClicksWaitUntilFramesAreNamedAndListed()
+        {
+            var db = new Drawing();
+            db.Gate.Reset();
+            PreviewArg preview = null;
+            using (var form = new PlotForm(null, db, null))
+            {
+                form.DisplayPreview += (s, e) => preview = e;
+                form.Show();
+                var grid = Field<DataGridView>(form, "dataGridView_paper");
+                Raise(grid, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 10, 30, 0));
+                Raise(grid, "OnCellEndEdit", new DataGridViewCellEventArgs(5, 0));
+
+                // Read, its naming and listing still queued: where a click waiting for the reading resumes.
+                db.Gate.Set();
+                Assert.True(SpinWait.SpinUntil(() => Field<List<FrameBlock>>(form, "_frameBlocks") != null, 10000));
+                Field<Button>(form, "button_preview").PerformClick();
+                Assert.Null(preview);
+
+                Assert.True(PumpUntil(() => Field<bool>(form, "_framesLoaded")));
+                Field<Button>(form, "button_preview").PerformClick();
+                Assert.Equal("A-01_平面图", Path.GetFileName(preview.Requests.Single().OutPaths.Single()));
+            }
+        }
+
+        [Fact]
+        public void SelectFrame_FailedPlacementShowsTheFormAgain()
+        {
+            using (var form = new SelectFrameForm(new Drawing(), new FailingJigger()))
+            {
+                form.Show();
+                Field<ListBox>(form, "listBox_frames").SelectedIndex = 0;
+                Field<Button>(form, "button_OK").PerformClick();
+                Assert.True(form.Visible);
+            }
+        }
+
+        private static void Raise(Control control, string method, EventArgs e)
+        {
+            control.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
+        }
+
+        /// <summary>A drawing with one A3 frame, 平面图 / A-01; reading its frames waits for Gate.</summary>
+        private class Drawing : IDatabase
+        {
+            public readonly ManualResetEvent Gate = new ManualResetEvent(true);
+            public Point3D ScreenToWCS(System.Drawing.Point pt) { return new Point3D(); }
+            public IEnumerable<TextData> SelectTexts(Point3D leftBottom, Point3D rightTop) { throw new NotSupportedException(); }
+            public IEnumerable<TextData> SelectTextsInView(Point3D leftBottom, Point3D rightTop) { throw new NotSupportedException(); }
+            public IEnumerable<string> GetStyleSheets() { return new string[0]; }
+            public IEnumerable<string> GetPlotDevices() { return new string[0]; }
+            public IUserInteraction CreateUserInteraction(Control control) { throw new NotSupportedException(); }
+            public void FocusOnObject(long id) { }
+            public string GetFrameExData(long frameObjID, string dataKey) { return null; }
+            public void SetFrameExData(long frameObjID, string dataKey, string dataVal) { }
+
+            public IEnumerable<FrameBlock> ExtractFrameBlocks(FrameCollection frameCollection)
+            {
+                Gate.WaitOne();
+                return new[] { new FrameBlock(new Point3D(), 420, 297, Rotation.Rotation0, 7) { Name = "平面图", Number = "A-01", Frame = new Frame { Size = FrameSize.A3 } } };
+            }
+        }
+
+        private class FailingJigger : IJigger
+        {
+            public bool SelectWindow(out Rectangle rect) { throw new NotSupportedException(); }
+
+            public JiggerStatus DragRectangle(Point3D startPt, double width, double height, Rotation rotation, double scale, Frame frame, out Rectangle rect)
+            {
+                throw new InvalidOperationException("拖动失败");
+            }
         }
 
         private static Rectangle Rect(double x1, double y1, double x2, double y2)

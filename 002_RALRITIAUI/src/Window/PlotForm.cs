@@ -42,8 +42,8 @@ namespace RALRITIA.UI.Window
         private List<FrameBlock>             _analyzedBlocks = new List<FrameBlock>();
         private FileNameFormat               _fileNameFormat;
         /// <summary>
-        /// Set by ExtractFrames on a worker thread and read on the UI thread, always under
-        /// _framesLoadedLocker.
+        /// Set by ExtractFrames once the frames are named and listed, and read on the UI thread,
+        /// always under _framesLoadedLocker.
         /// </summary>
         private bool                         _framesLoaded   = false;
         private object                       _framesLoadedLocker = new object();
@@ -314,8 +314,8 @@ namespace RALRITIA.UI.Window
 
         private void button_print_Click(object sender, EventArgs e)
         {
-            // The lock only reads the flag that ExtractFrames sets on a worker thread. Clicks
-            // before loading ends are ignored.
+            // The lock only reads the flag that ExtractFrames sets once the frames are named and
+            // listed. Clicks before loading ends are ignored.
             lock (_framesLoadedLocker)
             {
                 if (!_framesLoaded)
@@ -557,6 +557,7 @@ namespace RALRITIA.UI.Window
             SetFileNameForm snf = new SetFileNameForm(_fileNameFormat);
             snf.ShowInTaskbar = false;
             snf.ShowDialog();
+            snf.Dispose();
 
             // Before frames are loaded there is nothing to rename. AssignFileNameAndIndex names
             // them when loading completes.
@@ -658,14 +659,19 @@ namespace RALRITIA.UI.Window
                 lock (_framesLoadedLocker)
                 {
                     _frameBlocks = frameBlocks;
-                    _framesLoaded = true;
                 }
 
-                // Naming and binding touch the grid, so they are posted to the UI thread.
+                // Naming and binding touch the grid, so they are posted to the UI thread. The
+                // frames count as loaded only after both, so a click never meets the placeholder
+                // row or unnamed frames.
                 UtilityHelper.SafeBeginInvoke(this, delegate
                 {
                     AssignFileNameAndIndex(_frameBlocks);
                     dataGridView_paper.DataSource = _frameBlocks;
+                    lock (_framesLoadedLocker)
+                    {
+                        _framesLoaded = true;
+                    }
                 });
             }
             catch (Exception exp)
@@ -676,6 +682,13 @@ namespace RALRITIA.UI.Window
 
         private void dataGridView_paper_MouseDoubleClick(object sender, MouseEventArgs e)
         {
+            // The placeholder row stands for no frame.
+            lock (_framesLoadedLocker)
+            {
+                if (!_framesLoaded)
+                    return;
+            }
+
             // The frame is found through the Index in column COL_INDEX, not through the row
             // position.
             var cell = dataGridView_paper.CurrentRow.Cells[COL_INDEX];
@@ -696,6 +709,11 @@ namespace RALRITIA.UI.Window
             // Only edits in the file name column are stored.
             if (e.ColumnIndex != COL_FILENAME)
                 return;
+            lock (_framesLoadedLocker)
+            {
+                if (!_framesLoaded)
+                    return;
+            }
 
             int frameIndex = GetIndexOfFrame(e.RowIndex);
             var findRst = _frameBlocks.FirstOrDefault(f => f.Index == frameIndex);

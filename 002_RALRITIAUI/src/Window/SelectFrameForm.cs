@@ -78,6 +78,7 @@ namespace RALRITIA.UI.Window
                 };
                 addForm.OnAppendFrame += new OnAppendFrameEventHandler(this.AddForm_OnAppendFrame);
                 addForm.ShowDialog();
+                addForm.Dispose();
             }
             catch (Exception ex)
             {
@@ -132,6 +133,7 @@ namespace RALRITIA.UI.Window
                             // Cancelling the region form suppresses it for the remaining
                             // placements of this loop.
                             _popupSelectRegionForm = !form2.Cancelled;
+                            form2.Dispose();
                         }
                     }
                     return false; ;
@@ -220,6 +222,8 @@ namespace RALRITIA.UI.Window
             {
                 Logger.Default.Warn(ex);
                 this.Displayer?.Console(ex.Message);
+                // LocateFrame hid the form; a failed placement shows it again.
+                this.Show();
             }
         }
 
