@@ -131,9 +131,8 @@ namespace RALRITIA.UI
                 {
                     // 创建当前窗体并显示(不会阻塞)
                     var notifyForm = new NotifyForm();
-                    notifyForm.Message = s_message;
-                    // 重置 消息
-                    s_message = string.Empty;
+                    // 取出并重置 消息 (in one step, so a message stored meanwhile is not lost)
+                    notifyForm.Message = Interlocked.Exchange(ref s_message, string.Empty);
                     // Blocks the worker until this form closes, so notifications appear one at a
                     // time.
                     Application.Run(notifyForm);

@@ -92,6 +92,7 @@ namespace RALRITIA.UI
                 IsLogin = true;
                 AfterLogin();
             }
+            loginForm.Dispose();
 
             return IsLogin;
         }

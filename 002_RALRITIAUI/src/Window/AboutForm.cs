@@ -128,6 +128,7 @@ namespace RALRITIA.UI.Window
                     Resources.UpdateCheck,
                     MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 
+                _checking = false;
                 return;
             }
             UpdateStatus();

@@ -79,6 +79,9 @@ namespace RALRITIA.UI.Window
         private void comboBox_var_SelectedIndexChanged(object sender, EventArgs e)
         {
             string var = comboBox_var.SelectedItem as string;
+            // Clearing the pick below raises this again with no item.
+            if (var == null)
+                return;
             string t = textBox_filename.Text;
             string insertText = "{" + var + "}";
             if (textBox_filename.SelectionLength == 0)
@@ -93,6 +96,8 @@ namespace RALRITIA.UI.Window
                     + insertText
                     + t.Substring(textBox_filename.SelectionStart + textBox_filename.SelectionLength);
             }
+            // Cleared, so that picking the same variable again inserts it again.
+            comboBox_var.SelectedIndex = -1;
         }
 
         private void SetFileNameForm_FormClosed(object sender, FormClosedEventArgs e)
