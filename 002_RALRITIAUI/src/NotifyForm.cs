@@ -131,7 +131,7 @@ namespace RALRITIA.UI
                 {
                     // 创建当前窗体并显示(不会阻塞)
                     var notifyForm = new NotifyForm();
-                    // 取出并重置 消息 (in one step, so a message stored meanwhile is not lost)
+                    // 取出并重置 消息（一步完成，其间存入的消息不会丢失）
                     notifyForm.Message = Interlocked.Exchange(ref s_message, string.Empty);
                     // Blocks the worker until this form closes, so notifications appear one at a
                     // time.
