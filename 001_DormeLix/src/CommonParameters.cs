@@ -15,7 +15,7 @@ namespace DormeLix
     {
         public const string FRAME_MARKER = "NB_FRAME";
         public const string FRAME_SCALE_MARKER = "NB_FRAME_SCALE";
-        public const string TITLE_RECT_MARKER = "NB_NUMBER_RECT";
+        public const string TITLE_RECT_MARKER = "NB_TITLE_RECT";
         public const string NUMBER_RECT_MARKER = "NB_NUMBER_RECT";
 
         public CommonParameters()

@@ -127,6 +127,21 @@ namespace DormeLix21x86.Tests
             }
         }
 
+        /// <summary>Marks the frames found in the drawing, gives A3 its title and number areas and starts the selection tracking.</summary>
+        static void MarkFramesWithAreas()
+        {
+            new SmartFrame().SmartInsertFrame(null);
+            var a3 = FrameCollection.Instance.Single(f => f.Name == "A3");
+            a3.SetRelTitleRect(new DormeLix.Presenter.Geometry.Rectangle { LeftBottom = new DormeLix.Presenter.Geometry.Point3D(0.7, 0.05, 0), RightTop = new DormeLix.Presenter.Geometry.Point3D(1, 0.1, 0) }, Rotation.Rotation0);
+            a3.SetRelNumberRect(new DormeLix.Presenter.Geometry.Rectangle { LeftBottom = new DormeLix.Presenter.Geometry.Point3D(0.7, 0, 0), RightTop = new DormeLix.Presenter.Geometry.Point3D(1, 0.05, 0) }, Rotation.Rotation0);
+            var m = MainMenuController.Instance;
+        }
+
+        /// <summary>The markers of the area rectangles drawn into the first frame's block, sorted.</summary>
+        static string[] AreaMarks(Cad cad) => ((BlockTableRecord)cad.Markers().First().BlockTableRecord.GetObject(OpenMode.ForRead)).Cast<ObjectId>()
+            .Select(id => id.GetObject(OpenMode.ForRead)).OfType<Polyline>().Where(p => !p.ExtensionDictionary.IsNull)
+            .Select(p => ((DBDictionary)p.ExtensionDictionary.GetObject(OpenMode.ForRead)).Single().Key).OrderBy(k => k).ToArray();
+
         [Fact]
         public void SelectingAFrameDrawsItsAreasAndDeselectingErasesThem()
         {
@@ -136,17 +151,37 @@ namespace DormeLix21x86.Tests
                     ? b.Cast<ObjectId>().Count(id => id.GetObject(OpenMode.ForRead) is Polyline p && !p.ExtensionDictionary.IsNull) : -1;
                 Cad.Run(() =>
                 {
-                    new SmartFrame().SmartInsertFrame(null);
-                    var a3 = FrameCollection.Instance.Single(f => f.Name == "A3");
-                    a3.SetRelTitleRect(new DormeLix.Presenter.Geometry.Rectangle { LeftBottom = new DormeLix.Presenter.Geometry.Point3D(0.7, 0.05, 0), RightTop = new DormeLix.Presenter.Geometry.Point3D(1, 0.1, 0) }, Rotation.Rotation0);
-                    a3.SetRelNumberRect(new DormeLix.Presenter.Geometry.Rectangle { LeftBottom = new DormeLix.Presenter.Geometry.Point3D(0.7, 0, 0), RightTop = new DormeLix.Presenter.Geometry.Point3D(1, 0.05, 0) }, Rotation.Rotation0);
-                    var m = MainMenuController.Instance;
+                    MarkFramesWithAreas();
                     HostServices.SetImpliedSelection(new[] { cad.Markers().First().ObjectId });
                 });
                 Assert.Equal(2, rects());
+                // 图名框和图号框各有自己的标记
+                Assert.Equal(new[] { "NB_NUMBER_RECT", "NB_TITLE_RECT" }, AreaMarks(cad));
 
                 Cad.Run(() => HostServices.SetImpliedSelection(new ObjectId[0]));
                 Assert.Equal(0, rects());
+            }
+        }
+
+        [Fact]
+        public void AFrameSelectedInAnotherDrawingKeepsItsAreasUntilDeselectedThere()
+        {
+            using (var cad = new Cad())
+            {
+                Cad.Run(() =>
+                {
+                    MarkFramesWithAreas();
+                    HostServices.SetImpliedSelection(new[] { cad.Markers().First().ObjectId });
+                    // 打开另一张图, 在那里选了又取消
+                    var other = HostServices.NewDocument(Path.Combine(cad.Dir, "b.dwg"));
+                    HostServices.SetImpliedSelection(new ObjectId[0]);
+                    HostServices.CloseDocument(other);
+                    HostServices.SetActiveDocument(cad.Doc);
+                });
+                Assert.Equal(2, AreaMarks(cad).Length);
+
+                Cad.Run(() => HostServices.SetImpliedSelection(new ObjectId[0]));
+                Assert.Empty(AreaMarks(cad));
             }
         }
 

@@ -1101,7 +1101,7 @@ namespace DormeLix.Operation
 
         /// <summary>
         /// A polyline without an extension dictionary counts as the outline. One marked
-        /// NB_NUMBER_RECT is excluded.
+        /// NB_TITLE_RECT or NB_NUMBER_RECT is excluded.
         /// </summary>
         private static bool IsOutlineRect(AC.Polyline polyline, AC.Transaction trans)
         {
@@ -1112,7 +1112,7 @@ namespace DormeLix.Operation
 
             using (AC.DBDictionary dict = trans.GetObject(polyline.ExtensionDictionary, AC.OpenMode.ForRead) as AC.DBDictionary)
             {
-                return !dict.Contains("NB_NUMBER_RECT") && !dict.Contains("NB_NUMBER_RECT");
+                return !dict.Contains(CommonParameters.TITLE_RECT_MARKER) && !dict.Contains(CommonParameters.NUMBER_RECT_MARKER);
             }
         }
 

@@ -30,8 +30,8 @@ namespace DormeLix.Operation
         }
 
         /// <summary>
-        /// Holds the selection from the previous event; it is shared across all documents because
-        /// the handler always reads the active one.
+        /// Holds the selection from the previous event of each document; the handler reads the
+        /// active one and compares and replaces only the ids of its drawing.
         /// </summary>
         private List<ObjectId> _selectedIDs = new List<ObjectId>();
 
@@ -103,14 +103,15 @@ namespace DormeLix.Operation
                     FindSelectedAndUnselected(psRes.Value, out newSelected, out unSelected);
 
                     // A null selection value means nothing is selected; every previously selected
-                    // id was already queued as unselected, so the list is emptied.
+                    // id of this drawing was already queued as unselected, so those are dropped.
+                    // Ids of other drawings stay, as they are still selected there.
                     if (psRes.Value == null)
                     {
-                        _selectedIDs.Clear();
+                        _selectedIDs.RemoveAll(id => id.Database == doc.Database);
                     }
                     else
                     {
-                        _selectedIDs = psRes.Value.GetObjectIds().ToList();
+                        _selectedIDs = _selectedIDs.Where(id => id.Database != doc.Database).Concat(psRes.Value.GetObjectIds()).ToList();
                     }
 
                     // Adding and removing share one transaction, so either both changes commit or
@@ -141,22 +142,24 @@ namespace DormeLix.Operation
         /// <summary>
         /// Compares the current implied selection with the ids from the previous event. Ids present
         /// only now count as newly selected, ids present only before count as unselected, and ids
-        /// in both are left alone so their rectangles are not drawn twice.
+        /// in both are left alone so their rectangles are not drawn twice. Ids of other drawings are
+        /// never unselected here, since this drawing's transaction cannot open them.
         /// </summary>
         private void FindSelectedAndUnselected(SelectionSet selectionSet, out List<ObjectId> selected, out List<ObjectId> unselected)
         {
             selected = new List<ObjectId>();
             unselected = new List<ObjectId>();
+            var db = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database;
 
             if (selectionSet == null)
             {
-                unselected.AddRange(_selectedIDs);
+                unselected.AddRange(_selectedIDs.Where(id => id.Database == db));
                 return;
             }
             var selectedFrameIDs = selectionSet.GetObjectIds();
             foreach (var id in _selectedIDs)
             {
-                if (!selectedFrameIDs.Contains(id)) unselected.Add(id);
+                if (id.Database == db && !selectedFrameIDs.Contains(id)) unselected.Add(id);
             }
             foreach (var id in selectedFrameIDs)
             {
@@ -220,13 +223,13 @@ namespace DormeLix.Operation
                     // drawn for it.
                     if (titleRect != null)
                     {
-                        AppendRectToBlockRef(titleRect, color, "NB_NUMBER_RECT", blockTableRecord, trans);
+                        AppendRectToBlockRef(titleRect, color, CommonParameters.TITLE_RECT_MARKER, blockTableRecord, trans);
                     }
                     //number
                     var numberRect = frame.GetLocalNumberRect(defaultRect, rotation);
                     if (numberRect != null)
                     {
-                        AppendRectToBlockRef(numberRect, color, "NB_NUMBER_RECT", blockTableRecord, trans);
+                        AppendRectToBlockRef(numberRect, color, CommonParameters.NUMBER_RECT_MARKER, blockTableRecord, trans);
                     }
 
                     // The reference must redraw, because its definition changed while the
@@ -290,7 +293,7 @@ namespace DormeLix.Operation
                             if (poly.ExtensionDictionary.IsNull) continue;
                             using (var dic = trans.GetObject(poly.ExtensionDictionary, OpenMode.ForRead) as DBDictionary)
                             {
-                                if (dic.Contains("NB_NUMBER_RECT") || dic.Contains("NB_NUMBER_RECT"))
+                                if (dic.Contains(CommonParameters.TITLE_RECT_MARKER) || dic.Contains(CommonParameters.NUMBER_RECT_MARKER))
                                 {
                                     poly.Erase();
                                 }

@@ -39,6 +39,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public static ObjectId Null => default(ObjectId);
         public bool IsNull => db == null;
+        public Database Database => db;
         public Handle Handle => new Handle(handle);
         /// <summary>True when the object was erased or no longer exists (its creation was rolled back).</summary>
         public bool IsErased { get { if (db == null) return false; var o = db.Lookup(handle); return o == null || o.erased; } }
