@@ -175,9 +175,8 @@ namespace DormeLix.Operation
                 //图块比例因子
                 var scaleFactor = blockRef.ScaleFactors;
 
-                // Entities are read in block-definition order. The first polyline that fails the
-                // rectangle test ends the whole loop, so any polylines and lines after it are
-                // never examined.
+                // Entities are read in block-definition order. A polyline that fails the rectangle
+                // test is skipped, and the polylines and lines after it are still examined.
                 foreach (ObjectId id in record)
                 {
                     DBObject block = tran.GetObject(id, OpenMode.ForRead);
@@ -233,7 +232,7 @@ namespace DormeLix.Operation
 
                             if (!isValid)
                             {
-                                break;
+                                continue;
                             }
 
                             // Slots 0 and 2 are opposite corners of the rectangle. Their world min
