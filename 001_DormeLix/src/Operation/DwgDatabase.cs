@@ -670,11 +670,9 @@ namespace DormeLix.Operation
             var foudCount = 0;
 
             SelectionFilter sf = new SelectionFilter(types);
-            // The window spans the full double range, meant to cover the whole drawing. Crossing
-            // selection is still limited to what the current view shows.
-            var ppr = ed.SelectCrossingWindow(
-                    new Autodesk.AutoCAD.Geometry.Point3d(double.MinValue, double.MinValue, 0),
-                     new Autodesk.AutoCAD.Geometry.Point3d(double.MaxValue, double.MaxValue, 0), sf);
+            // SelectAll covers the whole drawing; a crossing selection would be limited to what
+            // the current view shows.
+            var ppr = ed.SelectAll(sf);
 
             if (ppr.Status == PromptStatus.OK)
             {

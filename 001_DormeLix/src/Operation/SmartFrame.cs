@@ -68,7 +68,7 @@ namespace DormeLix.Operation
                 new TypedValue((int)DxfCode.Start, "INSERT"),
                 new TypedValue((int)DxfCode.Operator, "or>")
             });
-            var selectRes = editor.SelectCrossingWindow(new Point3d(double.MinValue, double.MinValue, 0), new Point3d(double.MaxValue, double.MaxValue, 0), filter);
+            var selectRes = editor.SelectAll(filter);
             if (selectRes.Status == PromptStatus.OK)
             {
                 using (var tr = db.TransactionManager.StartTransaction())
@@ -229,7 +229,7 @@ namespace DormeLix.Operation
                 new TypedValue((int)DxfCode.Start, "INSERT"),
                 new TypedValue((int)DxfCode.Operator, "or>")
             });
-            var selectRes = editor.SelectCrossingWindow(new Point3d(double.MinValue, double.MinValue, 0), new Point3d(double.MaxValue, double.MaxValue, 0), filter);
+            var selectRes = editor.SelectAll(filter);
             if (selectRes.Status == PromptStatus.OK)
             {
                 using (var tr = db.TransactionManager.StartTransaction())
