@@ -839,8 +839,8 @@ namespace DormeLix.Operation
 
         /// <summary>
         /// Collects block references that sit directly in model space. The entries are read inside
-        /// a transaction that ends before the list is returned, so callers get objects from a
-        /// finished transaction.
+        /// a transaction that is committed into the caller's running one, so the objects stay open
+        /// until the caller's transaction ends.
         /// </summary>
         public IEnumerable<AC.BlockReference> FindAllBlockReference()
         {
@@ -870,6 +870,8 @@ namespace DormeLix.Operation
                         }
                     }
                 }
+
+                tr.Commit();
             }
 
             return ret;

@@ -52,8 +52,8 @@ namespace DormeLix.Operation
         }
 
         /// <summary>
-        /// The steps run in a fixed order: validate, collect document info, find the block
-        /// reference, then read its content inside one transaction. Any failure throws, and Analyze
+        /// The steps run in a fixed order: validate, collect document info, then find the block
+        /// reference and read its content inside one transaction. Any failure throws, and Analyze
         /// turns it into an error result.
         /// </summary>
         private FrameAnalysisData InternalAnalyze(FrameBlock frameBlock)
@@ -72,15 +72,15 @@ namespace DormeLix.Operation
             data.ACADVer = Application.Version.ToString();
             data.MD5 = UtilityHelper.GetFileMD5(doc.Name);
             DwgDatabase dwgDatabase = new DwgDatabase();
-            BlockReference blockRef = FindNearestBlockRef(frameBlock, dwgDatabase);
-            if(blockRef == null)
-            {
-                throw new Exception("Cannot find block reference.");
-            }            
             // Every object is opened ForRead. The transaction is never committed, so nothing in
-            // the drawing is changed.
+            // the drawing is changed. It also holds the block references the search opens.
             using (Transaction tran = doc.Database.TransactionManager.StartTransaction())
             {
+                BlockReference blockRef = FindNearestBlockRef(frameBlock, dwgDatabase);
+                if(blockRef == null)
+                {
+                    throw new Exception("Cannot find block reference.");
+                }
                 data.Attributes = ExtractAttributes(blockRef, tran);                                                
                 ExtractContent(blockRef, frameBlock, dwgDatabase, tran, out List<TextData> texts, out List<Line3D> lines);
                 Logger.Default.DebugFormat("Number of texts: {0}", texts.Count);
