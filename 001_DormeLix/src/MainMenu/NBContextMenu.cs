@@ -163,6 +163,7 @@ namespace DormeLix.MainMenu
             form.ShowInTaskbar = false;
             // Modal, so the cached frame fields stay unchanged while the dialog is open.
             form.ShowDialog();
+            form.Dispose();
         }
     }
 

@@ -315,9 +315,9 @@ namespace DormeLix.Operation
         public IEnumerable<NBEntity.FrameBlock> ExtractFrameBlocks(NBEntity.FrameCollection frameCollection) => ExtractFrameBlocks(frameCollection, null);
 
         /// <summary>
-        /// A block counts as a frame only if its extension dictionary has an NB_FRAME entry and its
-        /// extents can be computed. NB_FRAME_SCALE is optional; the out scale stays 1.0 when it is
-        /// missing.
+        /// A block counts as a frame only if its extension dictionary has an NB_FRAME entry naming a
+        /// frame of the collection and its extents can be computed. NB_FRAME_SCALE is optional; the
+        /// out scale stays 1.0 when it is missing.
         /// </summary>
         public static bool IsFrameBlock(AC.BlockReference blockRef, NBEntity.FrameCollection frameCollection,AC.Transaction tx,
             out NBEntity.Frame frame, out double scale, out Geo.Point3D position, out NBEntity.Rotation rotation, out Geo.Rectangle frameRect)
@@ -386,10 +386,12 @@ namespace DormeLix.Operation
 
                 if (markerID != AC.ObjectId.Null)
                 {
-                    // The frame can be null when the stored id matches no entry in
-                    // frameCollection, yet the method still returns true.
-                    // GenerateFrameBlockInternal then dereferences that null frame.
+                    // A stored id that matches no entry in frameCollection is no known frame.
                     frame = FindFrame(markerID, frameCollection, tx);
+                    if (frame == null)
+                    {
+                        return false;
+                    }
 
                     position = blockRef.Position.ToNBPoint();
                     rotation = blockRef.GetNBRotation();
@@ -1261,7 +1263,7 @@ namespace DormeLix.Operation
                                 ret.Add(new NBEntity.TextData()
                                 {
                                     Text = textStr,
-                                    Position = GeometryConverter.LocalToWCS(txPosition.ToNBPoint(), position.ToNBPoint(), rotation),
+                                    Position = DwgHelper.GetWCSFromLocal(txPosition.ToNBPoint(), position.ToNBPoint(), rotation, blockRef.ScaleFactors),
                                     Width = textWidth,
                                     Height = textHeight,
                                 });
@@ -1276,7 +1278,7 @@ namespace DormeLix.Operation
                                 ret.Add(new NBEntity.TextData()
                                 {
                                     Text = textStr,
-                                    Position = GeometryConverter.LocalToWCS(txPosition.ToNBPoint(), position.ToNBPoint(), rotation),
+                                    Position = DwgHelper.GetWCSFromLocal(txPosition.ToNBPoint(), position.ToNBPoint(), rotation, blockRef.ScaleFactors),
                                 });
                             }
                         }

@@ -668,7 +668,7 @@ namespace DormeLix.Operation {
                                 }
                             } catch(Exception e) {
                                 ACadHelper.WriteInfoMessage(e.Message);
-                                Logger.Default.ErrorFormat($"Fail to plot: {outPath}", e);
+                                Logger.Default.ErrorFormat("Fail to plot: {0},{1}", outPath, e);
                                 new ExceptionAnalyticsItem(e).UploadAsync();
                                 OnPrindEnd?.Invoke(this, new PrintResultArg(item.FrameBlock, PrintResultArg.Status.Fail) {
                                     ErrorMsg = e.Message

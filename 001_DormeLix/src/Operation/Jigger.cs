@@ -346,7 +346,7 @@ namespace DormeLix.Operation
             {
                 using (Transaction trans = db.TransactionManager.StartTransaction())
                 {
-                    TextStyleTable ztbl = (TextStyleTable)trans.GetObject(db.TextStyleTableId, OpenMode.ForWrite);
+                    TextStyleTable ztbl = (TextStyleTable)trans.GetObject(db.TextStyleTableId, OpenMode.ForRead);
                     styleId = GetIdFromSymbolTable(trans, ztbl, "宋体");
                     if (styleId == ObjectId.Null)
                         styleId = GetIdFromSymbolTable(trans, ztbl, "黑体");
@@ -373,13 +373,14 @@ namespace DormeLix.Operation
                         ztrecord.BigFontFileName = "c:\\windows\\font\\roman.fon";
                         ztrecord.TextSize = height;
                         ztrecord.XScale = xscale;
-                        // The table is already open for write, so this upgrade does not change
-                        // anything.
+                        // The table was opened for read, so it is upgraded before the record is
+                        // added.
                         ztbl.UpgradeOpen();
                         ztbl.Add(ztrecord);
                         trans.AddNewlyCreatedDBObject(ztrecord, true);
                         styleId = ztrecord.ObjectId;
                     }
+                    trans.Commit();
                 }
             }
             return styleId;
