@@ -33,22 +33,8 @@ namespace DormeLix18x64.Tests
                 Assert.False(Recognise(foreign, out frame, out rect, out rotation));
 
                 // A block of the user's own that carries other extension data.
-                BlockReference own;
-                using (var tr = Doc.Database.TransactionManager.StartTransaction())
-                {
-                    var bt = (BlockTable)tr.GetObject(Doc.Database.BlockTableId, OpenMode.ForWrite);
-                    var def = new BlockTableRecord { Name = "OWN" };
-                    var defId = bt.Add(def);
-                    tr.AddNewlyCreatedDBObject(def, true);
-                    own = new BlockReference(new Point3d(2000, 0, 0), defId);
-                    ((BlockTableRecord)tr.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite)).AppendEntity(own);
-                    tr.AddNewlyCreatedDBObject(own, true);
-                    own.CreateExtensionDictionary();
-                    var data = new Xrecord();
-                    ((DBDictionary)tr.GetObject(own.ExtensionDictionary, OpenMode.ForWrite))["OTHER"] = data;
-                    tr.AddNewlyCreatedDBObject(data, true);
-                    tr.Commit();
-                }
+                var own = AddBlock(ObjectId.Null, 2000, 0, 0, null);
+                Mark(own, "OTHER", "OTHER");
                 Assert.False(Recognise(own, out frame, out rect, out rotation));
 
                 // A frame whose definition holds a marked area outline before its own rectangle.

@@ -147,19 +147,16 @@ namespace DormeLix21x86.Tests
         {
             using (var cad = new Cad())
             {
-                Func<int> rects = () => cad.Markers().First().BlockTableRecord.GetObject(OpenMode.ForRead) is BlockTableRecord b
-                    ? b.Cast<ObjectId>().Count(id => id.GetObject(OpenMode.ForRead) is Polyline p && !p.ExtensionDictionary.IsNull) : -1;
                 Cad.Run(() =>
                 {
                     MarkFramesWithAreas();
                     HostServices.SetImpliedSelection(new[] { cad.Markers().First().ObjectId });
                 });
-                Assert.Equal(2, rects());
                 // 图名框和图号框各有自己的标记
                 Assert.Equal(new[] { "NB_NUMBER_RECT", "NB_TITLE_RECT" }, AreaMarks(cad));
 
                 Cad.Run(() => HostServices.SetImpliedSelection(new ObjectId[0]));
-                Assert.Equal(0, rects());
+                Assert.Empty(AreaMarks(cad));
             }
         }
 
