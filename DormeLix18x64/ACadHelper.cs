@@ -1,5 +1,4 @@
 using Autodesk.AutoCAD.EditorInput;
-using FrameworkPatch;
 using Autodesk.AutoCAD.ApplicationServices;
 using NB.Common;
 using RALRITIA.UI.Interface;
@@ -7,7 +6,6 @@ using RALRITIA.UI.Properties;
 using System;
 using System.Windows.Forms;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
-using Action = FrameworkPatch.Delegates.Action;
 
 namespace DormeLix
 {

@@ -1,7 +1,6 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
-using FrameworkPatch.Delegates;
 using NB.Common;
 using RALRITIA.UI;
 using RALRITIA.UI.Entity;

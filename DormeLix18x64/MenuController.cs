@@ -5,6 +5,7 @@ using RALRITIA.UI;
 using RALRITIA.UI.Properties;
 using RALRITIA.UI.Window;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -301,7 +302,7 @@ namespace DormeLix
             return null;
         }
 
-        FrameworkPatch.Collections.Concurrent.ConcurrentDictionary<string, object> _itemsDic = new FrameworkPatch.Collections.Concurrent.ConcurrentDictionary<string, object>();
+        ConcurrentDictionary<string, object> _itemsDic = new ConcurrentDictionary<string, object>();
     }
 
     public class NBCommandButton : RibbonCommandButton, INBCommandButton, INBThemeItem

@@ -11,8 +11,7 @@ using NB.Common;
 using RALRITIA.UI.Entity;
 using RALRITIA.UI.Interface;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
-using FrameworkPatch.Delegates;
-using FrameworkPatch.Linq;
+using System.Linq;
 using Exception = System.Exception;
 
 namespace DormeLix.Operation
@@ -251,7 +250,7 @@ namespace DormeLix.Operation
             // is marshalled through ACadHelper and res is read after Invoke returns.
             if (ACadHelper.NeedInvoke)
             {
-                ACadHelper.Invoke(new FrameworkPatch.Delegates.Action(() => { res = InternalExtractFrameBlocks(frameCollection); }));
+                ACadHelper.Invoke(() => { res = InternalExtractFrameBlocks(frameCollection); });
             }
             else
             {

@@ -2,7 +2,7 @@ using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
-using FrameworkPatch.Linq;
+using System.Linq;
 using RALRITIA.Common;
 using RALRITIA.UI.Analytics;
 using RALRITIA.UI.Entity;

@@ -134,7 +134,7 @@ namespace RALRITIA.UI.Window
             UpdateStatus();
             // This body runs through AsyncExecute; controls and message boxes are reached only
             // through SafeInvoke or SafeBeginInvoke.
-            this.AsyncExecute((FrameworkPatch.Delegates.Action)(() =>
+            this.AsyncExecute(() =>
             {
                 try
                 {
@@ -148,18 +148,18 @@ namespace RALRITIA.UI.Window
                     UpdateStatus();
                     if (!app.NeedUpdate(AppHelper.AppVersion))
                     {
-                        this.SafeBeginInvoke((FrameworkPatch.Delegates.Action)(() => MessageBox.Show(this,
+                        this.SafeBeginInvoke(() => MessageBox.Show(this,
                                    Resources.PluginIsUpdateNoNeedUpgrade,
                                    Resources.UpdateCheck,
-                                   MessageBoxButtons.OK, MessageBoxIcon.Asterisk)));
+                                   MessageBoxButtons.OK, MessageBoxIcon.Asterisk));
                         return;
                     }
                     UpdateStatus();
                     bool? upgradeNow = false;
                     // Must block until the user answers: upgradeNow is read on the next lines, and
                     // a posted call would leave it false there.
-                    this.SafeInvoke((FrameworkPatch.Delegates.Action)
-                        (() =>
+                    this.SafeInvoke(
+                        () =>
                         {
                             if (MessageBox.Show(this,
                                     string.Format(Resources.NewVersionDetectedQueryUpgradeNow_ArgVersion,
@@ -169,7 +169,7 @@ namespace RALRITIA.UI.Window
                             {
                                 upgradeNow = true;
                             }
-                        }));
+                        });
                     if (upgradeNow != null && upgradeNow.Value)
                     {
                          AppCenter.Instance.AutoUpgrade(false);
@@ -178,10 +178,10 @@ namespace RALRITIA.UI.Window
                 }
                 catch (Exception exception)
                 {
-                    this.SafeBeginInvoke((FrameworkPatch.Delegates.Action)(() => MessageBox.Show(this,
+                    this.SafeBeginInvoke(() => MessageBox.Show(this,
                               exception.Message,
                               Resources.OperationFail,
-                              MessageBoxButtons.OK, MessageBoxIcon.Asterisk)));
+                              MessageBoxButtons.OK, MessageBoxIcon.Asterisk));
                 }
                 finally
                 {
@@ -190,20 +190,20 @@ namespace RALRITIA.UI.Window
                     _checking = false;
                     UpdateStatus();
                 }
-            }), Resources.UpdateCheck);
+            }, Resources.UpdateCheck);
         }
 
         private void UpdateStatus()
         {
             // Posted to the UI thread, so it can be called from the worker body and from the
             // AppInstalling handler.
-            this.SafeBeginInvoke((FrameworkPatch.Delegates.Action)(() =>
+            this.SafeBeginInvoke(() =>
             {
                 btnCheckUpdate.Enabled = !AppCenter.Instance.Installing && !_checking;
                 btnCheckUpdate.Text = AppCenter.Instance.Installing
                     ? Resources.Upgrading
                     : Resources.UpdateCheck;
-            }));
+            });
         }
 
         private void OnlklCopyQqLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)

@@ -1,5 +1,4 @@
-using FrameworkPatch;
-using FrameworkPatch.Linq;
+using System.Linq;
 using RALRITIA.Common;
 using RALRITIA.UI.Entity;
 using RALRITIA.UI.Interface;

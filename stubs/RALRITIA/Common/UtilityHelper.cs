@@ -38,7 +38,7 @@ namespace RALRITIA.Common
         }
 
         /// <summary>Runs the action and swallows any exception.</summary>
-        public static void OnlyTry(FrameworkPatch.Delegates.Action action)
+        public static void OnlyTry(Action action)
         {
             try
             {
@@ -51,7 +51,7 @@ namespace RALRITIA.Common
         }
 
         /// <summary>Posts the action to the control's UI thread without waiting; a closed or disposed control is ignored.</summary>
-        public static void SafeBeginInvoke(this Control control, FrameworkPatch.Delegates.Action action)
+        public static void SafeBeginInvoke(this Control control, Action action)
         {
             if (IsDead(control))
             {
@@ -79,7 +79,7 @@ namespace RALRITIA.Common
         }
 
         /// <summary>Runs the action on the control's UI thread and waits for it; a closed or disposed control is ignored.</summary>
-        public static void SafeInvoke(this Control control, FrameworkPatch.Delegates.Action action)
+        public static void SafeInvoke(this Control control, Action action)
         {
             if (IsDead(control))
             {
@@ -105,7 +105,7 @@ namespace RALRITIA.Common
         }
 
         /// <summary>Runs the action on a background thread; the title names the work in the log.</summary>
-        public static void AsyncExecute(this Control control, FrameworkPatch.Delegates.Action action, string title)
+        public static void AsyncExecute(this Control control, Action action, string title)
         {
             ThreadPool.QueueUserWorkItem(o =>
             {
