@@ -58,7 +58,6 @@ namespace DormeLixManager
                 WriteLoag("不支持的插件类型：{0}", pluginFileName);
                 return false;
             }
-            var version = fileName.Substring(CNS_PluginName.Length, fileName.Length - CNS_PluginName.Length - 4);
 
             AcadBit bit = AcadBit.x64;
             int rVerMajor = -1;
@@ -120,7 +119,6 @@ namespace DormeLixManager
                 WriteLoag("不支持的插件类型：{0}", pluginFileName);
                 return false;
             }
-            var version = fileName.Substring(CNS_PluginName.Length, fileName.Length - CNS_PluginName.Length - 4);
 
             AcadBit bit = AcadBit.x64;
             int rVerMajor = -1;
@@ -201,11 +199,11 @@ namespace DormeLixManager
         {
             var exePath = Application.StartupPath;
             var plugins = Directory.GetFiles(exePath, CNS_PluginDllSerchPattern);
-            var tmp = new List<string>(plugins);
+            var sortedPlugins = new List<string>(plugins);
             // Sort key is major*1000+minor: "18.1" gives 18001 and "18" gives 18000. A file
             // without a minor therefore comes before the minor-specific files of its major, and
             // those then overwrite its entries.
-            tmp.Sort(new Comparison<string>((p1, p2) => {
+            sortedPlugins.Sort(new Comparison<string>((p1, p2) => {
                 AcadBit b1 = AcadBit.x64;
                 int major1 = -1;
                 int minor1 = -1;
@@ -230,7 +228,7 @@ namespace DormeLixManager
                 // about 2.1e8.
                 return major1 * 1000 + minor1 - (major2 * 1000 + minor2);
             }));
-            return tmp;
+            return sortedPlugins;
         }
 
         /// <summary>
@@ -270,9 +268,9 @@ namespace DormeLixManager
             // Target entries are upper-cased and split on both the ASCII and the full-width
             // semicolon. They are compared without the R prefix, so "18.1" matches R18.1. Entries
             // carrying the prefix never match.
-            List<string> tmp = new List<string>();
+            List<string> targets = new List<string>();
             if (!string.IsNullOrEmpty(targetVersions)) {
-                tmp.AddRange(targetVersions?.ToUpper().Split(new char[] { ';', '；' }));
+                targets.AddRange(targetVersions?.ToUpper().Split(new char[] { ';', '；' }));
             }
             List<string> rCollection = new List<string>();
             // Only majors 17 to 23 map to releases. Any other major gives an empty array, which
@@ -281,7 +279,7 @@ namespace DormeLixManager
                 case 17:
                     // With no target list, minor -1 means all known minors of that major. A
                     // specific minor that is not listed gives nothing.
-                    if (tmp.Count < 1) {
+                    if (targets.Count < 1) {
                         switch (rVerMinor) {
                             case 0:
                                 rCollection.Add("R17.0");
@@ -302,17 +300,17 @@ namespace DormeLixManager
                         // With a target list, a release is kept only if it is requested and the
                         // file's minor is -1 or equal to it. The result follows the order in the
                         // code, not the order of the list.
-                        if (tmp.Contains("17.0")) {
+                        if (targets.Contains("17.0")) {
                             if (rVerMinor == -1 || rVerMinor == 0) {
                                 rCollection.Add("R17.0");
                             }
                         }
-                        if (tmp.Contains("17.1")) {
+                        if (targets.Contains("17.1")) {
                             if (rVerMinor == -1 || rVerMinor == 1) {
                                 rCollection.Add("R17.1");
                             }
                         }
-                        if (tmp.Contains("17.2")) {
+                        if (targets.Contains("17.2")) {
                             if (rVerMinor == -1 || rVerMinor == 2) {
                                 rCollection.Add("R17.2");
                             }
@@ -320,7 +318,7 @@ namespace DormeLixManager
                     }
                     break;
                 case 18:
-                    if (tmp.Count < 1) {
+                    if (targets.Count < 1) {
                         switch (rVerMinor) {
                             case 0:
                                 rCollection.Add("R18.0");
@@ -338,17 +336,17 @@ namespace DormeLixManager
                                 break;
                         }
                     } else {
-                        if (tmp.Contains("18.0")) {
+                        if (targets.Contains("18.0")) {
                             if (rVerMinor == -1 || rVerMinor == 0) {
                                 rCollection.Add("R18.0");
                             }
                         }
-                        if (tmp.Contains("18.1")) {
+                        if (targets.Contains("18.1")) {
                             if (rVerMinor == -1 || rVerMinor == 1) {
                                 rCollection.Add("R18.1");
                             }
                         }
-                        if (tmp.Contains("18.2")) {
+                        if (targets.Contains("18.2")) {
                             if (rVerMinor == -1 || rVerMinor == 2) {
                                 rCollection.Add("R18.2");
                             }
@@ -356,7 +354,7 @@ namespace DormeLixManager
                     }
                     break;
                 case 19:
-                    if (tmp.Count < 1) {
+                    if (targets.Count < 1) {
                         switch (rVerMinor) {
                             case 0:
                                 rCollection.Add("R19.0");
@@ -370,12 +368,12 @@ namespace DormeLixManager
                                 break;
                         }
                     } else {
-                        if (tmp.Contains("19.0")) {
+                        if (targets.Contains("19.0")) {
                             if (rVerMinor == -1 || rVerMinor == 0) {
                                 rCollection.Add("R19.0");
                             }
                         }
-                        if (tmp.Contains("19.1")) {
+                        if (targets.Contains("19.1")) {
                             if (rVerMinor == -1 || rVerMinor == 1) {
                                 rCollection.Add("R19.1");
                             }
@@ -383,7 +381,7 @@ namespace DormeLixManager
                     }
                     break;
                 case 20:
-                    if (tmp.Count < 1) {
+                    if (targets.Count < 1) {
                         switch (rVerMinor) {
                             case 0:
                                 rCollection.Add("R20.0");
@@ -397,12 +395,12 @@ namespace DormeLixManager
                                 break;
                         }
                     } else {
-                        if (tmp.Contains("20.0")) {
+                        if (targets.Contains("20.0")) {
                             if (rVerMinor == -1 || rVerMinor == 0) {
                                 rCollection.Add("R20.0");
                             }
                         }
-                        if (tmp.Contains("20.1")) {
+                        if (targets.Contains("20.1")) {
                             if (rVerMinor == -1 || rVerMinor == 1) {
                                 rCollection.Add("R20.1");
                             }
@@ -410,14 +408,14 @@ namespace DormeLixManager
                     }
                     break;
                 case 21:
-                    if (tmp.Count < 1) {
+                    if (targets.Count < 1) {
                         if (rVerMinor == -1) {
                             rCollection.Add("R21.0");
                         } else if (rVerMinor == 0) {
                             rCollection.Add("R21.0");
                         }
                     } else {
-                        if (tmp.Contains("21.0")) {
+                        if (targets.Contains("21.0")) {
                             if (rVerMinor == -1 || rVerMinor == 0) {
                                 rCollection.Add("R21.0");
                             }
@@ -425,14 +423,14 @@ namespace DormeLixManager
                     }
                     break;
                 case 22:
-                    if (tmp.Count < 1) {
+                    if (targets.Count < 1) {
                         if (rVerMinor == -1) {
                             rCollection.Add("R22.0");
                         } else if (rVerMinor == 0) {
                             rCollection.Add("R22.0");
                         }
                     } else {
-                        if (tmp.Contains("22.0")) {
+                        if (targets.Contains("22.0")) {
                             if (rVerMinor == -1 || rVerMinor == 0) {
                                 rCollection.Add("R22.0");
                             }
@@ -440,14 +438,14 @@ namespace DormeLixManager
                     }
                     break;
                 case 23:
-                    if (tmp.Count < 1) {
+                    if (targets.Count < 1) {
                         if (rVerMinor == -1) {
                             rCollection.Add("R23.0");
                         } else if (rVerMinor == 0) {
                             rCollection.Add("R23.0");
                         }
                     } else {
-                        if (tmp.Contains("23.0")) {
+                        if (targets.Contains("23.0")) {
                             if (rVerMinor == -1 || rVerMinor == 0) {
                                 rCollection.Add("R23.0");
                             }
@@ -470,23 +468,23 @@ namespace DormeLixManager
             if (rUserKey == null) {
                 return rKeyCollection.ToArray();
             }
-            var acashs = rUserKey.GetSubKeyNames();
-            foreach (var acash in acashs) {
-                var acadKey = rUserKey.OpenSubKey(acash);
-                var vers = acadKey.GetSubKeyNames();
-                foreach (var ver in vers) {
-                    var v = acadKey.OpenSubKey($"{ver}\\Profiles", true);
-                    if (v != null) {
-                        var profiles = v.GetSubKeyNames();
+            var releases = rUserKey.GetSubKeyNames();
+            foreach (var release in releases) {
+                var acadKey = rUserKey.OpenSubKey(release);
+                var products = acadKey.GetSubKeyNames();
+                foreach (var product in products) {
+                    var profilesKey = acadKey.OpenSubKey($"{product}\\Profiles", true);
+                    if (profilesKey != null) {
+                        var profiles = profilesKey.GetSubKeyNames();
                         foreach (var profileKey in profiles) {
                             var p = $"{profileKey}\\{keyName}";
-                            var rSubkey = v.OpenSubKey(p, true);
+                            var rSubkey = profilesKey.OpenSubKey(p, true);
                             if (rSubkey == null) {
-                                rSubkey = v.CreateSubKey(p, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                                rSubkey = profilesKey.CreateSubKey(p, RegistryKeyPermissionCheck.ReadWriteSubTree);
                             }
                             rKeyCollection.Add(rSubkey);
                         }
-                        v.Close();
+                        profilesKey.Close();
                     }
                 }
                 acadKey.Close();
@@ -513,48 +511,40 @@ namespace DormeLixManager
 
         static void AddPrinterConfigDir(string path)
         {
-            string tmpKeyPD = $"PrinterDescDir";
-            string tmpKeyPC = $"PrinterConfigDir";
             var arrKeys = GetAllVersionProfilesKey("General");
             foreach (var regKey in arrKeys) {
-                AppendRegStringValue(regKey, tmpKeyPD, path);
-                AppendRegStringValue(regKey, tmpKeyPC, path);
+                AppendRegStringValue(regKey, "PrinterDescDir", path);
+                AppendRegStringValue(regKey, "PrinterConfigDir", path);
                 regKey.Close();
             }
         }
         static void RemovePrinterConfigDir(string path)
         {
-            string tmpKeyPD = $"PrinterDescDir";
-            string tmpKeyPC = $"PrinterConfigDir";
             var arrKeys = GetAllVersionProfilesKey("General");
             foreach (var regKey in arrKeys) {
-                RemoveRegStringValue(regKey, tmpKeyPD, path);
-                RemoveRegStringValue(regKey, tmpKeyPC, path);
+                RemoveRegStringValue(regKey, "PrinterDescDir", path);
+                RemoveRegStringValue(regKey, "PrinterConfigDir", path);
                 regKey.Close();
             }
         }
 
         static void AddTrustedPaths(string path)
         {
-            string tmpKeyPD = "TRUSTEDPATHS";
-            string tmpKeyPC = "TRUSTEDDOMAINS";
             var arrKeys = GetAllVersionProfilesKey("Variables");
             foreach (var regKey in arrKeys) {
-                AppendRegStringValue(regKey, tmpKeyPD, path);
+                AppendRegStringValue(regKey, "TRUSTEDPATHS", path);
                 //添加受信任网址
-                AppendRegStringValue(regKey, tmpKeyPC, "*.vendor.example");
+                AppendRegStringValue(regKey, "TRUSTEDDOMAINS", "*.vendor.example");
                 regKey.Close();
             }
         }
         static void RemoveTrustedPaths(string path)
         {
-            string tmpKeyPD = "TRUSTEDPATHS";
-            string tmpKeyPC = "TRUSTEDDOMAINS";
             var arrKeys = GetAllVersionProfilesKey("Variables");
             foreach (var regKey in arrKeys) {
-                RemoveRegStringValue(regKey, tmpKeyPD, path);
+                RemoveRegStringValue(regKey, "TRUSTEDPATHS", path);
                 //删除受信任网址
-                RemoveRegStringValue(regKey, tmpKeyPC, "*.vendor.example");
+                RemoveRegStringValue(regKey, "TRUSTEDDOMAINS", "*.vendor.example");
                 regKey.Close();
             }
         }
@@ -619,8 +609,8 @@ namespace DormeLixManager
         /// <returns></returns>
         public static PluginInstallInfo GetPluginInstallInfo(AcadInstallInfo info)
         {
-            var id = new Version(info.DisplayVersion);
-            var ver = $"R{id.Major}.{id.Minor}";
+            var version = new Version(info.DisplayVersion);
+            var ver = $"R{version.Major}.{version.Minor}";
 
             var cadKey = @"SOFTWARE\Autodesk\AutoCAD";
             if (IntPtr.Size == 8 && info.AcadBit == AcadBit.x86) {
@@ -671,29 +661,29 @@ namespace DormeLixManager
             foreach (var subkey in subkeys) {
                 if (string.IsNullOrEmpty(subkey) ||
                     !subkey.StartsWith("AutoCAD", StringComparison.OrdinalIgnoreCase)) {
-                    var txactKey = uninstallKey.OpenSubKey(subkey);
-                    var publisher = txactKey.GetValue("Publisher")?.ToString();
+                    var candidateKey = uninstallKey.OpenSubKey(subkey);
+                    var publisher = candidateKey.GetValue("Publisher")?.ToString();
                     if (string.IsNullOrEmpty(publisher) || !publisher.Equals("Autodesk", StringComparison.OrdinalIgnoreCase)) {
-                        txactKey.Close();
+                        candidateKey.Close();
                         continue;
                     }
-                    var dn = txactKey.GetValue("DisplayName")?.ToString();
-                    if (dn == null || !dn.StartsWith("AutoCAD ", StringComparison.OrdinalIgnoreCase)) {
-                        txactKey.Close();
+                    var displayName = candidateKey.GetValue("DisplayName")?.ToString();
+                    if (displayName == null || !displayName.StartsWith("AutoCAD ", StringComparison.OrdinalIgnoreCase)) {
+                        candidateKey.Close();
                         continue;
                     }
-                    txactKey.Close();
+                    candidateKey.Close();
                 }
-                var tag2Key = uninstallKey.OpenSubKey(subkey);
+                var entryKey = uninstallKey.OpenSubKey(subkey);
                 var info = new AcadInstallInfo();
                 info.AcadBit = bit;
-                info.DisplayIcon = tag2Key.GetValue("DisplayIcon")?.ToString();
-                info.DisplayName = tag2Key.GetValue("DisplayName")?.ToString();
-                info.DisplayVersion = tag2Key.GetValue("DisplayVersion")?.ToString();
-                info.InstallDate = tag2Key.GetValue("InstallDate")?.ToString();
-                info.InstallLocation = tag2Key.GetValue("InstallLocation")?.ToString();
-                info.Publisher = tag2Key.GetValue("Publisher")?.ToString();
-                tag2Key.Close();
+                info.DisplayIcon = entryKey.GetValue("DisplayIcon")?.ToString();
+                info.DisplayName = entryKey.GetValue("DisplayName")?.ToString();
+                info.DisplayVersion = entryKey.GetValue("DisplayVersion")?.ToString();
+                info.InstallDate = entryKey.GetValue("InstallDate")?.ToString();
+                info.InstallLocation = entryKey.GetValue("InstallLocation")?.ToString();
+                info.Publisher = entryKey.GetValue("Publisher")?.ToString();
+                entryKey.Close();
                 // InstallDate is optional. The other fields are required for an entry to be
                 // listed.
                 if (
