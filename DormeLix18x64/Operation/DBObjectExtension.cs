@@ -49,7 +49,7 @@ namespace DormeLix.Operation
                 {
                     // GetAt throws when the key is absent, and that exception is the "not a frame"
                     // path.
-                    dictionary.GetAt("NB_FRAME");
+                    dictionary.GetAt(CommonParameters.FRAME_MARKER);
                     return true;
                 }
 

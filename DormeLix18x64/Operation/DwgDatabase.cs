@@ -285,7 +285,7 @@ namespace DormeLix.Operation
             {
                 // A block counts as a frame only if its extension dictionary holds an NB_FRAME
                 // entry whose ID names a frame of the collection.
-                var frameMarker = dbDict.Contains("NB_FRAME") ? dbDict.GetAt("NB_FRAME") : ObjectId.Null;
+                var frameMarker = dbDict.Contains(CommonParameters.FRAME_MARKER) ? dbDict.GetAt(CommonParameters.FRAME_MARKER) : ObjectId.Null;
                 if (frameMarker != ObjectId.Null)
                 {
                     frame = FindFrame(frameMarker, frameCollection, tx);

@@ -159,9 +159,9 @@ namespace DormeLix.Operation
                 {
                     using (LayerTable table = transaction.GetObject(acCurDb.LayerTableId, OpenMode.ForWrite) as LayerTable)
                     {
-                        if (table.Has("nb-plugin"))
+                        if (table.Has(DwgHelper.FRAME_LAYER_NAME))
                         {
-                            using (LayerTableRecord nbframe = transaction.GetObject(table["nb-plugin"], OpenMode.ForWrite) as LayerTableRecord)
+                            using (LayerTableRecord nbframe = transaction.GetObject(table[DwgHelper.FRAME_LAYER_NAME], OpenMode.ForWrite) as LayerTableRecord)
                             {
                                 nbframe.IsPlottable = false;
                             }

@@ -145,14 +145,14 @@ namespace DormeLix.Operation
         {
             using (var layTable = tr.GetObject(layerTableID, OpenMode.ForWrite) as LayerTable)
             {
-                if (layTable.Has("nb-plugin"))
+                if (layTable.Has(DwgHelper.FRAME_LAYER_NAME))
                 {
-                    return layTable["nb-plugin"];
+                    return layTable[DwgHelper.FRAME_LAYER_NAME];
                 }
                 else
                 {
                     LayerTableRecord layRec = new LayerTableRecord();
-                    layRec.Name = "nb-plugin";
+                    layRec.Name = DwgHelper.FRAME_LAYER_NAME;
                     layRec.Color = Autodesk.AutoCAD.Colors.Color.FromColor(this._frameColor);
                     // Not plottable, so frames are visible while drawing but never printed.
                     layRec.IsPlottable = false;
@@ -189,7 +189,7 @@ namespace DormeLix.Operation
                 xrec.Data = rb;
                 // The NB_FRAME entry marks the reference as a frame and holds its id; assigning
                 // the key again replaces an earlier entry.
-                dict["NB_FRAME"] = xrec;
+                dict[CommonParameters.FRAME_MARKER] = xrec;
                 tr.AddNewlyCreatedDBObject(xrec, true);
             }
         }
