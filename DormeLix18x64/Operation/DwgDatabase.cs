@@ -42,11 +42,11 @@ namespace DormeLix.Operation
             var res = new List<TextData>();
             //使用过滤条件，获取的内容过于碎片化，使用全选，在代码进行过滤
             var filter = new SelectionFilter(
-                new TypedValue[] { new TypedValue(-4, "<or"),
-                                         new TypedValue(0, "INSERT"),
-                                         new TypedValue(0, "MTEXT"),
-                                         new TypedValue(0, "TEXT") ,
-                                         new TypedValue(-4, "or>")});
+                new TypedValue[] { new TypedValue((int)DxfCode.Operator, "<or"),
+                                         new TypedValue((int)DxfCode.Start, "INSERT"),
+                                         new TypedValue((int)DxfCode.Start, "MTEXT"),
+                                         new TypedValue((int)DxfCode.Start, "TEXT") ,
+                                         new TypedValue((int)DxfCode.Operator, "or>")});
 
             var ps = Application.DocumentManager.MdiActiveDocument.Editor.SelectAll(filter);
             if (ps.Status == PromptStatus.OK)
@@ -109,11 +109,11 @@ namespace DormeLix.Operation
 
             //使用过滤条件，获取的内容过于碎片化，使用窗口选择的方式，在代码进行过滤
             var filter = new SelectionFilter(
-             new TypedValue[] { new TypedValue(-4, "<or"),
-                                         new TypedValue(0, "INSERT"),
-                                         new TypedValue(0, "MTEXT"),
-                                         new TypedValue(0, "TEXT") ,
-                                         new TypedValue(-4, "or>")});
+             new TypedValue[] { new TypedValue((int)DxfCode.Operator, "<or"),
+                                         new TypedValue((int)DxfCode.Start, "INSERT"),
+                                         new TypedValue((int)DxfCode.Start, "MTEXT"),
+                                         new TypedValue((int)DxfCode.Start, "TEXT") ,
+                                         new TypedValue((int)DxfCode.Operator, "or>")});
 
             // A crossing window returns objects that touch the area, not only those fully inside
             // it. The overlap test below then checks each one again.
@@ -156,7 +156,7 @@ namespace DormeLix.Operation
                             // With extents, any overlap with the window counts as a hit. Without
                             // extents, the insertion point itself must lie inside the window,
                             // within a tolerance of 1.
-                            if (ext.HasValue && ext.HasValue)
+                            if (ext.HasValue)
                             {
                                 if (InWindow(ext.Value, leftBottom.ToACPoint(), rightTop.ToACPoint(), 1.0))
                                 {
@@ -275,7 +275,7 @@ namespace DormeLix.Operation
         {
             frame = null;
             position = null;
-            rotation = 0;
+            rotation = Rotation.Rotation0;
             frameRect = null;
 
             if (blockRef.ExtensionDictionary.IsNull)
@@ -358,9 +358,9 @@ namespace DormeLix.Operation
             using (var tx = db.TransactionManager.StartTransaction())
             {
                 var layoutDict = tx.GetObject(db.LayoutDictionaryId, OpenMode.ForRead);
-                foreach (DBDictionaryEntry layoutEnry in (layoutDict as DBDictionary))
+                foreach (DBDictionaryEntry layoutEntry in (layoutDict as DBDictionary))
                 {
-                    var layout = tx.GetObject(layoutEnry.Value, OpenMode.ForRead) as Layout;
+                    var layout = tx.GetObject(layoutEntry.Value, OpenMode.ForRead) as Layout;
                     // Only model space is scanned. Blocks on paper layouts are never returned.
                     if (layout.ModelType)
                     {
@@ -391,9 +391,9 @@ namespace DormeLix.Operation
         /// <returns></returns>
         public bool FindAttributeText(AttributeDefinition attDef, AttributeCollection attrList, Transaction tr, out string text)
         {
-            foreach (var obj in attrList)
+            foreach (ObjectId attId in attrList)
             {
-                using (var attRef = tr.GetObject((ObjectId)obj, OpenMode.ForRead) as AttributeReference)
+                using (var attRef = tr.GetObject(attId, OpenMode.ForRead) as AttributeReference)
                 {
                     // Matching is by exact Tag comparison, and the first match wins. When nothing
                     // matches, text is empty and the method returns false.
@@ -600,9 +600,9 @@ namespace DormeLix.Operation
             {
                 var layoutDict = tx.GetObject(db.LayoutDictionaryId, OpenMode.ForRead);
 
-                foreach (DBDictionaryEntry layoutEnry in (layoutDict as DBDictionary))
+                foreach (DBDictionaryEntry layoutEntry in (layoutDict as DBDictionary))
                 {
-                    var layout = tx.GetObject(layoutEnry.Value, OpenMode.ForRead) as Layout;
+                    var layout = tx.GetObject(layoutEntry.Value, OpenMode.ForRead) as Layout;
                     // Only layouts matching the current space are scanned: the model layout when
                     // in model space, and every paper layout otherwise.
                     if (layout.ModelType && DwgHelper.InModelSpace() || !layout.ModelType && !DwgHelper.InModelSpace())
@@ -824,13 +824,13 @@ namespace DormeLix.Operation
                 // The search uses a crossing window in the current view, so text that is off
                 // screen may not be selected and the result can depend on the zoom.
                 var selectedTxts = SelectTextsInView(titleRect.LeftBottom, titleRect.RightTop);
-                frameBlock.Name = SelectLastText(selectedTxts);
+                frameBlock.Name = JoinTextsTopDown(selectedTxts);
             }
             if (frame.RelNumberRect != null)
             {
                 var numberRect = frame.GetNumberRect(frameRect, rotation);
                 var selectedTxts = SelectTextsInView(numberRect.LeftBottom, numberRect.RightTop);
-                frameBlock.Number = SelectLastText(selectedTxts);
+                frameBlock.Number = JoinTextsTopDown(selectedTxts);
             }
             return frameBlock;
         }
@@ -861,7 +861,7 @@ namespace DormeLix.Operation
         /// </summary>
         /// <param name="texts"></param>
         /// <returns></returns>
-        private string SelectLastText(IEnumerable<TextData> texts)
+        private string JoinTextsTopDown(IEnumerable<TextData> texts)
         {
             var text = string.Empty;
             // Matching pieces are joined with no separator, ordered from the highest Y to the
@@ -967,7 +967,7 @@ namespace DormeLix.Operation
                         //转换到世界坐标，与窗口坐标进行比较
                         //使用attribute的坐标进行比较，范围比较大
 
-                        if (ext.HasValue && ext.HasValue)
+                        if (ext.HasValue)
                         {
                             // Definition extents are mapped by scale, quarter-turn rotation and
                             // insertion point. After rotation, min and max may swap, so the box is
