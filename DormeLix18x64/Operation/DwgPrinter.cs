@@ -235,7 +235,7 @@ namespace DormeLix.Operation
             }
         }
 
-        private void InternalPrint(List<PlotRequest> frameBlock, string deviceName, string styleSheet,bool preview)
+        private void InternalPrint(List<PlotRequest> requests, string deviceName, string styleSheet,bool preview)
         {
             Document acDoc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
@@ -247,11 +247,11 @@ namespace DormeLix.Operation
             {
                 if (preview)
                 {
-                    BatchPreview(frameBlock, acDoc, acCurDb, acTrans, deviceName, styleSheet);
+                    BatchPreview(requests, acDoc, acCurDb, acTrans, deviceName, styleSheet);
                 }
                 else
                 {
-                    BatchPlot(frameBlock, acDoc, deviceName, acCurDb, acTrans, styleSheet);
+                    BatchPlot(requests, acDoc, deviceName, acCurDb, acTrans, styleSheet);
                 }
             }
         }
@@ -392,11 +392,11 @@ namespace DormeLix.Operation
             var acList = psv.GetCanonicalMediaNameList(acPlSet);
             foreach (string media in acList)
             {
-                string str = psv.GetLocaleMediaName(acPlSet, media);
+                string localeName = psv.GetLocaleMediaName(acPlSet, media);
                 string cname = ComputeFrameName(frameBlock.Frame.Size, frameBlock.Frame.Extent);
                 // The comparison is case-insensitive, and the first locale name in the device's
                 // list that equals the computed name wins.
-                if (str.Equals(cname, StringComparison.OrdinalIgnoreCase))
+                if (localeName.Equals(cname, StringComparison.OrdinalIgnoreCase))
                 {
                     // If it is, use it
 
@@ -564,8 +564,8 @@ namespace DormeLix.Operation
             int totalNum = PlotCount(plotRequest);
             using (PlotProgressDialog acPlProgDlg = new PlotProgressDialog(false, 1, true))
             {
-                acPlProgDlg.set_PlotMsgString((PlotMessageIndex)9, Resources.Cancel);
-                acPlProgDlg.set_PlotMsgString((PlotMessageIndex)8, Resources.Cancel);
+                acPlProgDlg.set_PlotMsgString(PlotMessageIndex.CancelJobButtonMessage, Resources.Cancel);
+                acPlProgDlg.set_PlotMsgString(PlotMessageIndex.CancelSheetButtonMessage, Resources.Cancel);
                 acPlProgDlg.PlotProgressPos = 0;
                 acPlProgDlg.LowerPlotProgressRange = 0;
                 acPlProgDlg.UpperPlotProgressRange = totalNum;
@@ -633,8 +633,8 @@ namespace DormeLix.Operation
                 {
                     using (PlotProgressDialog acPlProgDlg = new PlotProgressDialog(false, 1, true))
                     {
-                        acPlProgDlg.set_PlotMsgString((PlotMessageIndex)9, Resources.Cancel);
-                        acPlProgDlg.set_PlotMsgString((PlotMessageIndex)8, Resources.Cancel);
+                        acPlProgDlg.set_PlotMsgString(PlotMessageIndex.CancelJobButtonMessage, Resources.Cancel);
+                        acPlProgDlg.set_PlotMsgString(PlotMessageIndex.CancelSheetButtonMessage, Resources.Cancel);
                         acPlProgDlg.PlotProgressPos = 0;
                         acPlProgDlg.LowerPlotProgressRange = 0;
                         acPlProgDlg.UpperPlotProgressRange = 100;
@@ -867,11 +867,11 @@ namespace DormeLix.Operation
             return count;
         }
 
-        private PreviewEndPlotStatus DoPlot(int index, PlotRequest request, string outPath, PlotEngine acPlEng, PlotProgressDialog acPlProgDlg, string docName, string extention, bool preview)
+        private PreviewEndPlotStatus DoPlot(int index, PlotRequest request, string outPath, PlotEngine acPlEng, PlotProgressDialog acPlProgDlg, string docName, string extension, bool preview)
         {
             // The in-use check applies only to real file output with a known extension and an
             // existing file.
-            if (!preview && !string.IsNullOrEmpty(extention) && File.Exists(outPath + extention) && UtilityHelper.IsOccupied(outPath + extention))
+            if (!preview && !string.IsNullOrEmpty(extension) && File.Exists(outPath + extension) && UtilityHelper.IsOccupied(outPath + extension))
             {
                 throw new IOException("文件被占用");
             }
@@ -899,7 +899,7 @@ namespace DormeLix.Operation
                             null, //全局图形处理器名称
                             1,//要生产的拷贝文本的份数
                             !preview,
-                            outPath + extention);//输出文件名称
+                            outPath + extension);//输出文件名称
                         acPlProgDlg.SheetProgressPos = index;
                         // The engine calls stay in this order: BeginDocument, BeginPage,
                         // Begin/EndGenerateGraphics, EndPage, EndDocument.
