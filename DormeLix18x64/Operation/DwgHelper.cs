@@ -1,4 +1,4 @@
-using acadpreferences = Autodesk.AutoCAD.Interop.AcadPreferences;
+using AcadPreferences = Autodesk.AutoCAD.Interop.AcadPreferences;
 using System;
 using System.Drawing;
 using Autodesk.AutoCAD.Geometry;
@@ -44,26 +44,26 @@ namespace DormeLix.Operation
         {
             try
             {
-                acadpreferences aAcadPreferences = (acadpreferences)Application.Preferences;
-                uint num = 0;
+                AcadPreferences preferences = (AcadPreferences)Application.Preferences;
+                uint backgroundColor = 0;
                 if (InModelSpace())
                 {
-                    num = aAcadPreferences.Display.GraphicsWinModelBackgrndColor;
+                    backgroundColor = preferences.Display.GraphicsWinModelBackgrndColor;
                 }
                 else
                 {
-                    num = aAcadPreferences.Display.GraphicsWinLayoutBackgrndColor;
+                    backgroundColor = preferences.Display.GraphicsWinLayoutBackgrndColor;
                 }
                 // The preference packs red in the low byte, then green, then blue; e.g. 0x00804020
                 // gives blue 0x80, green 0x40, red 0x20.
-                uint lBlue = num / 256 / 256;
-                uint lGreen = (num - lBlue * 256 * 256) / 256;
-                uint lRed = (num - lBlue * 256 * 256) - lGreen * 256;
+                uint lBlue = backgroundColor / 256 / 256;
+                uint lGreen = (backgroundColor - lBlue * 256 * 256) / 256;
+                uint lRed = (backgroundColor - lBlue * 256 * 256) - lGreen * 256;
 
                 // Near black means every channel is below 128, so mid-grey 128,128,128 counts as
                 // light.
-                uint lColor = 128;
-                return lRed < lColor && lGreen < lColor && lBlue < lColor;
+                uint lThreshold = 128;
+                return lRed < lThreshold && lGreen < lThreshold && lBlue < lThreshold;
             }
             catch (Exception ex)
             {
