@@ -146,10 +146,10 @@ namespace DormeLix.Operation
         {
             ExtractContentFromBlock(blockRef, dwgDatabase, tran, out texts, out lines);
             List<TextData> otherTexts;
-            List<Line3D> othersLine;
-            ExtractContentOutOfBlock(frameBlock, dwgDatabase, tran, out otherTexts, out othersLine);
+            List<Line3D> otherLines;
+            ExtractContentOutOfBlock(frameBlock, dwgDatabase, tran, out otherTexts, out otherLines);
             texts.AddRange(otherTexts);
-            lines.AddRange(othersLine);
+            lines.AddRange(otherLines);
         }
 
         /// <summary>
@@ -207,12 +207,12 @@ namespace DormeLix.Operation
         {
             texts = new List<TextData>();
             lines = new List<Line3D>();
-            using (BlockTableRecord br = tran.GetObject(blockRef.BlockTableRecord, OpenMode.ForRead) as BlockTableRecord)
+            using (BlockTableRecord btr = tran.GetObject(blockRef.BlockTableRecord, OpenMode.ForRead) as BlockTableRecord)
             {
                        
                     // Each entity of the block definition is read once; entity types other than
                     // those handled below are ignored.
-                    foreach (ObjectId objId in br)
+                    foreach (ObjectId objId in btr)
                     {
                         using (DBObject obj = tran.GetObject(objId, OpenMode.ForRead))
                         {
