@@ -75,9 +75,9 @@ namespace DormeLix.MainMenu
             contextMenu.Title = Resources.main_menu_name;
 
 
-            AcWindow.MenuItem temp = new AcWindow.MenuItem(Resources.selectNameAndSize);
-            contextMenu.MenuItems.Add(temp);
-            temp.Click += new EventHandler(SelectRegion_Click);
+            AcWindow.MenuItem selectRegionMenuItem = new AcWindow.MenuItem(Resources.selectNameAndSize);
+            contextMenu.MenuItems.Add(selectRegionMenuItem);
+            selectRegionMenuItem.Click += new EventHandler(SelectRegion_Click);
 
             contextMenu.Popup += new EventHandler(ContextMenu_Popup);
             Application.AddObjectContextMenuExtension(RXObject.GetClass(typeof(BlockReference)), contextMenu);
