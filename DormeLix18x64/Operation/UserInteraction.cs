@@ -22,12 +22,12 @@ namespace DormeLix.Operation
 
         EditorUserInteraction _acInteraction;
 
-        public UserInteraction(EditorUserInteraction val)
+        public UserInteraction(EditorUserInteraction interaction)
         {
             var doc = Application.DocumentManager.MdiActiveDocument;
             var hsource = GetForegroundWindow();
 
-            _acInteraction = val;
+            _acInteraction = interaction;
         }
 
         #region IUserInteraction Members
