@@ -161,9 +161,9 @@ namespace DormeLix.Operation
                     {
                         if (table.Has(DwgHelper.FRAME_LAYER_NAME))
                         {
-                            using (LayerTableRecord nbframe = transaction.GetObject(table[DwgHelper.FRAME_LAYER_NAME], OpenMode.ForWrite) as LayerTableRecord)
+                            using (LayerTableRecord frameLayer = transaction.GetObject(table[DwgHelper.FRAME_LAYER_NAME], OpenMode.ForWrite) as LayerTableRecord)
                             {
-                                nbframe.IsPlottable = false;
+                                frameLayer.IsPlottable = false;
                             }
                         }
                         transaction.Commit();
@@ -268,11 +268,11 @@ namespace DormeLix.Operation
             // The window corners are world points. The inverse of the current view's twist ×
             // (target offset × plane) transform brings them into that view's display coordinates,
             // and the plot window is set from the result.
-            var ucs = Matrix3d.PlaneToWorld(viewTableRecord.ViewDirection);
-            var plan = Matrix3d.Displacement(viewTableRecord.Target - Point3d.Origin) * ucs;
+            var planeToWorld = Matrix3d.PlaneToWorld(viewTableRecord.ViewDirection);
+            var plan = Matrix3d.Displacement(viewTableRecord.Target - Point3d.Origin) * planeToWorld;
             var twist = Matrix3d.Rotation(-viewTableRecord.ViewTwist, viewTableRecord.ViewDirection, viewTableRecord.Target);
-            var res = (twist * plan).Inverse();
-            extents.TransformBy(res);
+            var worldToDisplay = (twist * plan).Inverse();
+            extents.TransformBy(worldToDisplay);
             // Set the plot area
             acPlSetVdr.SetPlotWindowArea(acPlSet, new Autodesk.AutoCAD.DatabaseServices.Extents2d(extents.MinPoint.X, extents.MinPoint.Y, extents.MaxPoint.X, extents.MaxPoint.Y));
 
