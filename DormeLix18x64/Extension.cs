@@ -23,9 +23,9 @@ namespace DormeLix
         {
             // GetHbitmap creates a GDI bitmap the caller owns. It must be deleted after WPF copies
             // it, or each call leaks one GDI handle.
-            IntPtr ip = bitmap.GetHbitmap();
-            BitmapSource bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(ip, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            if (!DeleteObject(ip))
+            IntPtr hBitmap = bitmap.GetHbitmap();
+            BitmapSource bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            if (!DeleteObject(hBitmap))
             {
                 // Thrown after the copy succeeded, so a failed delete discards a valid
                 // BitmapSource.
@@ -35,11 +35,11 @@ namespace DormeLix
         }
         public static System.Windows.Media.Imaging.BitmapSource CreateBitmapSource(this System.Drawing.Bitmap bitmap, System.Drawing.Size size)
         {
-            IntPtr ip = bitmap.GetHbitmap();
+            IntPtr hBitmap = bitmap.GetHbitmap();
             // Scaled to the requested size, for example 32×32 for a large ribbon image.
-            BitmapSource bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(ip, IntPtr.Zero, Int32Rect.Empty,
+            BitmapSource bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty,
                 BitmapSizeOptions.FromWidthAndHeight(size.Width, size.Height));
-            if (!DeleteObject(ip))
+            if (!DeleteObject(hBitmap))
             {
                 throw new Win32Exception();
             }
