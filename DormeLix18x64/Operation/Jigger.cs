@@ -43,12 +43,12 @@ namespace DormeLix.Operation
                     string layoutName = DwgHelper.InModelSpace() ? BlockTableRecord.ModelSpace : BlockTableRecord.PaperSpace;
                     using (Transaction tran = db.TransactionManager.StartTransaction())
                     {
-                        using (var block = tran.GetObject(db.BlockTableId, OpenMode.ForWrite) as BlockTable)
+                        using (var blockTable = tran.GetObject(db.BlockTableId, OpenMode.ForWrite) as BlockTable)
                         {
-                            using (var record = tran.GetObject(block[layoutName], OpenMode.ForWrite) as BlockTableRecord)
+                            using (var record = tran.GetObject(blockTable[layoutName], OpenMode.ForWrite) as BlockTableRecord)
                             {
                                 var layerID = GetLayerID(db.LayerTableId, tran);
-                                AppendMyFrame(block, record, layerID, rectJigger.Rect, frame, width, height, rotation, scale, tran, out rect);
+                                AppendMyFrame(blockTable, record, layerID, rectJigger.Rect, frame, width, height, rotation, scale, tran, out rect);
                                 // The rectangle is disposed here and again in finally; the
                                 // null-conditional call tolerates a null Rect.
                                 rectJigger.Rect?.Dispose();
