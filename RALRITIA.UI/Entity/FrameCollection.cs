@@ -125,18 +125,17 @@ namespace RALRITIA.UI.Entity
         {
             lock(locker)
             {
-                string settingsPath = PathHelper.GetFramePath(AppHelper.AppInfo.UserInfo.User?.userId);
-                if(!File.Exists(settingsPath))
+                string framesPath = PathHelper.GetFramePath(AppHelper.AppInfo.UserInfo.User?.userId);
+                if(!File.Exists(framesPath))
                 {
                     // Creates the folder only when the file is missing, so the first save works on
                     // a fresh profile.
-                    Microsoft.VisualBasic.FileIO.FileSystem.CreateDirectory(Path.GetDirectoryName(settingsPath));
+                    Microsoft.VisualBasic.FileIO.FileSystem.CreateDirectory(Path.GetDirectoryName(framesPath));
                 }
                 // Overwrites the whole file with the current list as a single JSON array.
-                using(var sw = new StreamWriter(settingsPath, append:false))
+                using(var sw = new StreamWriter(framesPath, append:false))
                 {
-                    var serializeStr = JsonConvert.SerializeObject(_frames);
-                    sw.WriteLine(serializeStr);
+                    sw.WriteLine(JsonConvert.SerializeObject(_frames));
                     sw.Flush();
                 }
             }
@@ -182,7 +181,7 @@ namespace RALRITIA.UI.Entity
         {
             lock(locker)
             {
-                return _frames.GetEnumerator() as System.Collections.Generic.IEnumerator<Frame>;
+                return _frames.GetEnumerator();
             }
         }
 
@@ -271,11 +270,11 @@ namespace RALRITIA.UI.Entity
         private LinkedList<Frame> ReadFrames()
         {
 
-            string settingsPath = PathHelper.GetFramePath(AppHelper.AppInfo.UserInfo.User?.userId);
+            string framesPath = PathHelper.GetFramePath(AppHelper.AppInfo.UserInfo.User?.userId);
 
-            if(File.Exists(settingsPath))
+            if(File.Exists(framesPath))
             {
-                using(var sr = new StreamReader(settingsPath))
+                using(var sr = new StreamReader(framesPath))
                 {
                     // 反序列化使用 List<Frame>, 然后使用它初始化LinkedList
                     return new LinkedList<Frame>(JsonConvert.DeserializeObject<List<Frame>>(sr.ReadToEnd()));
@@ -298,11 +297,10 @@ namespace RALRITIA.UI.Entity
                     }
                 }
 
-                Microsoft.VisualBasic.FileIO.FileSystem.CreateDirectory(Path.GetDirectoryName(settingsPath));
-                using(var sw = new StreamWriter(settingsPath))
+                Microsoft.VisualBasic.FileIO.FileSystem.CreateDirectory(Path.GetDirectoryName(framesPath));
+                using(var sw = new StreamWriter(framesPath))
                 {
-                    var serializeStr = JsonConvert.SerializeObject(frames);
-                    sw.WriteLine(serializeStr);
+                    sw.WriteLine(JsonConvert.SerializeObject(frames));
                     sw.Flush();
                 }
 
@@ -337,11 +335,11 @@ namespace RALRITIA.UI.Entity
             {
                 // Reduces the fraction by the greatest common divisor: Six gives 6/8 and then
                 // "A1+3/4".
-                int gys = this.gys((int)frameExtent, (int)FrameExtent.Eight);
+                int divisor = this.GreatestCommonDivisor((int)frameExtent, (int)FrameExtent.Eight);
                 frameName = string.Format("{0}+{1}/{2}",
                                               System.Enum.GetName(typeof(FrameSize), (int)frameSize),
-                                              (int)frameExtent / gys,
-                                              (int)FrameExtent.Eight / gys);
+                                              (int)frameExtent / divisor,
+                                              (int)FrameExtent.Eight / divisor);
             }
 
             return frameName;
@@ -351,7 +349,7 @@ namespace RALRITIA.UI.Entity
 		/// Euclid's algorithm for the greatest common divisor of m and n; n must be non-zero, and
 		/// ComputeFrameName only calls it with extents 1 to 7 against 8.
 		/// </summary>
-		private int gys(int m, int n)
+		private int GreatestCommonDivisor(int m, int n)
 		{
 			int x = m;
 			int y = n;
@@ -363,9 +361,9 @@ namespace RALRITIA.UI.Entity
 					result = y;
 					break;
 				}
-				int num = x % y;
+				int remainder = x % y;
 				x = y;
-				y = num;
+				y = remainder;
 			}
 
 			return result;
