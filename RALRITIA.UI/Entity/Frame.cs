@@ -150,12 +150,12 @@ namespace RALRITIA.UI.Entity
             // Rotation can swap the corners, so min and max rebuild a proper bottom-left and
             // top-right pair. For example, (0,0)-(0.5,0.2) at 180 degrees gives (1,1) and
             // (0.5,0.8), which become (0.5,0.8)-(1,1).
-            Point3D truleLb = new Point3D(Math.Min(lb.X, rt.X), Math.Min(lb.Y, rt.Y), 0);
-            Point3D truleRt = new Point3D(Math.Max(lb.X, rt.X), Math.Max(lb.Y, rt.Y), 0);
+            Point3D trueLb = new Point3D(Math.Min(lb.X, rt.X), Math.Min(lb.Y, rt.Y), 0);
+            Point3D trueRt = new Point3D(Math.Max(lb.X, rt.X), Math.Max(lb.Y, rt.Y), 0);
             return new Rectangle
             {
-                LeftBottom = GeometryExtension.RelativeToWCS(truleLb, frameRect),
-                RightTop = GeometryExtension.RelativeToWCS(truleRt, frameRect)
+                LeftBottom = GeometryExtension.RelativeToWCS(trueLb, frameRect),
+                RightTop = GeometryExtension.RelativeToWCS(trueRt, frameRect)
             };
         }
 
@@ -163,12 +163,12 @@ namespace RALRITIA.UI.Entity
         {
             Point3D lb = this.ClockwiseRotation(relRect.LeftBottom, rotation);
             Point3D rt = this.ClockwiseRotation(relRect.RightTop, rotation);
-            Point3D truleLb = new Point3D(Math.Min(lb.X, rt.X), Math.Min(lb.Y, rt.Y), 0);
-            Point3D truleRt = new Point3D(Math.Max(lb.X, rt.X), Math.Max(lb.Y, rt.Y), 0);
+            Point3D trueLb = new Point3D(Math.Min(lb.X, rt.X), Math.Min(lb.Y, rt.Y), 0);
+            Point3D trueRt = new Point3D(Math.Max(lb.X, rt.X), Math.Max(lb.Y, rt.Y), 0);
             return new Rectangle
             {
-                LeftBottom = truleLb,
-                RightTop = truleRt
+                LeftBottom = trueLb,
+                RightTop = trueRt
             };
         }
 
