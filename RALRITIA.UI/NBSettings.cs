@@ -1,7 +1,6 @@
 using System.IO;
 
 using Newtonsoft.Json;
-using RALRITIA.UI.Entity;
 using RALRITIA.Common;
 
 namespace RALRITIA.UI.Entity
@@ -93,8 +92,7 @@ namespace RALRITIA.UI.Entity
             Directory.CreateDirectory(Path.GetDirectoryName(settingsPath));
             using (var sw = new StreamWriter(settingsPath, append: false))
             {
-                var serializeStr = JsonConvert.SerializeObject(this);
-                sw.WriteLine(serializeStr);
+                sw.WriteLine(JsonConvert.SerializeObject(this));
                 sw.Flush();
             }
         }

@@ -12,12 +12,10 @@ namespace RALRITIA.UI.Entity
         /// </summary>
         public static Point3D WCSToRelative(this Point3D pt, Rectangle rect)
         {
-            var result = new Point3D(
+            return new Point3D(
                 (pt.X - rect.LeftBottom.X) / Math.Abs(rect.RightTop.X - rect.LeftBottom.X),
                 (pt.Y - rect.LeftBottom.Y) / Math.Abs(rect.RightTop.Y - rect.LeftBottom.Y),
                 0);
-
-            return result;
         }
 
         /// <summary>
@@ -25,12 +23,10 @@ namespace RALRITIA.UI.Entity
         /// </summary>
         public static Point3D RelativeToWCS(this Point3D pt, Rectangle rect)
         {
-            var result = new Point3D(
+            return new Point3D(
                 pt.X * Math.Abs(rect.RightTop.X - rect.LeftBottom.X) + rect.LeftBottom.X,
                 pt.Y * Math.Abs(rect.RightTop.Y - rect.LeftBottom.Y) + rect.LeftBottom.Y,
                 0);
-
-            return result;
         }
     }
 }
