@@ -118,7 +118,7 @@ namespace RALRITIA.UI.Window
         /// </summary>
         void DataGridView_paper_DataBindingComplete(object sender, DataGridViewBindingCompleteEventArgs e)
         {
-            ((dataGridView_paper.Columns[0].HeaderCell as DatagridViewCheckBoxHeaderCell)).Checked = true;
+            (dataGridView_paper.Columns[0].HeaderCell as DatagridViewCheckBoxHeaderCell).Checked = true;
             dataGridView_paper.InvalidateCell(dataGridView_paper.Columns[0].HeaderCell);
 
             //更新选中状态
@@ -154,8 +154,8 @@ namespace RALRITIA.UI.Window
             }
             else
             {
-                string documentDir = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                textBox_outDir.Text = Path.Combine(documentDir, "Plot");
+                string desktopDir = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                textBox_outDir.Text = Path.Combine(desktopDir, "Plot");
             }
         }
 
@@ -179,8 +179,7 @@ namespace RALRITIA.UI.Window
                     }
                     else
                     {
-                        string format = ComputeFileNameByFormat(frameBlocks[i]);
-                        frameBlocks[i].FileName = format;
+                        frameBlocks[i].FileName = ComputeFileNameByFormat(frameBlocks[i]);
                     }
                 }
                 else
@@ -210,7 +209,7 @@ namespace RALRITIA.UI.Window
             dataGridView_paper.Columns[3].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
             dataGridView_paper.Columns[4].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
 
-            dataGridView_paper.Columns[1].HeaderCell.Style.WrapMode = DataGridViewTriState.False;
+            dataGridView_paper.Columns[COL_INDEX].HeaderCell.Style.WrapMode = DataGridViewTriState.False;
 
             foreach (var col in dataGridView_paper.Columns)
             {
@@ -286,7 +285,7 @@ namespace RALRITIA.UI.Window
             // Each format slot is filled from the FrameBlock property whose DisplayName equals
             // that slot's variable name. A slot with no matching property stays null, and
             // string.Format renders it as empty.
-            object[] args = new object[2];//格式只有两个变量
+            object[] args = new object[FileNameFormat.VAR_NUM];//格式只有两个变量
             for (int i = 0; i < args.Length; i++)
             {
                 //用属性的描述作为键，当然也可以用硬编码或枚举，这里使用反射方便一些，否则硬编码方式比较难以维护
