@@ -50,10 +50,9 @@ namespace RALRITIA.UI.Window
             this._frameCollection.ReadFromFile();
             this.RefreshFrameList();
 
-            int scale = NBSettings.Instance.PaperScale;
             // NumericUpDown throws if the stored scale falls outside its range, which the designer
             // sets to 0 through 10000.
-            this.numericUpDown_scale.Value = (decimal)scale;
+            this.numericUpDown_scale.Value = NBSettings.Instance.PaperScale;
         }
 
         private void button_OK_Click(object sender, EventArgs e)
@@ -91,7 +90,7 @@ namespace RALRITIA.UI.Window
         /// Returns true when the drag was cancelled or failed. Returns false after a
         /// frame is placed, which makes LoopLocateFrame start another placement.
         /// </summary>
-        private bool LocateFrame(Frame selected, IUserInteraction userIter)
+        private bool LocateFrame(Frame selected, IUserInteraction userInteraction)
         {
             // 获取页面范围
             this.Hide();
@@ -124,19 +123,19 @@ namespace RALRITIA.UI.Window
                         if (selected.RelNumberRect == null || selected.RelTitleRect == null)
                         {
                             // 绘制图签区和编号区
-                            var form2 = new SelectRegionForm(this._database, this._jigger, selected, this._frameCollection, resultRect, GetRotation())
+                            var regionForm = new SelectRegionForm(this._database, this._jigger, selected, this._frameCollection, resultRect, GetRotation())
                             {
                                 ShowInTaskbar = false,
                                 Displayer = this.Displayer
                             };
-                            form2.ShowDialog();
+                            regionForm.ShowDialog();
                             // Cancelling the region form suppresses it for the remaining
                             // placements of this loop.
-                            _popupSelectRegionForm = !form2.Cancelled;
-                            form2.Dispose();
+                            _popupSelectRegionForm = !regionForm.Cancelled;
+                            regionForm.Dispose();
                         }
                     }
-                    return false; ;
+                    return false;
             }
             return true;
         }
@@ -144,14 +143,14 @@ namespace RALRITIA.UI.Window
         private Rotation GetRotation()
         {
             // Items are the boxed ints added in Init, so the unboxing cast needs a selection.
-            int index = (int)this.comboBox_degree.SelectedItem;
-            if (index == 0)
+            int degree = (int)this.comboBox_degree.SelectedItem;
+            if (degree == 0)
                 return Rotation.Rotation0;
-            else if (index == 90)
+            else if (degree == 90)
                 return Rotation.Rotation90;
-            else if (index == 180)
+            else if (degree == 180)
                 return Rotation.Rotation180;
-            else if (index == 270)
+            else if (degree == 270)
                 return Rotation.Rotation270;
             else
                 throw new ArgumentOutOfRangeException("无法解析的角度");
@@ -180,9 +179,9 @@ namespace RALRITIA.UI.Window
         private void RefreshFrameList()
         {
             this.listBox_frames.Items.Clear();
-            foreach (var ele in this._frameCollection)
+            foreach (var frame in this._frameCollection)
             {
-                this.listBox_frames.Items.Add(ele);
+                this.listBox_frames.Items.Add(frame);
             }
         }
 
@@ -239,8 +238,8 @@ namespace RALRITIA.UI.Window
         {
             try
             {
-                RALRITIA.UI.Entity.NBSettings.Instance.PaperScale = (int)this.numericUpDown_scale.Value;
-                RALRITIA.UI.Entity.NBSettings.Instance.LastFrameRotation = (Rotation)this.comboBox_degree.SelectedIndex;
+                NBSettings.Instance.PaperScale = (int)this.numericUpDown_scale.Value;
+                NBSettings.Instance.LastFrameRotation = (Rotation)this.comboBox_degree.SelectedIndex;
             }
             catch (Exception)
             {
