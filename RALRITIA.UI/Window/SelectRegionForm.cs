@@ -5,8 +5,7 @@ using RALRITIA.UI.Interface;
 using RALRITIA.UI.Properties;
 using System;
 using System.Windows.Forms;
-using IPoint = DormeLix.Presenter.Geometry.Point2D;
-using IRectange = DormeLix.Presenter.Geometry.Rectangle;
+using Rectangle = DormeLix.Presenter.Geometry.Rectangle;
 
 namespace RALRITIA.UI.Window
 {
@@ -18,8 +17,8 @@ namespace RALRITIA.UI.Window
         private IDatabase _database;
         private FrameCollection _frameCollection;
         private Frame _frame;
-        private IRectange _frameRect;
-        private IRectange _titleRect, _numberRect;
+        private Rectangle _frameRect;
+        private Rectangle _titleRect, _numberRect;
         private Rotation _rotation;
         public bool Cancelled { get; private set; }
 
@@ -28,7 +27,7 @@ namespace RALRITIA.UI.Window
         /// frame-relative ones on OK. Displayer can only be set after construction, so ReadContent
         /// failures here are only logged.
         /// </summary>
-        public SelectRegionForm(IDatabase db, IJigger jigger, Frame frame, FrameCollection frameCollection, IRectange frameRect, Rotation rotation)
+        public SelectRegionForm(IDatabase db, IJigger jigger, Frame frame, FrameCollection frameCollection, Rectangle frameRect, Rotation rotation)
         {
             InitializeComponent();
             _database = db;
@@ -61,7 +60,7 @@ namespace RALRITIA.UI.Window
         /// try, so a failure on one still loads the other; a frame without a stored region leaves
         /// its box unchanged.
         /// </summary>
-        void ReadContent(Frame frame, IRectange frameRect)
+        void ReadContent(Frame frame, Rectangle frameRect)
         {
             //显示不再提示为false的按钮
             checkBox_neverPopup.Checked = !NBSettings.Instance.PopupSelectRegionForm;
@@ -73,8 +72,7 @@ namespace RALRITIA.UI.Window
                         _rotation);
 
                     var texts = _database.SelectTexts(titleRect.LeftBottom, titleRect.RightTop);
-                    string displayCurrentData = ConvertToOneString(texts);
-                    textBox_name.Text = displayCurrentData;
+                    textBox_name.Text = ConvertToOneString(texts);
                 }
             }
             catch (Exception e)
@@ -90,8 +88,7 @@ namespace RALRITIA.UI.Window
                     var numberRect = frame.GetNumberRect(_frameRect,
                         _rotation);
                     var texts = _database.SelectTexts(numberRect.LeftBottom, numberRect.RightTop);
-                    string displayCurrentData = ConvertToOneString(texts);
-                    textBox_size.Text = displayCurrentData;
+                    textBox_size.Text = ConvertToOneString(texts);
                 }
             }
             catch (Exception e)
@@ -104,7 +101,7 @@ namespace RALRITIA.UI.Window
         /// <summary>
         /// Returns empty text when the window selection is not completed.
         /// </summary>
-        string SelectTextInRegion(out IRectange rect)
+        string SelectTextInRegion(out Rectangle rect)
         {
             if (_jigger.SelectWindow(out rect))
             {
@@ -139,8 +136,7 @@ namespace RALRITIA.UI.Window
                 this.Hide();
                 try
                 {
-                    string data = SelectTextInRegion(out _titleRect);
-                    textBox_name.Text = data;
+                    textBox_name.Text = SelectTextInRegion(out _titleRect);
                 }
                 catch (Exception ex)
                 {
@@ -160,8 +156,7 @@ namespace RALRITIA.UI.Window
 
                 try
                 {
-                    string data = SelectTextInRegion(out _numberRect);
-                    textBox_size.Text = data;
+                    textBox_size.Text = SelectTextInRegion(out _numberRect);
                 }
                 catch (Exception ex)
                 {
@@ -205,7 +200,7 @@ namespace RALRITIA.UI.Window
                 // _frameRect with the current rotation.
                 if (_titleRect != null)
                 {
-                    _frame.SetRelTitleRect(new IRectange
+                    _frame.SetRelTitleRect(new Rectangle
                     {
                         LeftBottom = _titleRect.LeftBottom.WCSToRelative(_frameRect),
                         RightTop =  _titleRect.RightTop.WCSToRelative(_frameRect)
@@ -213,7 +208,7 @@ namespace RALRITIA.UI.Window
                 }
                 if (_numberRect != null)
                 {
-                    _frame.SetRelNumberRect(new IRectange
+                    _frame.SetRelNumberRect(new Rectangle
                     {
                         LeftBottom = _numberRect.LeftBottom.WCSToRelative(_frameRect),
                         RightTop = _numberRect.RightTop.WCSToRelative(_frameRect)
