@@ -69,13 +69,13 @@ namespace RALRITIA.UI.Window
         /// </summary>
         public void RefreshFormat(string rawText)
         {
-            string v = rawText;
+            string format = rawText;
             for (int i = 0; i < FileNameFormat.VAR_NUM; i++)
             {
                 string varName = GetVarName(i);
-                v = v.Replace("{" + varName + "}", "{" + i + "}");
+                format = format.Replace("{" + varName + "}", "{" + i + "}");
             }
-            _fileNameFormat = v;
+            _fileNameFormat = format;
         }
     }
 }

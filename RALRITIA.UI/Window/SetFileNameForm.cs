@@ -50,14 +50,14 @@ namespace RALRITIA.UI.Window
             comboBox_var.MouseWheel += ComboBox_var_MouseWheel;
 
             // Converts the stored form to the displayed form: "{0}_{1}" shows as "{图号}_{图名}".
-            string v = _fileNameFormat.Format;
+            string format = _fileNameFormat.Format;
             for (int i = 0; i < FileNameFormat.VAR_NUM; i++)
             {
                 string varName = _fileNameFormat.GetVarName(i);
-                v = v.Replace("{" + i + "}", "{" + varName + "}");
+                format = format.Replace("{" + i + "}", "{" + varName + "}");
             }
 
-            textBox_filename.Text = v;
+            textBox_filename.Text = format;
         }
 
         /// <summary>
@@ -78,23 +78,23 @@ namespace RALRITIA.UI.Window
         /// </summary>
         private void comboBox_var_SelectedIndexChanged(object sender, EventArgs e)
         {
-            string var = comboBox_var.SelectedItem as string;
+            string varName = comboBox_var.SelectedItem as string;
             // Clearing the pick below raises this again with no item.
-            if (var == null)
+            if (varName == null)
                 return;
-            string t = textBox_filename.Text;
-            string insertText = "{" + var + "}";
+            string text = textBox_filename.Text;
+            string insertText = "{" + varName + "}";
             if (textBox_filename.SelectionLength == 0)
             {
-                textBox_filename.Text = t.Insert(textBox_filename.SelectionStart, insertText);
+                textBox_filename.Text = text.Insert(textBox_filename.SelectionStart, insertText);
             }
             else
             {
                 // Example: text "ab" with selection start 1 and length 1 gives "a{图名}" when 图名 is
                 // chosen.
-                textBox_filename.Text = t.Substring(0, textBox_filename.SelectionStart)
+                textBox_filename.Text = text.Substring(0, textBox_filename.SelectionStart)
                     + insertText
-                    + t.Substring(textBox_filename.SelectionStart + textBox_filename.SelectionLength);
+                    + text.Substring(textBox_filename.SelectionStart + textBox_filename.SelectionLength);
             }
             // Cleared, so that picking the same variable again inserts it again.
             comboBox_var.SelectedIndex = -1;
