@@ -61,8 +61,7 @@ namespace RALRITIA.UI.Window {
             //注销本地的成功登录的账户信息，从而实现退出登录
             SessionManager.Instance.Logout();
             // The session is logged out before the host form closes.
-            var form = this.FindForm();
-            form.Close();
+            this.FindForm().Close();
         }
         #endregion
 

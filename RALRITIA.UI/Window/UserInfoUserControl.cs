@@ -87,11 +87,11 @@ namespace RALRITIA.UI.Window
         private void lnkNB_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             // Ignores clicks while an earlier StartUserBase run is still in progress.
-            if (AsyncManager.Instance.IsRunning(new Action<AsyncContext>(StartUserBase)))
+            if (AsyncManager.Instance.IsRunning(StartUserBase))
             {
                 return;
             }
-            AsyncManager.Instance.BeginInvoke(new Action<AsyncContext>(StartUserBase));
+            AsyncManager.Instance.BeginInvoke(StartUserBase);
         }
 
         private void StartUserBase(AsyncContext context)
@@ -106,7 +106,7 @@ namespace RALRITIA.UI.Window
         private void btnLogout_Click(object sender, EventArgs e)
         {
             // Raised before closing so handlers run while the form is still open.
-            OnCommandExcute("NB_ZX");
+            OnCommandExcute(CommandNames.CMD_Logout);
             FindForm().Close();
         }
 
@@ -118,26 +118,26 @@ namespace RALRITIA.UI.Window
             }
             // Centres a 160-pixel block vertically, clamped to 10..40. Height 303 gives 71,
             // clamped to 40. Height 150 gives -5, clamped to 10.
-            int tp = ((pnlCenter.Height - 160) / 2);
-            tp = Math.Max(10, Math.Min(40, tp));
+            int top = ((pnlCenter.Height - 160) / 2);
+            top = Math.Max(10, Math.Min(40, top));
             Bitmap bmp = UserPhoto;
             if (bmp != null)
             {
-                e.Graphics.DrawImage(bmp, new RectangleF((pnlCenter.Width - 100) / 2, tp, 100F, 100F), new Rectangle(0, 0, bmp.Width, bmp.Height), GraphicsUnit.Pixel);
+                e.Graphics.DrawImage(bmp, new RectangleF((pnlCenter.Width - 100) / 2, top, 100F, 100F), new Rectangle(0, 0, bmp.Width, bmp.Height), GraphicsUnit.Pixel);
             }
             // Adds the 100-pixel photo plus a 20-pixel gap. The name keeps this position even
             // without a photo.
-            tp += 120;
+            top += 120;
             string strTrueName = AppHelper.AppInfo.UserInfo.User.trueName;
             // A single space keeps a measurable line height, so the phone line keeps its spacing.
             strTrueName = string.IsNullOrEmpty(strTrueName) ? " " : strTrueName;
             SizeF sz = e.Graphics.MeasureString(strTrueName, _nameFont);
-            e.Graphics.DrawString(strTrueName, _nameFont, Brushes.Black, (pnlCenter.Width - sz.Width) / 2, tp);
-            tp += (int)sz.Height + 5;
+            e.Graphics.DrawString(strTrueName, _nameFont, Brushes.Black, (pnlCenter.Width - sz.Width) / 2, top);
+            top += (int)sz.Height + 5;
             string strUserTel = AppHelper.AppInfo.UserInfo.User.userTel;
             strUserTel = string.IsNullOrEmpty(strUserTel) ? " " : strUserTel;
             sz = e.Graphics.MeasureString(strUserTel, _phoneFont);
-            e.Graphics.DrawString(strUserTel, _phoneFont, Brushes.Gray, (pnlCenter.Width - sz.Width) / 2, tp);
+            e.Graphics.DrawString(strUserTel, _phoneFont, Brushes.Gray, (pnlCenter.Width - sz.Width) / 2, top);
         }
 
         private void OnCommandExcute(string command)
