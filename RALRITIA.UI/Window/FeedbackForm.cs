@@ -99,7 +99,7 @@ namespace RALRITIA.UI.Window
                         // callback. Its outcome never reaches the user.
                         UtilityHelper.OnlyTry(() =>
                         {
-                            RALRITIA.Connection.LogUploader.UploadLogFile(fileID, UploadLogParameter.LogType.Feedback, "", false, null);
+                            LogUploader.UploadLogFile(fileID, UploadLogParameter.LogType.Feedback, "", false, null);
                         });
                     }
                 }
@@ -179,8 +179,7 @@ namespace RALRITIA.UI.Window
         private void ShowExceptionLabel(string message)
         {
             // An empty message hides the label. OnSubmit uses this to clear an earlier error.
-            bool visibility = !string.IsNullOrEmpty(message);
-            lblMessage.Visible = visibility;
+            lblMessage.Visible = !string.IsNullOrEmpty(message);
             lblMessage.Text = message;
         }
 
