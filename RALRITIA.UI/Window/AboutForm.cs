@@ -8,8 +8,6 @@ using RALRITIA.Common.SoftwareCenter;
 using RALRITIA.Connection;
 using RALRITIA.Connection.SoftwareCenter;
 using RALRITIA.UI.Properties;
-using Exception = System.Exception;
-using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace RALRITIA.UI.Window
 {

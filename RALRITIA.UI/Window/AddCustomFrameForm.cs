@@ -4,8 +4,6 @@ using RALRITIA.Common;
 using RALRITIA.UI.Entity;
 using RALRITIA.UI.Interface;
 using RALRITIA.UI.Properties;
-using Exception = System.Exception;
-using Math = System.Math;
 
 namespace RALRITIA.UI.Window
 {
@@ -39,7 +37,7 @@ namespace RALRITIA.UI.Window
             button_add.Text = Resources.add;
             button_cancel.Text = Resources.Cancel;
             comboBox_frame.Items.Clear();
-            for (int i = 0; i <= 4; i++)
+            for (int i = 0; i <= (int)FrameSize.A4; i++)
             {
                 comboBox_frame.Items.Add((FrameSize) i);
             }
