@@ -22,7 +22,7 @@ namespace RALRITIA.UI
         MenuButton_About,
         MenuButton_Feedback,
 
-        // 菜单按钮: 智能识图 / 选择打印 / 加入QQ群 / 分享 (001)
+        // 菜单按钮: 智能识图 / 选择打印 / 加入QQ群 / 分享
         MenuButton_SmartInsertFrame,
         MenuButton_SelectPrint,
         MenuButton_JoinQQGroup,
