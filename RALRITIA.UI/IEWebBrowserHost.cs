@@ -23,7 +23,7 @@ namespace RALRITIA.UI
     public class IEWebBrowserHost : MarshalByRefObject, INEWebBrowserHost
     {
         [DllImport("wininet.dll", SetLastError = true, CharSet = CharSet.Auto)]
-        public static extern bool InternetSetCookie(string lpszUrlName, string lbszCookieName, string lpszCookieData);
+        public static extern bool InternetSetCookie(string lpszUrlName, string lpszCookieName, string lpszCookieData);
 
         public WebBrowser WebBrowser
         {
@@ -88,17 +88,17 @@ namespace RALRITIA.UI
             }
             set
             {
-                string tmp = value;
-                if (tmp.IsNullOrWhiteSpace())
+                string url = value;
+                if (url.IsNullOrWhiteSpace())
                 {
-                    tmp = "about:blank";
+                    url = "about:blank";
                 }
                 else
                 {
-                    tmp = tmp.Trim();
+                    url = url.Trim();
 
                 }
-                this.WebBrowser.Navigate(tmp);
+                this.WebBrowser.Navigate(url);
             }
         }
 
@@ -297,11 +297,11 @@ namespace RALRITIA.UI
         private static int GetBrowserVersion()
         {
             string strKeyPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Internet Explorer";
-            string[] ls = new string[] { "svcVersion", "svcUpdateVersion", "Version", "W2kVersion" };
+            string[] valueNames = new string[] { "svcVersion", "svcUpdateVersion", "Version", "W2kVersion" };
             int maxVer = 0;
-            for (int i = 0; i < ls.Length; ++i)
+            for (int i = 0; i < valueNames.Length; ++i)
             {
-                object objVal = Registry.GetValue(strKeyPath, ls[i], "0");
+                object objVal = Registry.GetValue(strKeyPath, valueNames[i], "0");
                 string strVal = System.Convert.ToString(objVal);
                 if (strVal != null)
                 {
