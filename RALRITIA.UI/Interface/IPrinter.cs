@@ -19,8 +19,8 @@ namespace RALRITIA.UI.Interface
         /// <summary>
         /// Prints a batch of plot requests and raises OnBatchPrintEnd when it finishes.
         /// </summary>
-        void Print(List<PlotRequest> frameBlock, string deviceName, string styleSheet);
-        void Preview(List<PlotRequest> frameBlock, string deviceName, string styleSheet);
+        void Print(List<PlotRequest> requests, string deviceName, string styleSheet);
+        void Preview(List<PlotRequest> requests, string deviceName, string styleSheet);
 
     }
 }
