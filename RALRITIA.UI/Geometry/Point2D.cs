@@ -1,9 +1,0 @@
-namespace DormeLix.Presenter.Geometry
-{
-    /// <summary>
-    /// 二维点
-    /// </summary>
-    public class Point2D
-    {
-    }
-}
