@@ -158,11 +158,11 @@ namespace DormeLix.Operation
                                 var entity = ent as AC.Entity;
                                 if (entity.Visible)
                                 {
-                                    if (TCHHelper.TryGetText(entity, out string tt, out Autodesk.AutoCAD.Geometry.Point3d tp1, out Autodesk.AutoCAD.Geometry.Point3d tp2))
+                                    if (TCHHelper.TryGetText(entity, out string tchText, out Autodesk.AutoCAD.Geometry.Point3d tchMin, out Autodesk.AutoCAD.Geometry.Point3d tchMax))
                                     {
                                         extents = entity.TryGetExtent(tr);
-                                        position = tp1;
-                                        textStr = tt;
+                                        position = tchMin;
+                                        textStr = tchText;
                                     }
                                 }
                             }
@@ -174,7 +174,7 @@ namespace DormeLix.Operation
                                 continue;
                             }
 
-                            if (extents.HasValue && extents.HasValue)  // 元素有范围
+                            if (extents.HasValue)  // 元素有范围
                             {
                                 // Height and width are the axis-aligned size of the extents. For
                                 // rotated text these are the size of its bounding box, not the
@@ -327,7 +327,7 @@ namespace DormeLix.Operation
             frame = null;
             scale = 1.0;
             position = null;
-            rotation = 0;
+            rotation = NBEntity.Rotation.Rotation0;
             frameRect = null;
 
             if(blockRef.ExtensionDictionary.IsNull)
@@ -343,7 +343,7 @@ namespace DormeLix.Operation
                 // means no stored scale.
                 try
                 {
-                    scaleID = dict.GetAt("NB_FRAME_SCALE");
+                    scaleID = dict.GetAt(CommonParameters.FRAME_SCALE_MARKER);
                 }
                 catch
                 {
@@ -377,7 +377,7 @@ namespace DormeLix.Operation
                 AC.ObjectId markerID = AC.ObjectId.Null;
                 try
                 {
-                    markerID = dict.GetAt("NB_FRAME");
+                    markerID = dict.GetAt(CommonParameters.FRAME_MARKER);
                 }
                 catch
                 {
@@ -444,7 +444,7 @@ namespace DormeLix.Operation
                             var extents = ent.TryGetExtent(tx);
                             // The view is set to exactly the entity's extents with no margin. The
                             // view's width and height come from the extents' X and Y spans.
-                            if(!extents.HasValue || !extents.HasValue)
+                            if(!extents.HasValue)
                             {
                                 return;
                             }
@@ -596,7 +596,7 @@ namespace DormeLix.Operation
             Autodesk.AutoCAD.Geometry.Point3d position, string textStr,
             Geo.Point3D leftBottom, Geo.Point3D rightTop, out NBEntity.TextData result)
         {
-            if(extents.HasValue && extents.HasValue)
+            if(extents.HasValue)
             {
                 if (InWindow(extents.Value, leftBottom.ToACPoint(), rightTop.ToACPoint(), 1.0))
                 {
@@ -660,16 +660,16 @@ namespace DormeLix.Operation
             // The OR group holds a single INSERT term, so only block references are selected.
             AC.TypedValue[] types = new AC.TypedValue[]
                 {
-                new AC.TypedValue(-4,"<or"),
+                new AC.TypedValue((int)AC.DxfCode.Operator,"<or"),
                 new AC.TypedValue((int)AC.DxfCode.Start,"INSERT"),
-                new AC.TypedValue(-4,"or>"),
+                new AC.TypedValue((int)AC.DxfCode.Operator,"or>"),
                 };
 
             // 分别记录找到和分析出来的框图数量
             var resolvedCount = 0;
-            // resolvedCount counts every selected object examined, and foudCount counts frames
+            // resolvedCount counts every selected object examined, and foundCount counts frames
             // recognised. Both feed the progress callback.
-            var foudCount = 0;
+            var foundCount = 0;
 
             SelectionFilter sf = new SelectionFilter(types);
             // SelectAll covers the whole drawing; a crossing selection would be limited to what
@@ -687,7 +687,7 @@ namespace DormeLix.Operation
                     if (frameReadProgress != null)
                     {
                         frameReadProgress(
-                            new NBEntity.FrameReadProgressEventArgs(totalCount, resolvedCount, foudCount));
+                            new NBEntity.FrameReadProgressEventArgs(totalCount, resolvedCount, foundCount));
                     }
 
                     foreach (var item in ppr.Value)
@@ -718,7 +718,7 @@ namespace DormeLix.Operation
                                         var frameBlock = this.GenerateFrameBlockInternal(brf, position, frameRect, frame, scale, rotation, frameRect, tr);
                                         ret.Add(frameBlock);
 
-                                        foudCount++;
+                                        foundCount++;
                                         NB.Common.Logger.Default.DebugFormat("Frame blocks. Name:{0} ; Number:{1} ",
                                             frameBlock.Name, frameBlock.Number);
                                     }
@@ -737,7 +737,7 @@ namespace DormeLix.Operation
                         if (frameReadProgress != null)
                         {
                             frameReadProgress(
-                                new NBEntity.FrameReadProgressEventArgs(totalCount, resolvedCount, foudCount));
+                                new NBEntity.FrameReadProgressEventArgs(totalCount, resolvedCount, foundCount));
                         }
 
                         // Also yields to the message loop every tenth object, for example after
@@ -768,7 +768,7 @@ namespace DormeLix.Operation
 
             // 分别记录找到和分析出来的框图数量
             var resolvedCount = 0;
-            var foudCount = 0;
+            var foundCount = 0;
 
             using (AC.Transaction tr = db.TransactionManager.StartTransaction())
             {
@@ -777,7 +777,7 @@ namespace DormeLix.Operation
                 if (frameReadProgress != null)
                 {
                     frameReadProgress(
-                        new NBEntity.FrameReadProgressEventArgs(totalCount, resolvedCount, foudCount));
+                        new NBEntity.FrameReadProgressEventArgs(totalCount, resolvedCount, foundCount));
                 }
 
                 foreach (var item in this._analyzerObjectIds)
@@ -805,7 +805,7 @@ namespace DormeLix.Operation
                                     var frameBlock = this.GenerateFrameBlockInternal(brf, position, frameRect, frame, scale, rotation, frameRect, tr);
                                     ret.Add(frameBlock);
 
-                                    foudCount++;
+                                    foundCount++;
                                     NB.Common.Logger.Default.DebugFormat("Frame blocks. Name:{0} ; Number:{1} ",
                                         frameBlock.Name, frameBlock.Number);
                                 }
@@ -824,7 +824,7 @@ namespace DormeLix.Operation
                     if (frameReadProgress != null)
                     {
                         frameReadProgress(
-                            new NBEntity.FrameReadProgressEventArgs(totalCount, resolvedCount, foudCount));
+                            new NBEntity.FrameReadProgressEventArgs(totalCount, resolvedCount, foundCount));
                     }
 
                     if (resolvedCount % 10 == 0)
@@ -1056,8 +1056,8 @@ namespace DormeLix.Operation
         /// </summary>
         public static NBEntity.FrameBlock GenerateFrameBlock(AC.BlockReference blockRef, Geo.Point3D position, Geo.Rectangle bounds, NBEntity.Frame frame, double scale, NBEntity.Rotation rotation, Geo.Rectangle frameRect, AC.Transaction trans)
         {
-            double a = Math.Abs(bounds.RightTop.X - bounds.LeftBottom.X);
-            double a2 = Math.Abs(bounds.RightTop.Y - bounds.LeftBottom.Y);
+            double width = Math.Abs(bounds.RightTop.X - bounds.LeftBottom.X);
+            double height = Math.Abs(bounds.RightTop.Y - bounds.LeftBottom.Y);
             
             using (AC.BlockTableRecord btr = trans.GetObject(blockRef.BlockTableRecord, AC.OpenMode.ForRead) as AC.BlockTableRecord)
             {
@@ -1079,10 +1079,10 @@ namespace DormeLix.Operation
                                 // catch ignores it.
                                 var pt1 = polyline.GetPoint3dAt(0);
                                 var pt2 = polyline.GetPoint3dAt(2);
-                                a = Math.Abs(pt1.X - pt2.X);
+                                width = Math.Abs(pt1.X - pt2.X);
                                 // Adds 0.5 to the vertical span. For example, corners at Y 0 and
                                 // 594 give 594.5.
-                                a2 = Math.Abs(pt1.Y - pt2.Y) + 0.5;
+                                height = Math.Abs(pt1.Y - pt2.Y) + 0.5;
                             }
                             catch
                             {
@@ -1093,7 +1093,7 @@ namespace DormeLix.Operation
                 }
             }
             
-            return new NBEntity.FrameBlock(position, Math.Max(a, a2), Math.Min(a2, a), rotation, blockRef.ObjectId.Handle.Value)
+            return new NBEntity.FrameBlock(position, Math.Max(width, height), Math.Min(height, width), rotation, blockRef.ObjectId.Handle.Value)
             {
                 Frame = frame,
                 Scale = scale,
@@ -1203,11 +1203,11 @@ namespace DormeLix.Operation
                             var entity = ent as AC.Entity;
                             if(entity.Visible)
                             {
-                                if (TCHHelper.TryGetText(entity, out string tt, out Autodesk.AutoCAD.Geometry.Point3d tp1, out Autodesk.AutoCAD.Geometry.Point3d tp2))
+                                if (TCHHelper.TryGetText(entity, out string tchText, out Autodesk.AutoCAD.Geometry.Point3d tchMin, out Autodesk.AutoCAD.Geometry.Point3d tchMax))
                                 {
                                     extents = entity.TryGetExtent(trans);
-                                    txPosition = tp1;
-                                    textStr = tt;
+                                    txPosition = tchMin;
+                                    textStr = tchText;
                                 }
                                 else continue;
                             }
@@ -1221,7 +1221,7 @@ namespace DormeLix.Operation
                             continue;
                         }
 
-                        if (extents.HasValue && extents.HasValue)
+                        if (extents.HasValue)
                         {
                             Autodesk.AutoCAD.Geometry.Point3d minPt, maxPt;
                             // Attribute reference extents are already in world coordinates, so
@@ -1272,7 +1272,7 @@ namespace DormeLix.Operation
                         else
                         {
                             // 没有范围的元素
-                            var txPosWCS = DwgHelper.GetWCSFromLocal(txPosition.ToNBPoint(), position.ToNBPoint(), rotation, blockRef.ScaleFactors).ToACPoint(); ;
+                            var txPosWCS = DwgHelper.GetWCSFromLocal(txPosition.ToNBPoint(), position.ToNBPoint(), rotation, blockRef.ScaleFactors).ToACPoint();
                             if (InWindow(txPosWCS, leftBottom.ToACPoint(), rightTop.ToACPoint(), 1.0))
                             {
                                 ret.Add(new NBEntity.TextData()
