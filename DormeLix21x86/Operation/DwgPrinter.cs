@@ -138,9 +138,9 @@ namespace DormeLix.Operation {
                 using(Transaction incTrans = db.TransactionManager.StartTransaction())
                 using(LayerTable acLyrTbl = incTrans.GetObject(db.LayerTableId,
                                                 OpenMode.ForWrite) as LayerTable) {
-                    if(acLyrTbl.Has("nb-plugin")) {
+                    if(acLyrTbl.Has(DwgHelper.FRAME_LAYER_NAME)) {
                         using(
-                           LayerTableRecord acLyrTblRec= incTrans.GetObject(acLyrTbl["nb-plugin"],
+                           LayerTableRecord acLyrTblRec= incTrans.GetObject(acLyrTbl[DwgHelper.FRAME_LAYER_NAME],
                                                 OpenMode.ForWrite) as LayerTableRecord) {
                             acLyrTblRec.IsPlottable = false;
                         }
@@ -242,12 +242,12 @@ namespace DormeLix.Operation {
             // These steps build the display-to-world matrix (plane of the view direction, moved to
             // the target, then the view twist) and invert it. This takes the world corners into
             // the view's coordinate system.
-            var num = Matrix3d.PlaneToWorld(view.ViewDirection);
-            num = Matrix3d.Displacement(view.Target - Point3d.Origin) * num;
-            num = Matrix3d.Rotation(-view.ViewTwist, view.ViewDirection, view.Target) * num;
-            num = num.Inverse();
+            var viewMatrix = Matrix3d.PlaneToWorld(view.ViewDirection);
+            viewMatrix = Matrix3d.Displacement(view.Target - Point3d.Origin) * viewMatrix;
+            viewMatrix = Matrix3d.Rotation(-view.ViewTwist, view.ViewDirection, view.Target) * viewMatrix;
+            viewMatrix = viewMatrix.Inverse();
 
-            win.TransformBy(num);
+            win.TransformBy(viewMatrix);
             // Only X and Y of the transformed corners are used, so the view's depth is dropped.
             acPlSetVdr.SetPlotWindowArea(acPlSet, new Extents2d(win.MinPoint.X, win.MinPoint.Y, win.MaxPoint.X, win.MaxPoint.Y));
 
@@ -360,10 +360,9 @@ namespace DormeLix.Operation {
             var nameList = acPlSetVdr.GetCanonicalMediaNameList(acPlSet);
             foreach(var mediaName in nameList) {
                 var name = acPlSetVdr.GetLocaleMediaName(acPlSet, mediaName);
-                var mn = frameBlock.Frame.MediaName;
                 // Compares against the locale (display) name, case-insensitive, but returns the
                 // canonical name, because that is what SetPlotConfigurationName expects.
-                if(name.Equals(mn, StringComparison.OrdinalIgnoreCase)) {
+                if(name.Equals(frameBlock.Frame.MediaName, StringComparison.OrdinalIgnoreCase)) {
                     return mediaName;
                 }
             }
@@ -403,10 +402,10 @@ namespace DormeLix.Operation {
                                     // frame width, so the paper is matched turned by 90 degrees.
                                     // For example, media 420 x 297 against a frame of Width 297
                                     // and Height 420 gives a deviation of 0.
-                                    var diff = Math.Abs(width - size.Height);
-                                        var pror = Math.Abs(height - size.Width);
-                                        if(diff + pror < deviation) {
-                                            deviation = diff + pror;
+                                    var widthDiff = Math.Abs(width - size.Height);
+                                        var heightDiff = Math.Abs(height - size.Width);
+                                        if(widthDiff + heightDiff < deviation) {
+                                            deviation = widthDiff + heightDiff;
                                             resultName = mediaName;
 
                                         }
@@ -495,8 +494,8 @@ namespace DormeLix.Operation {
                 acPlProgDlg.UpperSheetProgressRange = plotCount;
                 // The extension is worked out once for the whole batch from the device name and
                 // appended to each output path in DoPlot.
-                var extention = ComputeExt(deviceName);
-                ForeachPlot(plotRequest, acPlProgDlg,acDoc.Name, extention, false,acCurDb, acTrans, deviceName, styleSheet);
+                var extension = ComputeExt(deviceName);
+                ForeachPlot(plotRequest, acPlProgDlg,acDoc.Name, extension, false,acCurDb, acTrans, deviceName, styleSheet);
                 acPlProgDlg.OnEndSheet();
                 acPlProgDlg.PlotProgressPos = 100;
                 acPlProgDlg.OnEndPlot();
@@ -535,8 +534,8 @@ namespace DormeLix.Operation {
                 }
                 // A fresh engine is created for each page because its flags depend on the current
                 // index; see PreviewFlag.
-                using(PlotEngine acPlEng = PlotFactory.CreatePreviewEngine((int)(PreviewFlag(plotIndex, 
-                                                                                        plotRequest.Count)))) {
+                using(PlotEngine acPlEng = PlotFactory.CreatePreviewEngine(PreviewFlag(plotIndex, 
+                                                                                        plotRequest.Count))) {
                     using(PlotProgressDialog acPlProgDlg = new PlotProgressDialog(false, 1, true)) {
                         acPlProgDlg.set_PlotMsgString(PlotMessageIndex.MessageCancelingCurrent, Resources.Cancel);
                         acPlProgDlg.set_PlotMsgString(PlotMessageIndex.MessageCanceling, Resources.Cancel);
@@ -715,9 +714,9 @@ namespace DormeLix.Operation {
         /// use. Success is reported only after EndDocument returns. The result status is meaningful
         /// only for preview.
         /// </summary>
-        private PreviewEndPlotStatus DoPlot(int index, PlotRequest request, string outPath, PlotEngine acPlEng, PlotProgressDialog acPlProgDlg,string docName, string extention, bool preview) {
-            if(!preview && !string.IsNullOrEmpty(extention)) {
-                var filePath = outPath + extention;
+        private PreviewEndPlotStatus DoPlot(int index, PlotRequest request, string outPath, PlotEngine acPlEng, PlotProgressDialog acPlProgDlg,string docName, string extension, bool preview) {
+            if(!preview && !string.IsNullOrEmpty(extension)) {
+                var filePath = outPath + extension;
                 if(File.Exists(filePath) && UtilityHelper.IsOccupied(filePath)) {
                     throw new IOException("文件被占用");
                 }
@@ -737,7 +736,7 @@ namespace DormeLix.Operation {
 
                         // The sheet count is 1 and the file is written only when not previewing.
                         // The file name is outPath with the device extension added.
-                        acPlEng.BeginDocument(acPlInfo, docName, null, 1, !preview, outPath+extention);
+                        acPlEng.BeginDocument(acPlInfo, docName, null, 1, !preview, outPath+extension);
                         acPlProgDlg.SheetProgressPos = index;
                         acPlEng.BeginPage(acPlPageInfo, acPlInfo, true, null);
                         // No geometry is sent between these calls; the engine draws from the
