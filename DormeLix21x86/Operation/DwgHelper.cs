@@ -130,18 +130,18 @@ namespace DormeLix.Operation
         /// </summary>
         public static void GenerateRectangle(AcGeo.Point3d leftBottom, double xLength, double yLength, AcDb.Polyline polyline)
         {
-            AcGeo.Point2d point1 = new AcGeo.Point2d(leftBottom.X, leftBottom.Y + yLength);
-            AcGeo.Point2d point3 = new AcGeo.Point2d(leftBottom.X + xLength, leftBottom.Y);
-            AcGeo.Point2d point2 = new AcGeo.Point2d(leftBottom.X + xLength, leftBottom.Y + yLength);
+            AcGeo.Point2d leftTop = new AcGeo.Point2d(leftBottom.X, leftBottom.Y + yLength);
+            AcGeo.Point2d rightBottom = new AcGeo.Point2d(leftBottom.X + xLength, leftBottom.Y);
+            AcGeo.Point2d rightTop = new AcGeo.Point2d(leftBottom.X + xLength, leftBottom.Y + yLength);
 
             // Point 0.
             polyline.SetPointAt(0, new AcGeo.Point2d(leftBottom.X, leftBottom.Y));
             // Point 1.
-            polyline.SetPointAt(1, point3);
+            polyline.SetPointAt(1, rightBottom);
             // Point 2.
-            polyline.SetPointAt(2, point2);
+            polyline.SetPointAt(2, rightTop);
             // Point 3.
-            polyline.SetPointAt(3, point1);
+            polyline.SetPointAt(3, leftTop);
 
             // Closing adds the fourth edge from top-left back to bottom-left.
             polyline.Closed = true;
@@ -179,10 +179,10 @@ namespace DormeLix.Operation
                 // test is skipped, and the polylines and lines after it are still examined.
                 foreach (ObjectId id in record)
                 {
-                    DBObject block = tran.GetObject(id, OpenMode.ForRead);
-                    if (block is AcDb.Polyline)
+                    DBObject entity = tran.GetObject(id, OpenMode.ForRead);
+                    if (entity is AcDb.Polyline)
                     {
-                        var pl = block as AcDb.Polyline;
+                        var pl = entity as AcDb.Polyline;
                         // The walk below keeps up to four corners. A vertex within 1 unit in both
                         // X and Y of the last kept corner is a duplicate and is skipped. One that
                         // shares X or Y within 1 unit starts a new corner, and any diagonal step
@@ -262,11 +262,11 @@ namespace DormeLix.Operation
                         }
                     }
                     //线段情况
-                    else if (block is AcDb.Line)
+                    else if (entity is AcDb.Line)
                     {
-                        var line = block as AcDb.Line;
+                        var line = entity as AcDb.Line;
 
-                        PresenterGeo.Line3D dynLine = new PresenterGeo.Line3D
+                        PresenterGeo.Line3D wcsLine = new PresenterGeo.Line3D
                         {
                             Start = GetWCSFromLocal(GeometryConverter.ToNBPoint(line.StartPoint), origin, rotation, scaleFactor),
                             End = GetWCSFromLocal(GeometryConverter.ToNBPoint(line.EndPoint), origin, rotation, scaleFactor)
@@ -275,16 +275,16 @@ namespace DormeLix.Operation
                         // Exact equality is used, so a line that is only nearly vertical or
                         // horizontal after the transform is ignored. yLength keeps the longest
                         // vertical line and xLength the longest horizontal one.
-                        if (dynLine.Start.X == dynLine.End.X)
+                        if (wcsLine.Start.X == wcsLine.End.X)
                         {
-                            double len = Math.Abs(dynLine.Start.Y - dynLine.End.Y);
+                            double len = Math.Abs(wcsLine.Start.Y - wcsLine.End.Y);
                             yLength = yLength < len ? len : yLength;//长等于最长线段的长度
                             if (line3Ds[0] == null)
                             {
                                 // Separate instances go into slots 0 and 2 so that the later
                                 // updates can move one without changing the other.
-                                line3Ds[0] = new Line3D { Start = dynLine.Start, End = dynLine.End };
-                                line3Ds[2] = new Line3D { Start = dynLine.Start, End = dynLine.End };
+                                line3Ds[0] = new Line3D { Start = wcsLine.Start, End = wcsLine.End };
+                                line3Ds[2] = new Line3D { Start = wcsLine.Start, End = wcsLine.End };
                             }
                             else
                             {
@@ -293,26 +293,26 @@ namespace DormeLix.Operation
                                 // Slot 0 moves to a line that is at least as long and at least as
                                 // far left; slot 2 does the same for lines to the right. This
                                 // favours the long outer edges over short inner ones.
-                                if (len >= len0 && dynLine.Start.X <= line3Ds[0].Start.X)
+                                if (len >= len0 && wcsLine.Start.X <= line3Ds[0].Start.X)
                                 {
-                                    line3Ds[0].Start = dynLine.Start;
-                                    line3Ds[0].End = dynLine.End;
+                                    line3Ds[0].Start = wcsLine.Start;
+                                    line3Ds[0].End = wcsLine.End;
                                 }
-                                if (len >= len2 && dynLine.Start.X >= line3Ds[2].Start.X)
+                                if (len >= len2 && wcsLine.Start.X >= line3Ds[2].Start.X)
                                 {
-                                    line3Ds[2].Start = dynLine.Start;
-                                    line3Ds[2].End = dynLine.End;
+                                    line3Ds[2].Start = wcsLine.Start;
+                                    line3Ds[2].End = wcsLine.End;
                                 }
                             }
                         }
-                        else if (dynLine.Start.Y == dynLine.End.Y)
+                        else if (wcsLine.Start.Y == wcsLine.End.Y)
                         {
-                            double len = Math.Abs(dynLine.Start.X - dynLine.End.X);
+                            double len = Math.Abs(wcsLine.Start.X - wcsLine.End.X);
                             xLength = xLength < len ? len : xLength;
                             if (line3Ds[1] == null)
                             {
-                                line3Ds[1] = new Line3D { Start = dynLine.Start, End = dynLine.End };
-                                line3Ds[3] = new Line3D { Start = dynLine.Start, End = dynLine.End };
+                                line3Ds[1] = new Line3D { Start = wcsLine.Start, End = wcsLine.End };
+                                line3Ds[3] = new Line3D { Start = wcsLine.Start, End = wcsLine.End };
                             }
                             else
                             {
@@ -321,15 +321,15 @@ namespace DormeLix.Operation
                                 // Slot 1 takes the higher horizontal line and slot 3 the lower
                                 // one. This differs from the slot legend below, but the corner
                                 // checks and the extents that follow rely on it.
-                                if (len >= len1 && dynLine.Start.Y >= line3Ds[1].Start.Y)
+                                if (len >= len1 && wcsLine.Start.Y >= line3Ds[1].Start.Y)
                                 {
-                                    line3Ds[1].Start = dynLine.Start;
-                                    line3Ds[1].End = dynLine.End;
+                                    line3Ds[1].Start = wcsLine.Start;
+                                    line3Ds[1].End = wcsLine.End;
                                 }
-                                if (len >= len3 && dynLine.Start.Y <= line3Ds[3].Start.Y)
+                                if (len >= len3 && wcsLine.Start.Y <= line3Ds[3].Start.Y)
                                 {
-                                    line3Ds[3].Start = dynLine.Start;
-                                    line3Ds[3].End = dynLine.End;
+                                    line3Ds[3].Start = wcsLine.Start;
+                                    line3Ds[3].End = wcsLine.End;
                                 }
                             }
                         }
