@@ -65,8 +65,8 @@ namespace DormeLix.Operation
 				h = width;
 			} 
 
-			RectJigger rectJiger = new RectJigger(start, w, h);
-			PromptResult ret = edt.Drag(rectJiger);
+			RectJigger rectJigger = new RectJigger(start, w, h);
+			PromptResult ret = edt.Drag(rectJigger);
 			try
 			{
 				// Check the prompt result status
@@ -74,28 +74,28 @@ namespace DormeLix.Operation
 				{
 				    // The frame goes into whichever space is current, so it lands where the user
 				    // dragged it.
-				    string btr = DwgHelper.InModelSpace() ? BlockTableRecord.ModelSpace : BlockTableRecord.PaperSpace;
+				    string recordName = DwgHelper.InModelSpace() ? BlockTableRecord.ModelSpace : BlockTableRecord.PaperSpace;
 
 				    using (Transaction tr = db.TransactionManager.StartTransaction())
 					{
 						using (BlockTable bt = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite))//块表
 						{
-							using (BlockTableRecord ms = (BlockTableRecord)tr.GetObject(bt[btr], OpenMode.ForWrite))//块表记录
+							using (BlockTableRecord record = (BlockTableRecord)tr.GetObject(bt[recordName], OpenMode.ForWrite))//块表记录
 							{
                                 ObjectId layerID = GetLayerID(db.LayerTableId, tr);
-                                using (LayerTableRecord layerTable = tr.GetObject(layerID, OpenMode.ForWrite) as LayerTableRecord)
+                                using (LayerTableRecord layerRecord = tr.GetObject(layerID, OpenMode.ForWrite) as LayerTableRecord)
 								{
                                     // Thawed every time, because a frozen layer would hide the new
                                     // frame as soon as it is placed.
-                                    layerTable.IsFrozen = false; //避免创建rect后图层被关闭
+                                    layerRecord.IsFrozen = false; //避免创建rect后图层被关闭
 
                                     // The extents are only a fallback for when the jig entity is
                                     // not a polyline.
-                                    Extents3d extent = (Extents3d)rectJiger.Rect.TryGetExtent(tr);
+                                    Extents3d extent = (Extents3d)rectJigger.Rect.TryGetExtent(tr);
 
 									//绘外框和三键
-									AppendMyFrame(bt, ms, layerID,
-                                        rectJiger.Rect,
+									AppendMyFrame(bt, record, layerID,
+                                        rectJigger.Rect,
 										new Presenter.Geometry.Rectangle()
 										{
 											LeftBottom = extent.MinPoint.ToNBPoint(),
@@ -112,7 +112,7 @@ namespace DormeLix.Operation
                                     // The jig entity never enters the database, so it is disposed
                                     // here and again in finally; the second call also covers the
                                     // cancel and error paths.
-                                    rectJiger.Rect?.Dispose();
+                                    rectJigger.Rect?.Dispose();
 
 									tr.Commit();
 								}
@@ -133,7 +133,7 @@ namespace DormeLix.Operation
 			}
 			finally
 			{
-                rectJiger.Rect?.Dispose();
+                rectJigger.Rect?.Dispose();
 
 				// Update the display to erase the last temporary polyline
 				edt.UpdateScreen();
@@ -160,8 +160,8 @@ namespace DormeLix.Operation
             Point3d start = res.Value.TransformBy(edt.CurrentUserCoordinateSystem);
             // Starts with zero size; WindowJigger.Update resizes it from the start point to the
             // cursor.
-            WindowJigger rectJiger = new WindowJigger(new Point3d(start.X, start.Y, start.Z), 0, 0);
-            PromptResult ret = edt.Drag(rectJiger);
+            WindowJigger windowJigger = new WindowJigger(new Point3d(start.X, start.Y, start.Z), 0, 0);
+            PromptResult ret = edt.Drag(windowJigger);
 
             if (ret.Status == PromptStatus.OK)
 			{
@@ -169,22 +169,22 @@ namespace DormeLix.Operation
                 {
                     // Read inside a transaction only because TryGetExtent needs one; nothing is
                     // written and no commit is made.
-                    Extents3d extent = (Extents3d)rectJiger.Rect.TryGetExtent(tr);
+                    Extents3d extent = (Extents3d)windowJigger.Rect.TryGetExtent(tr);
 
-                    rect = ToNBRect(tr, rectJiger.Rect, new Presenter.Geometry.Rectangle()
+                    rect = ToNBRect(tr, windowJigger.Rect, new Presenter.Geometry.Rectangle()
                     {
                         LeftBottom = extent.MinPoint.ToNBPoint(),
                         RightTop = extent.MaxPoint.ToNBPoint(),
                     });
 
-                    rectJiger.Rect?.Dispose();
+                    windowJigger.Rect?.Dispose();
                 }
 
                 return true;
             }
             else
             {
-                rectJiger.Rect?.Dispose();
+                windowJigger.Rect?.Dispose();
 
                 return false;
             }
