@@ -42,23 +42,23 @@ namespace DormeLix.Operation
             double maxChangkuanbi;
             double minChangkuan;
             FrameCollection.Instance.GetChangkuanbi(out minChangkuanbi, out maxChangkuanbi, out minChangkuan);
-            var r = new SortedList<string, int>();
+            var frameCounts = new SortedList<string, int>();
             var db = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database;
             var frameBlocks = GetFrameBlocks(frameReadProgress, minChangkuanbi, maxChangkuanbi, (int)minChangkuan, out int readCount);
             // Seed the per-format counts with frames that were already marked. New insertions in
             // TryInsertFrame add to the same list.
             foreach (var v in frameBlocks)
             {
-                if (!r.ContainsKey(v.Frame.ID))
+                if (!frameCounts.ContainsKey(v.Frame.ID))
                 {
-                    r.Add(v.Frame.ID, 0);
+                    frameCounts.Add(v.Frame.ID, 0);
                 }
-                r[v.Frame.ID] += 1;
+                frameCounts[v.Frame.ID] += 1;
             }
             int currentCount = readCount;
             // GetFrameBlocks returns the selection count, so the first pass reports 0..n and this
             // second pass continues from n to 2n. The bar therefore covers both scans.
-            int totleCount = readCount * 2;
+            int totalCount = readCount * 2;
             var addFrameBlocks = frameBlocks.Count;
             int smartReadCount = 0;
             var editor = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
@@ -77,7 +77,7 @@ namespace DormeLix.Operation
                     {
                         if (frameReadProgress != null)
                         {
-                            frameReadProgress(new FrameReadProgressEventArgs(totleCount, currentCount, addFrameBlocks));
+                            frameReadProgress(new FrameReadProgressEventArgs(totalCount, currentCount, addFrameBlocks));
                         }
                         foreach (SelectedObject selectedObject in selectRes.Value)
                         {
@@ -96,7 +96,7 @@ namespace DormeLix.Operation
                                             continue;
                                         }
                                         var extents = blockRef.TryGetExtentByPolyline(tr);
-                                        if (!TryInsertFrame(db, tr, blockRef, extents, minChangkuanbi, maxChangkuanbi, minChangkuan, frameBlocks, r, ref addFrameBlocks, ref smartReadCount))
+                                        if (!TryInsertFrame(db, tr, blockRef, extents, minChangkuanbi, maxChangkuanbi, minChangkuan, frameBlocks, frameCounts, ref addFrameBlocks, ref smartReadCount))
                                         {
                                             // Plain extents are tried only when the polyline-based
                                             // extents gave no match. This lets blocks without a
@@ -104,7 +104,7 @@ namespace DormeLix.Operation
                                             if (NBSettings.Instance.SmartFrameEnableBoundsAndRect)
                                             {
                                                 extents = blockRef.TryGetExtent(tr);
-                                                TryInsertFrame(db, tr, blockRef, extents, minChangkuanbi, maxChangkuanbi, minChangkuan, frameBlocks, r, ref addFrameBlocks, ref smartReadCount);
+                                                TryInsertFrame(db, tr, blockRef, extents, minChangkuanbi, maxChangkuanbi, minChangkuan, frameBlocks, frameCounts, ref addFrameBlocks, ref smartReadCount);
                                             }
                                         }
                                     }
@@ -122,7 +122,7 @@ namespace DormeLix.Operation
                             {
                                 if (frameReadProgress != null)
                                 {
-                                    frameReadProgress(new FrameReadProgressEventArgs(totleCount, currentCount, addFrameBlocks));
+                                    frameReadProgress(new FrameReadProgressEventArgs(totalCount, currentCount, addFrameBlocks));
                                 }
                                 // Pump Windows messages every 10 objects so the progress UI stays
                                 // responsive during long scans.
@@ -145,7 +145,7 @@ namespace DormeLix.Operation
                 }
             }
             Logger.Default.Debug("End to smart insert frame.");
-            return r;
+            return frameCounts;
         }
 
         private bool TryInsertFrame(
@@ -157,7 +157,7 @@ namespace DormeLix.Operation
             double maxChangkuanbi,
             double minChangkuan,
             List<FrameBlock> frameBlocks,
-            SortedList<string, int> res,
+            SortedList<string, int> frameCounts,
             ref int readCount,
             ref int smartReadCount)
         {
@@ -201,11 +201,11 @@ namespace DormeLix.Operation
                 // happens when rotation adjustment turned it.
                 frameBlock.IsAdjustRotation = rotation != blockRef.GetNBRotation();
                 frameBlocks.Add(frameBlock);
-                if (!res.ContainsKey(frame.ID))
+                if (!frameCounts.ContainsKey(frame.ID))
                 {
-                    res.Add(frame.ID, 0);
+                    frameCounts.Add(frame.ID, 0);
                 }
-                res[frame.ID] += 1;
+                frameCounts[frame.ID] += 1;
                 // readCount here is the caller's added-frame counter used for progress.
                 // smartReadCount separately decides whether to commit.
                 readCount++;
@@ -216,12 +216,12 @@ namespace DormeLix.Operation
             return false;
         }
 
-        private List<FrameBlock> GetFrameBlocks(FrameReadProgress frameReadProgress, double minChangkuanbi, double maxChangkuanbi, int minChangkuan, out int totle)
+        private List<FrameBlock> GetFrameBlocks(FrameReadProgress frameReadProgress, double minChangkuanbi, double maxChangkuanbi, int minChangkuan, out int total)
         {
             Logger.Default.Debug("Begin to GetFrameBlocks.");
             var res = new List<FrameBlock>();
             var db = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database;
-            var currentCount = 0; var totleCount = 0; var readCount = 0;
+            var currentCount = 0; var totalCount = 0; var readCount = 0;
             var editor = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
             var filter = new SelectionFilter(new[]
             {
@@ -234,10 +234,10 @@ namespace DormeLix.Operation
             {
                 using (var tr = db.TransactionManager.StartTransaction())
                 {
-                    totleCount = selectRes.Value.Count;
+                    totalCount = selectRes.Value.Count;
                     if (frameReadProgress != null)
                     {
-                        frameReadProgress(new FrameReadProgressEventArgs(totleCount * 2, currentCount, readCount));
+                        frameReadProgress(new FrameReadProgressEventArgs(totalCount * 2, currentCount, readCount));
                     }
                     foreach (SelectedObject selectedObject in selectRes.Value)
                     {
@@ -298,7 +298,7 @@ namespace DormeLix.Operation
                         {
                             if (frameReadProgress != null)
                             {
-                                frameReadProgress(new FrameReadProgressEventArgs(totleCount * 2, currentCount, readCount));
+                                frameReadProgress(new FrameReadProgressEventArgs(totalCount * 2, currentCount, readCount));
                             }
                             if (currentCount % 10 == 0)
                             {
@@ -309,7 +309,7 @@ namespace DormeLix.Operation
                 }
             }
             Logger.Default.Debug("End to GetFrameBlocks.");
-            totle = totleCount;
+            total = totalCount;
             return res;
         }
 
@@ -328,7 +328,7 @@ namespace DormeLix.Operation
                     {
                         // GetAt throws when the key is missing, so the catch treats that as "not
                         // marked".
-                        id = ext.GetAt("NB_FRAME");
+                        id = ext.GetAt(CommonParameters.FRAME_MARKER);
                     }
                     catch
                     {
