@@ -204,13 +204,13 @@ namespace DormeLix.Operation
             var color = DwgHelper.FrameColor;
 
             Frame frame;
-            double length;
+            double scale;
             Point3D point;
             RALRITIA.UI.Entity.Rotation rotation;
             Rectangle defaultRect;
             // Only blocks recognised as frames get rectangles; the title and number areas come
             // from the frame definition, the default rectangle and the rotation.
-            bool isFrame = DwgDatabase.IsFrameBlock(blockRef, FrameCollection.Instance, trans, out frame, out length, out point, out rotation, out defaultRect);
+            bool isFrame = DwgDatabase.IsFrameBlock(blockRef, FrameCollection.Instance, trans, out frame, out scale, out point, out rotation, out defaultRect);
             if (isFrame)
             {
                 // The rectangles are appended to the block definition, so every insert of the same
@@ -245,15 +245,15 @@ namespace DormeLix.Operation
             // example, corners (10,5) and (2,1) give width 8 and height 4.
             var width = Math.Abs(rect.RightTop.X - rect.LeftBottom.X);
             var height = Math.Abs(rect.RightTop.Y - rect.LeftBottom.Y);
-            var titleRec = DwgHelper.GenerateRectangle(GeometryConverter.ToACPoint(rect.LeftBottom), width, height, color);
-            blockTableRecord.AppendEntity(titleRec);
-            trans.AddNewlyCreatedDBObject(titleRec, true);
+            var rectPolyline = DwgHelper.GenerateRectangle(GeometryConverter.ToACPoint(rect.LeftBottom), width, height, color);
+            blockTableRecord.AppendEntity(rectPolyline);
+            trans.AddNewlyCreatedDBObject(rectPolyline, true);
 
             // The tag is stored as an Xrecord keyed by the marker in the rectangle's own extension
             // dictionary, and the hide path finds rectangles by this key alone, so the marker
             // passed here must match the key looked up there.
-            titleRec.CreateExtensionDictionary();
-            using (var dic = trans.GetObject(titleRec.ExtensionDictionary, OpenMode.ForWrite) as DBDictionary)
+            rectPolyline.CreateExtensionDictionary();
+            using (var dic = trans.GetObject(rectPolyline.ExtensionDictionary, OpenMode.ForWrite) as DBDictionary)
             {
                 Xrecord xrec = new Xrecord();
                 ResultBuffer rb = new ResultBuffer();
@@ -271,11 +271,11 @@ namespace DormeLix.Operation
             var color = DwgHelper.FrameColor;
 
             Frame frame;
-            double length;
+            double scale;
             Point3D point;
             RALRITIA.UI.Entity.Rotation rotation;
             Rectangle defaultRect;
-            bool isFrame = DwgDatabase.IsFrameBlock(blockRef, FrameCollection.Instance, trans, out frame, out length, out point, out rotation, out defaultRect);
+            bool isFrame = DwgDatabase.IsFrameBlock(blockRef, FrameCollection.Instance, trans, out frame, out scale, out point, out rotation, out defaultRect);
             if (isFrame)
             {
                 using (var blockTableRecord = trans.GetObject(blockRef.BlockTableRecord, OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)
