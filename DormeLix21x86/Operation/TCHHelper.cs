@@ -56,9 +56,9 @@ namespace DormeLix.Operation
 
                 if (className.Equals("IComLineText", StringComparison.OrdinalIgnoreCase))
                 {
-                    dynamic acCurve = acadObject;
+                    dynamic comText = acadObject;
                     // Hidden text objects are skipped, so they never yield a region.
-                    if (!acCurve.Visible)
+                    if (!comText.Visible)
                     {
                         return false;
                     }
@@ -66,16 +66,16 @@ namespace DormeLix.Operation
                     object outMax = null;
                     // Called late-bound; both points come back as objects and are expected to be
                     // double arrays of at least three elements.
-                    acCurve.GetBoundingBox(out outMin, out outMax);
+                    comText.GetBoundingBox(out outMin, out outMax);
                     // A non-array result makes these null, and the indexing below then throws into
                     // the catch and returns false.
-                    double[] position = outMin as double[];
-                    double[] position2 = outMax as double[];
+                    double[] minCoords = outMin as double[];
+                    double[] maxCoords = outMax as double[];
 
-                    min = new Autodesk.AutoCAD.Geometry.Point3d(position[0], position[1], position[2]);
-                    max = new Autodesk.AutoCAD.Geometry.Point3d(position2[0], position2[1], position2[2]);
+                    min = new Autodesk.AutoCAD.Geometry.Point3d(minCoords[0], minCoords[1], minCoords[2]);
+                    max = new Autodesk.AutoCAD.Geometry.Point3d(maxCoords[0], maxCoords[1], maxCoords[2]);
 
-                    text = acCurve.Text;
+                    text = comText.Text;
                     return true;
                 }
                 else if (className.Equals("IComMutiText", StringComparison.OrdinalIgnoreCase))
@@ -84,19 +84,19 @@ namespace DormeLix.Operation
                     // bounds; text stays empty.
                     Lgr.Default.Info("暂不支持天正多行文本");
 
-                    dynamic acCurve = acadObject;
-                    if (!acCurve.Visible)
+                    dynamic comText = acadObject;
+                    if (!comText.Visible)
                     {
                         return false;
                     }
                     object outMin = null;
                     object outMax = null;
-                    acCurve.GetBoundingBox(out outMin, out outMax);
-                    double[] position = outMin as double[];
-                    double[] position2 = outMax as double[];
+                    comText.GetBoundingBox(out outMin, out outMax);
+                    double[] minCoords = outMin as double[];
+                    double[] maxCoords = outMax as double[];
 
-                    min = new Autodesk.AutoCAD.Geometry.Point3d(position[0], position[1], position[2]);
-                    max = new Autodesk.AutoCAD.Geometry.Point3d(position2[0], position2[1], position2[2]);
+                    min = new Autodesk.AutoCAD.Geometry.Point3d(minCoords[0], minCoords[1], minCoords[2]);
+                    max = new Autodesk.AutoCAD.Geometry.Point3d(maxCoords[0], maxCoords[1], maxCoords[2]);
                     return true;
                 }
             }
