@@ -258,7 +258,7 @@ namespace DormeLix.Operation
                             // below.
                             if(dwgDatabase.FindAttributeText(obj as AttributeDefinition, blockRef.AttributeCollection, tran, out var text, out var bounds))
                             {
-                                texts.Add(new TextData() { Text = text, Position = ((obj as AttributeDefinition) as DBText).Position.ToNBPoint()});
+                                texts.Add(new TextData() { Text = text, Position = (obj as AttributeDefinition).Position.ToNBPoint()});
                             }                            
                             continue;
                         }
