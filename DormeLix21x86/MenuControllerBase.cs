@@ -24,7 +24,7 @@ namespace DormeLix
         {
             if (StringHelper.IsNullOrWhiteSpace(id))
             {
-                throw new InvalidOperationException($"项标识不能为空，item.Id：{(id == null ? "NULL" : id.ToString())}");
+                throw new InvalidOperationException($"项标识不能为空，item.Id：{(id == null ? "NULL" : id)}");
             }
             // A duplicate id throws instead of replacing the earlier item.
             if (!_itemsDic.TryAdd(id, item))
@@ -36,7 +36,7 @@ namespace DormeLix
         {
             if (StringHelper.IsNullOrWhiteSpace(id))
             {
-                throw new InvalidOperationException($"项标识不能为空，item.Id：{(id == null ? "NULL" : id.ToString())}");
+                throw new InvalidOperationException($"项标识不能为空，item.Id：{(id == null ? "NULL" : id)}");
             }
             object obj;
             if (!_itemsDic.TryRemove(id, out obj))

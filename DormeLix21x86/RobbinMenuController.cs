@@ -19,49 +19,49 @@ namespace DormeLix
         internal void Init()
         {
             var mainMenuTab = CreateNewRibbonTab(RALRITIA.UI.Properties.Resources.main_menu_name);
-            var draftingPanel = CreateNewRibbonPanel(RALRITIA.UI.Properties.Resources.batch_plot);
+            var panel = CreateNewRibbonPanel(RALRITIA.UI.Properties.Resources.batch_plot);
 
             var commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.MenuButton_InsertFrame, RALRITIA.UI.Properties.Resources.insert_frame, CommandNames.GetCommandExecScript("NB_CRTF"));
-            draftingPanel.Source.Items.Add(commandButton);
+            panel.Source.Items.Add(commandButton);
             AddItem(commandButton.Id, commandButton);
 
             commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.MenuButton_SmartInsertFrame, RALRITIA.UI.Properties.Resources.smart_insert_frame, CommandNames.GetCommandExecScript("NB_ZNST"), RALRITIA.UI.Properties.Resources.smart_insert_frame_description);
-            draftingPanel.Source.Items.Add(commandButton);
+            panel.Source.Items.Add(commandButton);
             AddItem(commandButton.Id, commandButton);
 
             commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.MenuButton_SetFrameName, RALRITIA.UI.Properties.Resources.set_frame_name, CommandNames.GetCommandExecScript("NB_SZTMTH"), RALRITIA.UI.Properties.Resources.set_frame_name_description);
-            draftingPanel.Source.Items.Add(commandButton);
+            panel.Source.Items.Add(commandButton);
             AddItem(commandButton.Id, commandButton);
 
             commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.MenuButton_BatchPrint, RALRITIA.UI.Properties.Resources.batch_print, CommandNames.GetCommandExecScript("NB_PLDY"));
-            draftingPanel.Source.Items.Add(commandButton);
+            panel.Source.Items.Add(commandButton);
             AddItem(commandButton.Id, commandButton);
 
             commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.MenuButton_SelectPrint, RALRITIA.UI.Properties.Resources.select_print, CommandNames.GetCommandExecScript("NB_XZDY"));
-            draftingPanel.Source.Items.Add(commandButton);
+            panel.Source.Items.Add(commandButton);
             AddItem(commandButton.Id, commandButton);
 
-            mainMenuTab.Panels.Add(draftingPanel);
+            mainMenuTab.Panels.Add(panel);
             // Panels are registered under the panel source id, which comes from CreateId with
             // isCommand false.
-            AddItem(draftingPanel.Source.Id, draftingPanel);
+            AddItem(panel.Source.Id, panel);
 
-            draftingPanel = CreateNewRibbonPanel(RALRITIA.UI.Properties.Resources.about);
+            panel = CreateNewRibbonPanel(RALRITIA.UI.Properties.Resources.about);
 
             commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.MenuButton_Feedback, RALRITIA.UI.Properties.Resources.shiyongjiaochneg, CommandNames.GetCommandExecScript("NB_SYJC"));
-            draftingPanel.Source.Items.Add(commandButton);
+            panel.Source.Items.Add(commandButton);
             AddItem(commandButton.Id, commandButton);
 
             commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.MenuButton_JoinQQGroup, RALRITIA.UI.Properties.Resources.jiaruqqqun, CommandNames.GetCommandExecScript("NB_JRQQQ"));
-            draftingPanel.Source.Items.Add(commandButton);
+            panel.Source.Items.Add(commandButton);
             AddItem(commandButton.Id, commandButton);
 
             commandButton = CreateNewLargeRibbonCommandButton(NBCommandButtonId.MenuButton_Share, RALRITIA.UI.Properties.Resources.share, CommandNames.GetCommandExecScript("NB_FXCJ"), RALRITIA.UI.Properties.Resources.share_description);
-            draftingPanel.Source.Items.Add(commandButton);
+            panel.Source.Items.Add(commandButton);
             AddItem(commandButton.Id, commandButton);
 
-            mainMenuTab.Panels.Add(draftingPanel);
-            AddItem(draftingPanel.Source.Id, draftingPanel);
+            mainMenuTab.Panels.Add(panel);
+            AddItem(panel.Source.Id, panel);
             // Assigned only after both panels are complete, so the property never exposes a
             // half-built tab.
             MainMenuTab = mainMenuTab;

@@ -55,9 +55,9 @@ namespace DormeLix.MainMenu
             _frames = RALRITIA.UI.Entity.FrameCollection.Instance;
             var contextMenu = new Autodesk.AutoCAD.Windows.ContextMenuExtension { Title = RALRITIA.UI.Properties.Resources.main_menu_name };
             {
-                var screenflod = new Autodesk.AutoCAD.Windows.MenuItem(RALRITIA.UI.Properties.Resources.selectNameAndSize);
-                contextMenu.MenuItems.Add(screenflod);
-                screenflod.Click += new EventHandler(SelectRegion_Click);
+                var selectRegionItem = new Autodesk.AutoCAD.Windows.MenuItem(RALRITIA.UI.Properties.Resources.selectNameAndSize);
+                contextMenu.MenuItems.Add(selectRegionItem);
+                selectRegionItem.Click += new EventHandler(SelectRegion_Click);
             }
             contextMenu.Popup += new EventHandler(ContextMenu_Popup);
             Application.AddObjectContextMenuExtension(RXObject.GetClass(typeof(BlockReference)), contextMenu);
@@ -140,9 +140,9 @@ namespace DormeLix.MainMenu
                 return;
             }
 
-            // Fills the cached frame, position, rotation and rectangle in one call; the zoom scale
+            // Fills the cached frame, position, rotation and rectangle in one call; the frame scale
             // is discarded.
-            if (Operation.DwgDatabase.IsFrameBlock(ent as BlockReference, _frames, tx, out _selectedFrame, out double zoomScale, out _framePosition, out _frameRotation, out _frameRect))
+            if (Operation.DwgDatabase.IsFrameBlock(ent as BlockReference, _frames, tx, out _selectedFrame, out double scale, out _framePosition, out _frameRotation, out _frameRect))
             {
                 bEnable = true;
             }
