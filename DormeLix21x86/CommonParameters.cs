@@ -62,12 +62,12 @@ namespace DormeLix
                             {
                                 if (File.Exists(FileName))
                                 {
-                                    JsonSerializer serialiaze = new JsonSerializer();
+                                    JsonSerializer serializer = new JsonSerializer();
                                     using (TextReader tr = new StringReader(File.ReadAllText(FileName)))
                                     {
                                         using (JsonTextReader jtr = new JsonTextReader(tr))
                                         {
-                                            _instance = (CommonParameters)serialiaze.Deserialize(jtr, typeof(CommonParameters));
+                                            _instance = (CommonParameters)serializer.Deserialize(jtr, typeof(CommonParameters));
                                         }
                                     }
                                 }
@@ -124,12 +124,12 @@ namespace DormeLix
         /// </summary>
         public override string ToString()
         {
-            JsonSerializer serialiaze = new JsonSerializer();
+            JsonSerializer serializer = new JsonSerializer();
             using (StringWriter sw = new StringWriter())
             {
-                using (JsonTextWriter jtr = new JsonTextWriter(sw))
+                using (JsonTextWriter jtw = new JsonTextWriter(sw))
                 {
-                    serialiaze.Serialize(jtr, this);
+                    serializer.Serialize(jtw, this);
                 }
                 return sw.GetStringBuilder().ToString();
             }
