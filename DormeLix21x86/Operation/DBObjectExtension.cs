@@ -84,7 +84,7 @@ namespace DormeLix.Operation
                 {
                     // GetAt throws when the key is missing, and the catch turns that into false.
                     // The return value is not needed.
-                    dic.GetAt("NB_FRAME");
+                    dic.GetAt(CommonParameters.FRAME_MARKER);
                     return true;
                 }
 

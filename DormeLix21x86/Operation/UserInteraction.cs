@@ -25,13 +25,13 @@ namespace DormeLix.Operation
         /// Only the passed interaction is kept; the document and window handle read here are not
         /// stored.
         /// </summary>
-        public UserInteraction(EditorUserInteraction val)
+        public UserInteraction(EditorUserInteraction interaction)
         {
             var doc = acapp.DocumentManager.MdiActiveDocument;
 
             var hnd = GetForegroundWindow();
 
-            _acInteraction = val;
+            _acInteraction = interaction;
         }
 
         public void SwitchToACAD()
