@@ -63,12 +63,12 @@ namespace DormeLix
         {
             try
             {
-                NBMenuButtonAppearance navAppearance = null;
+                NBMenuButtonAppearance buttonAppearance = null;
                 // A button id with no configured appearance keeps its current images.
-                if (NBThemeManager.Instance.Appearance.MenuButtonAppearances.TryGetValue(ButtonId, out navAppearance))
+                if (NBThemeManager.Instance.Appearance.MenuButtonAppearances.TryGetValue(ButtonId, out buttonAppearance))
                 {
-                    LargeImage = navAppearance.LargeImage.CreateBitmapSource(navAppearance.LargeImageSize);
-                    Image = navAppearance.StandardImage.CreateBitmapSource(navAppearance.StandardImageSize);
+                    LargeImage = buttonAppearance.LargeImage.CreateBitmapSource(buttonAppearance.LargeImageSize);
+                    Image = buttonAppearance.StandardImage.CreateBitmapSource(buttonAppearance.StandardImageSize);
                 }
             }
             catch (Exception ex)
