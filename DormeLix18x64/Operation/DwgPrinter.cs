@@ -79,14 +79,14 @@ namespace DormeLix.Operation
             }
         }
 
-        public void Print(List<PlotRequest> frameBlock, string deviceName, string styleSheet)
+        public void Print(List<PlotRequest> requests, string deviceName, string styleSheet)
         {
             short? userBackgroundPlot = GetUserBackgroundPlot();
             SetBackgroundPlot(0);
             try
             {
                 SetFrameNotPlottable();
-                InternalPrint(frameBlock, deviceName, styleSheet, false);
+                InternalPrint(requests, deviceName, styleSheet, false);
                 // Raised only when InternalPrint returns, including after a user cancel, and never
                 // after an exception.
                 if (OnBatchPrintEnd != null)
@@ -118,12 +118,12 @@ namespace DormeLix.Operation
         /// <summary>
         /// Unlike Print, this leaves BACKGROUNDPLOT as it is.
         /// </summary>
-        public void Preview(List<PlotRequest> frameBlock, string deviceName, string styleSheet)
+        public void Preview(List<PlotRequest> requests, string deviceName, string styleSheet)
         {
             try
             {
                 SetFrameNotPlottable();
-                InternalPrint(frameBlock, deviceName, styleSheet, true);
+                InternalPrint(requests, deviceName, styleSheet, true);
                 if (OnBatchPrintEnd != null)
                 {
                     OnBatchPrintEnd(this,EventArgs.Empty);

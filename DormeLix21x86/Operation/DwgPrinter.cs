@@ -73,14 +73,14 @@ namespace DormeLix.Operation {
         /// Batch plot. An NBPrintException names the failing frame. Any other exception is reported
         /// with a null frame, so handlers must accept a null block.
         /// </summary>
-        public void Print(List<PlotRequest> frameBlock, string deviceName, string styleSheet) {
+        public void Print(List<PlotRequest> requests, string deviceName, string styleSheet) {
             var backupPlot = GetUserBackgroundPlot();
             SetBackgroundPlot(0);
             try {
                 // The layer is switched off for plotting before any sheet is configured, so none
                 // of the sheets in the batch include it.
                 SetFrameNotPlottable();
-                InternalPrint(frameBlock, deviceName, styleSheet, false);
+                InternalPrint(requests, deviceName, styleSheet, false);
                 OnBatchPrintEnd?.Invoke(this, EventArgs.Empty);
             }catch(NBPrintException ex) {
                 ACadHelper.WriteInfoMessage(ex.Message);
@@ -105,10 +105,10 @@ namespace DormeLix.Operation {
         /// Preview does not touch BACKGROUNDPLOT; the preview engine is created only once
         /// ProcessPlotState reports NotPlotting.
         /// </summary>
-        public void Preview(List<PlotRequest> frameBlock, string deviceName, string styleSheet) {
+        public void Preview(List<PlotRequest> requests, string deviceName, string styleSheet) {
             try {
                 SetFrameNotPlottable();
-                InternalPrint(frameBlock, deviceName, styleSheet, true);
+                InternalPrint(requests, deviceName, styleSheet, true);
                 OnBatchPrintEnd?.Invoke(this, EventArgs.Empty);
             }catch(NBPrintException ex) {
                 ACadHelper.WriteInfoMessage(ex.Message);
@@ -203,14 +203,14 @@ namespace DormeLix.Operation {
         /// Every sheet runs inside one transaction on the active document. The PlotSettings objects
         /// created per sheet belong to it, and it is never committed here.
         /// </summary>
-        private void InternalPrint(List<PlotRequest> frameBlock, string deviceName, string styleSheet, bool preview) {
+        private void InternalPrint(List<PlotRequest> requests, string deviceName, string styleSheet, bool preview) {
             Autodesk.AutoCAD.ApplicationServices.Document acDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             Database acCurDb = acDoc.Database;
             using(Transaction acTrans = acCurDb.TransactionManager.StartTransaction()) {
                 if(preview) {
-                    BatchPreview(frameBlock, acDoc, acCurDb, acTrans, deviceName, styleSheet);
+                    BatchPreview(requests, acDoc, acCurDb, acTrans, deviceName, styleSheet);
                 }else {
-                    BatchPlot(frameBlock, acDoc, deviceName, acCurDb, acTrans, styleSheet);
+                    BatchPlot(requests, acDoc, deviceName, acCurDb, acTrans, styleSheet);
                 }
             }
         }
