@@ -32,7 +32,7 @@ namespace RALRITIA.UI.Window
         {
             this.pnlMain.SuspendLayout();
 
-            this.Text = string.Format("{0}-{1}", RALRITIA.UI.Properties.Resources.main_menu_name, RALRITIA.UI.Properties.Resources.login); ;
+            this.Text = string.Format("{0}-{1}", RALRITIA.UI.Properties.Resources.main_menu_name, RALRITIA.UI.Properties.Resources.login);
 
             this.BackColor = Color.White;
 
