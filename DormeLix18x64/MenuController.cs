@@ -90,9 +90,9 @@ namespace DormeLix
                         AddItem(CreateId(RALRITIA.UI.Properties.Resources.set_frame_name, true), setFrameName);
             
                         // 批量打印
-                        AcadPopupMenuItem batchPrint1 = MainMenuTab.AddMenuItem(MainMenuTab.Count + 1, RALRITIA.UI.Properties.Resources.batch_print, CommandNames.GetCommandExecScript(CommandNames.CMD_BatchPrint));
-                        batchPrint1.Enable = false;
-                        AddItem(CreateId(RALRITIA.UI.Properties.Resources.batch_print, true), batchPrint1);
+                        AcadPopupMenuItem batchPrint = MainMenuTab.AddMenuItem(MainMenuTab.Count + 1, RALRITIA.UI.Properties.Resources.batch_print, CommandNames.GetCommandExecScript(CommandNames.CMD_BatchPrint));
+                        batchPrint.Enable = false;
+                        AddItem(CreateId(RALRITIA.UI.Properties.Resources.batch_print, true), batchPrint);
             
                         // 添加分割线
                         AcadPopupMenuItem menuItemSeparator2 = MainMenuTab.AddSeparator(MainMenuTab.Count + 1);
@@ -145,10 +145,10 @@ namespace DormeLix
             }
             // The new item goes in at the login item's index, pushing login down one. Deleting
             // login then leaves user info in its place, and the dictionary is updated to match.
-            AcadPopupMenuItem userInfoForm = MainMenuTab.AddMenuItem(loginButton.Index, RALRITIA.UI.Properties.Resources.user_info, CommandNames.GetCommandExecScript(CommandNames.CMD_UserInfo));
+            AcadPopupMenuItem userInfoItem = MainMenuTab.AddMenuItem(loginButton.Index, RALRITIA.UI.Properties.Resources.user_info, CommandNames.GetCommandExecScript(CommandNames.CMD_UserInfo));
             loginButton.Delete();
             RemoveItem(CreateId(RALRITIA.UI.Properties.Resources.login, true));
-            AddItem(CreateId(RALRITIA.UI.Properties.Resources.user_info, true), userInfoForm);
+            AddItem(CreateId(RALRITIA.UI.Properties.Resources.user_info, true), userInfoItem);
             insertFrame.Enable = true;
             setFrameName.Enable = true;
             batchPrint.Enable = true;
@@ -165,18 +165,18 @@ namespace DormeLix
                 ACadHelper.Invoke(OnLogout);
                 return;
             }
-            AcadPopupMenuItem userInfoForm = GetCommandItem<AcadPopupMenuItem>(RALRITIA.UI.Properties.Resources.user_info);
+            AcadPopupMenuItem userInfoItem = GetCommandItem<AcadPopupMenuItem>(RALRITIA.UI.Properties.Resources.user_info);
             AcadPopupMenuItem insertFrame = GetCommandItem<AcadPopupMenuItem>(RALRITIA.UI.Properties.Resources.insert_frame);
             AcadPopupMenuItem setFrameName = GetCommandItem<AcadPopupMenuItem>(RALRITIA.UI.Properties.Resources.set_frame_name);
             AcadPopupMenuItem batchPrint = GetCommandItem<AcadPopupMenuItem>(RALRITIA.UI.Properties.Resources.batch_print);
-            if (userInfoForm == null || insertFrame == null || setFrameName == null || batchPrint == null)
+            if (userInfoItem == null || insertFrame == null || setFrameName == null || batchPrint == null)
             {
                 throw new InvalidOperationException("获取菜单失败");
             }
             // Mirror of OnLogin: login returns at the user-info position, and the ids are swapped
             // back.
-            AcadPopupMenuItem loginButton = MainMenuTab.AddMenuItem(userInfoForm.Index, RALRITIA.UI.Properties.Resources.login, CommandNames.GetCommandExecScript(CommandNames.CMD_Login));
-            userInfoForm.Delete();
+            AcadPopupMenuItem loginButton = MainMenuTab.AddMenuItem(userInfoItem.Index, RALRITIA.UI.Properties.Resources.login, CommandNames.GetCommandExecScript(CommandNames.CMD_Login));
+            userInfoItem.Delete();
             RemoveItem(CreateId(RALRITIA.UI.Properties.Resources.user_info, true));
             AddItem(CreateId(RALRITIA.UI.Properties.Resources.login, true), loginButton);
 

@@ -36,26 +36,26 @@ namespace DormeLix
         private void InitTab()
         {
             var mainMenuTab = CreateNewRibbonTab(RALRITIA.UI.Properties.Resources.main_menu_name);
-            var draftingPanel = CreateNewRibbonPanel(RALRITIA.UI.Properties.Resources.batch_plot);
+            var panel = CreateNewRibbonPanel(RALRITIA.UI.Properties.Resources.batch_plot);
 
             // 登录 / 用户信息：同一位置，按登录状态显示其一
-            AddButton(draftingPanel, NBCommandButtonId.MenuButton_Login, RALRITIA.UI.Properties.Resources.login, CommandNames.CMD_Login);
-            AddButton(draftingPanel, NBCommandButtonId.MenuButton_UserInfo, RALRITIA.UI.Properties.Resources.user_info, CommandNames.CMD_UserInfo);
-            AddButton(draftingPanel, NBCommandButtonId.MenuButton_InsertFrame, RALRITIA.UI.Properties.Resources.insert_frame, CommandNames.CMD_InsertFrame);
-            AddButton(draftingPanel, NBCommandButtonId.MenuButton_SetFrameName, RALRITIA.UI.Properties.Resources.set_frame_name, CommandNames.CMD_SetFrameName, RALRITIA.UI.Properties.Resources.set_frame_name_description);
-            AddButton(draftingPanel, NBCommandButtonId.MenuButton_BatchPrint, RALRITIA.UI.Properties.Resources.batch_print, CommandNames.CMD_BatchPrint);
+            AddButton(panel, NBCommandButtonId.MenuButton_Login, RALRITIA.UI.Properties.Resources.login, CommandNames.CMD_Login);
+            AddButton(panel, NBCommandButtonId.MenuButton_UserInfo, RALRITIA.UI.Properties.Resources.user_info, CommandNames.CMD_UserInfo);
+            AddButton(panel, NBCommandButtonId.MenuButton_InsertFrame, RALRITIA.UI.Properties.Resources.insert_frame, CommandNames.CMD_InsertFrame);
+            AddButton(panel, NBCommandButtonId.MenuButton_SetFrameName, RALRITIA.UI.Properties.Resources.set_frame_name, CommandNames.CMD_SetFrameName, RALRITIA.UI.Properties.Resources.set_frame_name_description);
+            AddButton(panel, NBCommandButtonId.MenuButton_BatchPrint, RALRITIA.UI.Properties.Resources.batch_print, CommandNames.CMD_BatchPrint);
 
-            mainMenuTab.Panels.Add(draftingPanel);
+            mainMenuTab.Panels.Add(panel);
             // Panels are registered under the panel source id, which comes from CreateId with
             // isCommand false.
-            AddItem(draftingPanel.Source.Id, draftingPanel);
+            AddItem(panel.Source.Id, panel);
 
-            draftingPanel = CreateNewRibbonPanel(RALRITIA.UI.Properties.Resources.about);
-            AddButton(draftingPanel, NBCommandButtonId.MenuButton_About, RALRITIA.UI.Properties.Resources.about, CommandNames.CMD_About);
-            AddButton(draftingPanel, NBCommandButtonId.MenuButton_Feedback, RALRITIA.UI.Properties.Resources.feedback, CommandNames.CMD_Feedback);
+            panel = CreateNewRibbonPanel(RALRITIA.UI.Properties.Resources.about);
+            AddButton(panel, NBCommandButtonId.MenuButton_About, RALRITIA.UI.Properties.Resources.about, CommandNames.CMD_About);
+            AddButton(panel, NBCommandButtonId.MenuButton_Feedback, RALRITIA.UI.Properties.Resources.feedback, CommandNames.CMD_Feedback);
 
-            mainMenuTab.Panels.Add(draftingPanel);
-            AddItem(draftingPanel.Source.Id, draftingPanel);
+            mainMenuTab.Panels.Add(panel);
+            AddItem(panel.Source.Id, panel);
 
             // Logged-out state until the login event says otherwise.
             ApplyLoginState(SessionManager.Instance.IsLogin);

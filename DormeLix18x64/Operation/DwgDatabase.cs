@@ -223,13 +223,13 @@ namespace DormeLix.Operation
         public IEnumerable<string> GetPlotDevices()
         {
             var res = new List<string>();
-            foreach (var style in PlotSettingsValidator.Current.GetPlotDeviceList())
+            foreach (var device in PlotSettingsValidator.Current.GetPlotDeviceList())
             {
                 // Devices are kept when their file name without extension exactly matches one of
                 // the three allowed names.
-                if (_availableDevices.Contains(System.IO.Path.GetFileNameWithoutExtension(style)))
+                if (_availableDevices.Contains(System.IO.Path.GetFileNameWithoutExtension(device)))
                 {
-                    res.Add(style);
+                    res.Add(device);
                 }
             }
             return res;

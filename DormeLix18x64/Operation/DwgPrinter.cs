@@ -434,7 +434,7 @@ namespace DormeLix.Operation
             string result = string.Empty;
             foreach (string media in acList)
             {
-                string str = psv.GetLocaleMediaName(acPlSet, media);
+                string localeName = psv.GetLocaleMediaName(acPlSet, media);
                 if (media.Contains("UserDefinedMetric"))
                 {
                     int xindex = media.IndexOf('x');

@@ -173,8 +173,8 @@ namespace DormeLix.Operation
             text.Color = Autodesk.AutoCAD.Colors.Color.FromColor(_frameColor);
             // Vertex 1 is (0, height), the top-left corner in local coordinates; the label sits
             // 20*scale above it.
-            Autodesk.AutoCAD.Geometry.Point3d leftBottom = framePoly.GetPoint3dAt(1);
-            text.Position = new Autodesk.AutoCAD.Geometry.Point3d(leftBottom.X, leftBottom.Y + 20*scale, leftBottom.Z);
+            Autodesk.AutoCAD.Geometry.Point3d leftTop = framePoly.GetPoint3dAt(1);
+            text.Position = new Autodesk.AutoCAD.Geometry.Point3d(leftTop.X, leftTop.Y + 20*scale, leftTop.Z);
             return text;
         }
 
