@@ -82,8 +82,8 @@ namespace DormeLix.MainMenu
                     var ed = doc.Editor;
                     // The item is found by its display text, so it must match the resource used in
                     // Initialize.
-                    var subContextMenu = menu.MenuItems.FirstOrDefault(i => i.Text == RALRITIA.UI.Properties.Resources.selectNameAndSize);
-                    if (subContextMenu == null)
+                    var selectRegionItem = menu.MenuItems.FirstOrDefault(i => i.Text == RALRITIA.UI.Properties.Resources.selectNameAndSize);
+                    if (selectRegionItem == null)
                     {
                         return;
                     }
@@ -118,7 +118,7 @@ namespace DormeLix.MainMenu
                         }
                     }
 
-                    subContextMenu.Enabled = bEnable;
+                    selectRegionItem.Enabled = bEnable;
                 }
             }
             catch (System.Exception ex)

@@ -1298,7 +1298,7 @@ namespace DormeLix.Operation
             try
             {
                 var bounds = entity.Bounds;
-                if(bounds == null || !bounds.HasValue)
+                if(!bounds.HasValue)
                 {
                     result = null;
                 }
